@@ -1,0 +1,9 @@
+namespace Ralrarix.ToolLib
+{
+    /// <summary>
+    /// Empty placeholder type.
+    /// </summary>
+    class BimTileLayerConfig
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using Ralrarix.Kernel.GeoData;
+
+namespace Ralrarix.ToolLib
+{
+    class GeoJsonFeatureCollection
+    {
+        /// <summary>
+        /// GeoJSON readers expect this exact field name and value.
+        /// </summary>
+        public string type = "FeatureCollection";
+        public GeoJsonFeature[] features;
+    }
+}

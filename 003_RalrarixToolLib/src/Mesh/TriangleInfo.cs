@@ -1,0 +1,11 @@
+namespace Ralrarix.ToolLib.Mesh
+{
+    /// <summary>
+    /// Pairs a triangle id with a weight.
+    /// </summary>
+    struct TriangleInfo
+    {
+        public double Weight;
+        public int Id;
+    }
+}

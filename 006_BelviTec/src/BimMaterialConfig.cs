@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace BelviTec
+{
+    class BimMaterialConfig
+    {
+        public List<string> Names;
+    }
+}

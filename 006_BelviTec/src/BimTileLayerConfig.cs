@@ -1,0 +1,9 @@
+using Ralrarix.ToolLib.Tile;
+
+namespace BelviTec
+{
+    class BimTileLayerConfig : TileLayerConfig
+    {
+        public BimJsonScene Scene;
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Xml;
+
+using Ralrarix.Kernel;
+using Ralrarix.Kernel.Storage;
+
+namespace Ralrarix.ExtData.Osg
+{
+    /// <summary>
+    /// 只投影坐标
+    /// 假如是WGS84坐标系，则存储经纬度坐标
+    /// </summary>
+    class OsgProjection
+    {
+        /// <summary>
+        /// SRS 表示坐标系统
+        /// 格式为：epsg: 4326
+        /// epsg是标准的早已被约定好的，属于固定坐标轴的；
+        /// </summary>
+        public string SRS;
+        /// <summary>
+        /// SrsOrigin 表示原点坐标
+        /// </summary>
+        public Point3F SrsOrigin;
+
+        public OsgProjection()
+        { }
+
+        public OsgProjection(string srs, Point3F srsOrigin)
+        {
+            this.SRS = srs;
+            this.SrsOrigin = srsOrigin;
+        }
+    }
+
+    /// <summary>
+    /// 源数据元信息
+    /// </summary>
+    class OsgMetaInfo
+    {
+        private static OsgProjection ProjectionFromMetaFile(string fileName)
+        {
+            try
+            {
+                XmlDocument xmldoc = new XmlDocument();
+                xmldoc.XmlResolver = null;
+                xmldoc.Load(fileName);
+
+                string srs = string.Empty;
+                string origin = string.Empty;
+
+                // An absolute path, so SRS must be a direct child of a ModelMetadata root. Only
+                // the first match is used.
+                XmlNodeList xnodes = xmldoc.DocumentElement.SelectNodes("/ModelMetadata/SRS");
+                if (xnodes.Count > 0)
+                {
+                    srs = xnodes[0].InnerText;
+                }
+                xnodes = xmldoc.DocumentElement.SelectNodes("/ModelMetadata/SRSOrigin");
+                if (xnodes.Count > 0)
+                {
+                    origin = xnodes[0].InnerText;
+                }
+                // A position is returned only if both the SRS and the origin are present.
+                // Otherwise an empty projection is returned with SRS null.
+                if (!String.IsNullOrEmpty(srs) && !String.IsNullOrEmpty(origin))
+                {
+                    float dx = 0F;
+                    float dy = 0F;
+                    float dz = 0F;
+                    string[] org = origin.Split(_seperator);
+                    if (org.Length >= 2)
+                    {
+                        // float.Parse uses the current culture, so a comma decimal separator would
+                        // conflict with the comma delimiter.
+                        dx = float.Parse(org[0]);
+                        dy = float.Parse(org[1]);
+                    }
+                    if (org.Length >= 3)
+                    {
+                        dz = float.Parse(org[2]);
+                    }
+                    // The Y and Z components are swapped here: the file's second value goes into Z
+                    // and its third into Y.
+                    Point3F srsOrigin = new Point3F(dx, dz, dy);
+                    return new OsgProjection(srs, srsOrigin);
+                }
+            }
+            catch
+            { }
+            // Any load or parse error is swallowed and yields a default projection.
+            return new OsgProjection();
+        }
+
+        public static OsgProjection ProjectionFromDir(string srcDir)
+        {
+            srcDir = StorageHelper.ToValidDir(srcDir);
+            string fileName = srcDir + "metadata.xml";
+            return ProjectionFromMetaFile(fileName);
+        }
+
+        private static char[] _seperator = new char[] { ',' };
+    }
+}

@@ -1,0 +1,145 @@
+using Ralrarix.Kernel.Helper;
+using Ralrarix.ToolLib.Mat;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+
+namespace Ralrarix.ExtData.Osg
+{
+    /// <summary>
+    /// Lightweight handle for a tile, built from a file path or from a mesh already in memory.
+    /// Range is the tile's footprint in the X and Z directions.
+    /// </summary>
+    class TopMesh
+    {
+        // 读取这个文件或者直接关联 OsgMesh
+        string _fileName;
+        OsgMesh _refMesh;
+
+        public readonly string _RootNodeName;
+        public readonly string _FileNameOnly;
+        public readonly string _Directory;
+        public readonly int _Level;
+
+        public readonly Ralrarix.Kernel.Box Bounds;
+        public readonly Rect Range;
+        public readonly Ralrarix.Kernel.Point3 Center;
+        public readonly double Radius;
+        public readonly int TriCount;
+
+        /// <summary>
+        /// A tile built from a file that could not be read has null Bounds and default values in
+        /// every other field.
+        /// </summary>
+        public bool IsReady { get { return Bounds != null; } }
+
+        /// <summary>
+        /// Reads the file once here to get its bounds, and reads it again on each call to ReadMesh.
+        /// </summary>
+        public TopMesh(string fileName)
+        {
+            _fileName = fileName;
+
+            var mesh = ReadMesh();
+
+            if (mesh != null)
+            {
+                Bounds = mesh.Bounds;
+                Range = new Rect(Bounds.Min.X, Bounds.Min.Z, Bounds.Max.X - Bounds.Min.X, Bounds.Max.Z - Bounds.Min.Z);
+                Center = mesh.Center;
+                Radius = mesh.Radius;
+                TriCount = mesh.Triangles.Length;
+
+                string rootNodeName = StringHelper.ExtractFinalDirectoryNamePart(StringHelper.ExtractDirectoryOnly(_fileName));
+                _RootNodeName = rootNodeName;
+                _FileNameOnly = Path.GetFileNameWithoutExtension(_fileName);
+                _Directory = Path.GetDirectoryName(_fileName) + "\\";
+                _Level = TopFile.ExtractLevel(_FileNameOnly);
+            }
+        }
+
+        /// <summary>
+        /// For meshes built in memory, bounds come from the vertices, and the name, directory and
+        /// level fields stay null or 0.
+        /// </summary>
+        TopMesh(OsgMesh mesh)
+        {
+            _refMesh = mesh;
+
+            Bounds = MathFHelper.ToBox(MathFHelper.CalcBoundingBox(mesh.Vertexes));
+            Range = new Rect(Bounds.Min.X, Bounds.Min.Z, Bounds.Max.X - Bounds.Min.X, Bounds.Max.Z - Bounds.Min.Z);
+            Center = mesh.Center;
+            Radius = mesh.Radius;
+            TriCount = mesh.Triangles.Length;
+        }
+
+        public OsgMesh ReadMesh()
+        {
+            if (_refMesh != null)
+                return _refMesh;
+
+            var group = OsgMeshReader.Read(_fileName);
+
+            // 只有最顶层一个 mesh
+            if (group == null || group.Meshes.Count <= 0)
+                return null;
+
+            // Only the first top-level mesh is used.
+            return group.Meshes[0];
+        }
+
+        public List<string> ReadSubFiles()
+        {
+            // 读取所有文件
+            // 只有一个 pagedlod 需要特殊处理，不需要考虑批量，直接读取引用
+            List<string> subFiles = new List<string>();
+
+            var mesh = ReadMesh();
+            if (mesh != null)
+            {
+                if (mesh.RangeDataList != null && mesh.RangeDataList.Length > 0)
+                {
+                    for (int i = 0; i < mesh.RangeDataList.Length; i++)
+                    {
+                        // Child paths are resolved against this tile's directory; _Directory is
+                        // null for a mesh-backed TopMesh.
+                        string subFileName = this._Directory + mesh.RangeDataList[i];
+                        subFiles.Add(subFileName);
+                    }
+                }
+            }
+            return subFiles;
+        }
+
+        public static TopMesh FromMesh(OsgMesh mesh)
+        {
+            return new TopMesh(mesh);
+        }
+
+        public static List<TopMesh> FromMeshes(List<OsgMesh> meshes)
+        {
+            List<TopMesh> infos = new List<TopMesh>();
+
+            for (int i = 0; i < meshes.Count; i++)
+            {
+                infos.Add(new TopMesh(meshes[i]));
+            }
+
+            return infos;
+        }
+
+        public static List<OsgMesh> ToMeshes(List<TopMesh> infos)
+        {
+            List<OsgMesh> meshes = new List<OsgMesh>();
+
+            for (int i = 0; i < infos.Count; i++)
+            {
+                // Entries can be null when a file can no longer be read.
+                meshes.Add(infos[i].ReadMesh());
+            }
+
+            return meshes;
+        }
+    }
+}
