@@ -30,6 +30,25 @@ namespace FbxReadNet
         }
 
         /// <summary>
+        /// 由原生函数把字符串写入共享缓冲区再读出; 不是UTF8编码时按GB2312(936)解码
+        /// </summary>
+        unsafe public static string ReadString(DelegateReadBufferString readFunc, void* pObj)
+        {
+            lock (Bytes)
+            {
+                fixed (byte* pBytes = Bytes)
+                {
+                    readFunc(pObj, pBytes, Bytes.Length);
+
+                    int length = 0;
+                    while (length < Bytes.Length && Bytes[length] != 0) length++;
+                    if (IsUtf8(Bytes, length)) return ConvertUtf8String(pBytes);
+                    return Encoding.GetEncoding(936).GetString(Bytes, 0, length);
+                }
+            }
+        }
+
+        /// <summary>
         /// A lead byte must announce 2 to 6 bytes, and each continuation byte must match 10xxxxxx.
         /// For example, 0xE4 has three leading ones, so two continuation bytes must follow.
         /// </summary>

@@ -32,6 +32,12 @@ namespace Ralrarix.Database
             return value == null ? null : value.Replace("'", "''");
         }
 
+        //空间字段转为WKT文本的表达式(SQL Server geography的STAsText)
+        public static string ToStringFunction(string fieldName)
+        {
+            return BracketName(fieldName + ".STAsText()");
+        }
+
         public static string WhereTrue
         {
             get { return BracketConditon(" 1>0 "); }

@@ -20,6 +20,10 @@ namespace Ralrarix.GeoData
         public const string OBJECT_TYPE = "GEOOBJTYPE";
         public const string VERSION = "GEOVERSION";
 
+        //同样的字段名，以字段名为常量名
+        public const string GEONO = NO, GEOUUID = UUID, GEOOBJ = OBJECT, GEOTYPE = SPATYPE, GEOTOPO = TOPO, GEOOBJTYPE = OBJECT_TYPE;
+        public const string GEOOBJSTR = "GEOOBJSTR";//GEOOBJ转成文本后的字段名
+
         /// <summary>
         /// ATTR_GEONO is a separate name, distinct from NO.
         /// </summary>

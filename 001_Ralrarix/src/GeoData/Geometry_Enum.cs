@@ -45,6 +45,12 @@ namespace Ralrarix.GeoData
         Arrow=10101,
         SplinePoly=10201,
 
+        //别名（与上面的类型同值）
+        GeoPoint = Point,
+        Line = LineString, GeoLine = LineString, GEO_LINE = LineString, Polyline = LineString,
+        Area = Polygon, GEO_POLYGON = Polygon,
+        GEO_ELLIPSE = Ellipse, GEO_TEXT = Text,
+
         //三维几何信息
         Box=20001,
         Ball,

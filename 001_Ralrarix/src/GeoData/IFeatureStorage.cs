@@ -21,7 +21,7 @@ namespace Ralrarix.GeoData
         /// <summary>
         /// attrFieldNames chooses which attribute fields are loaded with the feature.
         /// </summary>
-        Feature this[int no, string[] attrFieldNames]
+        Feature this[int no, string[] attrFieldNames = null]
         { get; }
         Feature GetByUuid(string uuid, string[] attrFieldNames);
 

@@ -11,7 +11,8 @@ namespace Ralrarix.Database.Memory
         None = 0,//不处理
         //前缀'L_'是Log的缩写//日志表,记录增加、删除或修改历史
         Log=100,
-        MultiLog=200//多次修改一次记录也产生一条Log
+        MultiLog=200,//多次修改一次记录也产生一条Log
+        LogFeatureStorage = Log, LogSubTable = MultiLog//要素表的日志（主表/附表）
     }
 
     public enum MemoryTableType
@@ -20,6 +21,7 @@ namespace Ralrarix.Database.Memory
         Common = 0,//普通记录
 
         //空间数据表
-        Spatial = 100
+        Spatial = 100,
+        SpatialObject = Spatial, FeatureStorage = Spatial//要素表，同Spatial
     }
 }

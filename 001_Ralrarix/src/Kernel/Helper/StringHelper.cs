@@ -169,9 +169,11 @@ namespace Ralrarix.Kernel.Helper
 
             string newPath = rawPath;
             string tmpPath = rawPath;
+            char sep = '\\';
             if (newPath.ToLower().IndexOf("http://") >= 0)
             {
                 tmpPath = tmpPath.Replace('\\', '/');
+                sep = '/';
             }
             else
             {
@@ -180,10 +182,10 @@ namespace Ralrarix.Kernel.Helper
 
             // Trimming happens after separator replacement and before the trailing check.
             tmpPath = tmpPath.Trim();
-            // A trailing '\' is appended whenever it is missing.
-            if (tmpPath[tmpPath.Length - 1] != '\\')
+            // A trailing separator is appended whenever it is missing.
+            if (tmpPath[tmpPath.Length - 1] != sep)
             {
-                tmpPath = tmpPath + '\\';
+                tmpPath = tmpPath + sep;
             }
 
             return tmpPath;

@@ -46,7 +46,7 @@ namespace Ralrarix.Kernel.Log
 
         public virtual int PushCheckMark(string name = "", string description = "")
         {
-            // Makes sure mark 1 exists, with ItemId 1, before any other mark is added.
+            // Makes sure mark 1 (the base, before any item) exists before any other mark is added.
             InitFirstCheckMark();
 
             if (_logItems.Count <= 0) // no log item - don't need
@@ -104,8 +104,8 @@ namespace Ralrarix.Kernel.Log
                 return;
             }
             LogCheckMark createdCheckMark = new LogCheckMark();
-            // The base mark points at item 1, and rollback to it also undoes item 1.
-            createdCheckMark.ItemId = 1;
+            // The base mark stands before the first item, so rollback to it undoes every item.
+            createdCheckMark.ItemId = 0;
             _checkMarks.Add(createdCheckMark);
             createdCheckMark.No = this._checkMarks.Count;
             this._currentCheckMarkNo = createdCheckMark.No;

@@ -1,7 +1,3 @@
-using Ralrarix.ServiceInterfaces;
-using Ralrarix.Infrastructure.IFWork;
-using Ralrarix.Kernel.Database;
-
 namespace Ralrarix.Kernel.Log
 {
     /// <summary>

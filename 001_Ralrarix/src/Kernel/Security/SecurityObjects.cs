@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ralrarix.Kernel.Database;
 using Ralrarix.Kernel;
 
 namespace Ralrarix.Kernel.Security

@@ -177,9 +177,7 @@ namespace Ralrarix.Kernel.Xml
             string str = ReadString(key, fatherNode);
             if (!String.IsNullOrEmpty(str))
             {
-                // The value comes through ToInt, so it never exceeds the Int32 range even though
-                // the result is Int64.
-                result = (long)SystemHelper.ToInt(str);
+                Int64.TryParse(str, out result);
             }
             return result;
         }
@@ -317,7 +315,7 @@ namespace Ralrarix.Kernel.Xml
             string str = GetAttributeString(key, node);
             if (!String.IsNullOrEmpty(str))
             {
-                result = (long)SystemHelper.ToInt(str);
+                Int64.TryParse(str, out result);
             }
             return result;
         }

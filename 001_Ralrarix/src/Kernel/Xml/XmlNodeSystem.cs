@@ -53,6 +53,13 @@ namespace Ralrarix.Kernel.Xml
             {
                 return fatherElement;
             }
+            if (namePath.Length > 0 && namePath[0] == '/')
+            {
+                // 与简单解析器一致：去掉开头的"/"，节点本身也算作自己的子节点
+                namePath = namePath.TrimStart('/');
+                lastName = namePath;
+                fatherElement = new XElement(fatherElement.Name, fatherElement);
+            }
             if (namePath.IndexOf('/') < 0)
             {
                 return fatherElement;

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Ralrarix.Kernel;
+using Ralrarix.Kernel.Imaging.Tile;
+using Ralrarix.Kernel.Log;
+using Ralrarix.Kernel.Memory;
+using Ralrarix.Kernel.Security;
+using Ralrarix.Kernel.Storage;
+using Xunit;
+
+namespace Ralrarix.Tests.Kernel
+{
+    /// <summary>
+    /// 001 Kernel: caches, web download queue, imagery tile URLs, undo/redo logs, users.
+    /// </summary>
+    public class KernelServiceTests
+    {
+        private class Loader : IObjectLoader<string, string>
+        {
+            public int Loads;
+            public string LoadObject(string key) { Loads++; return "v_" + key; }
+            public void ReleaseObject(string key, string obj) { }
+        }
+
+        [Fact]
+        public void ObjectCacheLoadsOnce()
+        {
+            var loader = new Loader();
+            var cache = new ObjectCache<string, string>(loader);
+            Assert.Null(cache.AccessObject("k"));
+            Assert.Equal("v_k", cache.AccessObject("k", true));
+            Assert.Equal("v_k", cache.AccessObject("k", true));
+            Assert.Equal(1, loader.Loads);
+        }
+
+        [Fact]
+        public void WebQueueReadsFileUrls()
+        {
+            string file = Path.Combine(TestDirs.New("web"), "x.bin");
+            File.WriteAllBytes(file, new byte[] { 7, 8 });
+            string url = new Uri(file).AbsoluteUri;
+            var got = new List<byte[]>();
+            var done = new ManualResetEvent(false);
+            AsyncWebStream.ReadDirect(url, (name, u, data) => { lock (got) { got.Add(data); } done.Set(); });
+            Assert.True(done.WaitOne(20000));
+            Assert.Equal(new byte[] { 7, 8 }, got[0]);
+
+            done.Reset();
+            AsyncWebStream.AddTaskBatch(new List<AsyncWebStreamTask>
+            {
+                new AsyncWebStreamTask("t1", url, (name, u, data) => { lock (got) { got.Add(data); } done.Set(); }, 1, null)
+            }, "test");
+            Assert.True(done.WaitOne(20000));
+            Assert.Equal(2, got.Count);
+        }
+
+        [Fact]
+        public void ImageryTileUrls()
+        {
+            var own = (ImageTileReaderRoot)ImageTileService.GetImageTileReader(ImageTileType.Ralrarix, "http://srv/", "img");
+            Assert.Equal("http://srv/ReadBlock?imageName=img&level=3&xIndex=8498272&zIndex=5849849", own.ToImageUrl(3, 5, 2));
+            var tdt = (ImageTileReaderRoot)ImageTileService.GetImageTileReaderFromProvider(ImageService.TianDiTuImage);
+            string url = tdt.ToImageUrl(5, 10, 20);
+            Assert.Contains("TILEMATRIX=15&TILEROW=20&TILECOL=10", url);
+        }
+
+        private class Row : ImmutableNoObject, ICloneableNoObject
+        {
+            public string Value;
+            public object CreateFromClone() { return new Row { No = No, Value = Value }; }
+        }
+
+        private class RowSet : IRevertibleDataSet<Row>
+        {
+            public Dictionary<int, Row> Rows = new Dictionary<int, Row>();
+            public Row GetData(int no) { return Rows.ContainsKey(no) ? Rows[no] : null; }
+            public void UndoAdd(Row row) { Rows.Remove(row.No); }
+            public void UndoDelete(Row row) { Rows[row.No] = row; }
+            public void UndoModify(Row row) { Rows[row.No] = row; }
+        }
+
+        [Fact]
+        public void UndoRedoByCheckMarks()
+        {
+            var set = new RowSet();
+            var log = new MemoryLogManager();
+            foreach (int no in new[] { 1, 2 })
+            {
+                set.Rows[no] = new Row { No = no, Value = "v" + no };
+                log.PushItem(new LogItem<Row>(set, LogItemType.Add, set.Rows[no]));
+            }
+            Assert.True(log.PushCheckMark("m1", "") > 0);
+            set.Rows[3] = new Row { No = 3, Value = "v3" };
+            log.PushItem(new LogItem<Row>(set, LogItemType.Add, set.Rows[3]));
+            Assert.True(log.PushCheckMark("m2", "") > 0);
+
+            Assert.True(log.Rollback(1));
+            Assert.False(set.Rows.ContainsKey(3));
+            Assert.True(log.Rollback(-1));
+            Assert.True(set.Rows.ContainsKey(3));
+        }
+
+        [Fact]
+        public void CheckMarkAfterOneItemAndRollbackToBase()
+        {
+            var set = new RowSet();
+            var log = new MemoryLogManager();
+            set.Rows[1] = new Row { No = 1, Value = "a" };
+            log.PushItem(new LogItem<Row>(set, LogItemType.Add, set.Rows[1]));
+            Assert.True(log.PushCheckMark("one", "") > 0);
+            Assert.True(log.Rollback(1));
+            Assert.False(set.Rows.ContainsKey(1));
+        }
+
+        [Fact]
+        public void CopiedUserKeepsGroupsApart()
+        {
+            var user = new User { Name = "u", Password = "p" };
+            Assert.True(user.AddUserGroup("g1"));
+            var copy = new User(user);
+            Assert.Equal(new List<string> { "g1" }, copy.EnumGroupNames());
+            copy.AddUserGroup("g2");
+            Assert.Single(user.EnumGroupNames());
+        }
+    }
+}
