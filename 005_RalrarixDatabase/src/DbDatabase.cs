@@ -173,6 +173,7 @@ namespace Ralrarix.Database
             catch
             {
                 _dbSystem.RollbackTransaction("BatchCommand_Trans");
+                return false;
             }
             _dbSystem.CommitTransaction("BatchCommand_Trans");
             return true;

@@ -31,7 +31,7 @@ namespace Ralrarix.Database
         public List<int> SelectKeys(string tableName, string resultKeyFieldName, string compareFieldName, ValueFieldCompareType compareOper, int val)
         {
             string where = SqlStringHelper.WhereFieldCompareInt(compareFieldName, ConvertHelper.ToStringCompareOper(compareOper), val);
-            return ConvertHelper.ToIntArray(DatabaseHelper.SelectValues(_database, tableName, where));
+            return ConvertHelper.ToIntArray(DatabaseHelper.SelectValues(_database, tableName, resultKeyFieldName, where));
         }
 
         public List<int> SelectStringKeys(string tableName, string resultKeyFieldName, string compareFieldName, StringFieldCompareType compareOper, string val)
@@ -55,7 +55,7 @@ namespace Ralrarix.Database
                     str = SqlStringHelper.WhereFieldEndLike(compareFieldName, val);
                     break;
             }
-            return ConvertHelper.ToIntArray(DatabaseHelper.SelectValues(_database, tableName, str));
+            return ConvertHelper.ToIntArray(DatabaseHelper.SelectValues(_database, tableName, resultKeyFieldName, str));
         }
 
         public List<int> SelectKeys(string tableName, string resultKeyFieldName, string compareFieldName, StringFieldCompareType compareOper, string val)
@@ -82,7 +82,7 @@ namespace Ralrarix.Database
                 default:
                     return new List<int>();
             }
-            return ConvertHelper.ToIntArray(DatabaseHelper.SelectValues(_database, tableName, str));
+            return ConvertHelper.ToIntArray(DatabaseHelper.SelectValues(_database, tableName, resultKeyFieldName, str));
         }
 
         public List<DataRowEdit> SelectRows(string tableName, string keyFieldName, List<int> keys)

@@ -411,7 +411,7 @@ namespace Ralrarix.GeoData
                 }
                 else
                 {
-                    Box.Union(bounds, geo.Bounds3);
+                    bounds = Box.Union(bounds, geo.Bounds3);
                 }
             }
 
@@ -463,6 +463,9 @@ namespace Ralrarix.GeoData
             this._dimension = src._dimension;
 
             this._bounds2 = src._bounds2;
+            this._bounds3 = src._bounds3.Clone();
+            this._drawStyle = src._drawStyle;
+            this._topoNos = src._topoNos == null ? null : new List<int>(src._topoNos);
 
             // The points array is copied, and the 2D cache is dropped so it is rebuilt from the
             // copy.

@@ -215,18 +215,23 @@ namespace Ralrarix.GeoData
             Int32 version = reader.ReadInt32();
 
             int geoCount = reader.ReadInt32();
+            bool hasBounds = false;
 
             for (int i = 0; i < geoCount; i++)
             {
                 Geometry geo = new Geometry();
                 geo.Load(reader);
 
-                // Empty placeholders written for deleted slots have type None and are not added
-                // back.
-                if (geo.GeoType != GeoType.None)
+                // Empty placeholders written for deleted slots have type None and come back as empty
+                // slots, so every geometry keeps its number (position plus one).
+                if (geo.GeoType == GeoType.None)
                 {
-                    _geometries.Add(geo);
+                    _geometries.Add(null);
+                    continue;
                 }
+                _bounds = hasBounds ? Rect.Union(_bounds, geo.Bounds) : geo.Bounds;
+                hasBounds = true;
+                _geometries.Add(geo);
             }
         }
 

@@ -164,7 +164,7 @@ namespace Ralrarix.Database.Security
 				return false;
 			}
 
-			return dbUserGroup.AddRight(rightName);
+			return dbUserGroup.AddRight(rightName) && ModifyUserGroup(userGroupName, dbUserGroup);
 		}
 
 		#endregion

@@ -112,7 +112,7 @@ namespace Ralrarix.Database.Memory
                 {
                     ModifyRow(command.TableName, command.SqlWhere, command.DataRow);
                 }
-                else if (command.Command == "modify")
+                else if (command.Command == "remove")
                 {
                     RemoveRow(command.TableName, command.SqlWhere);
                 }

@@ -25,7 +25,7 @@ namespace Ralrarix.Kernel.Storage
 
         public object GetKeyValue()
         {
-            return TableSimpleStorageFields.Name;
+            return this.Name;
         }
 
         public bool Save(IDbRow dbRow)
