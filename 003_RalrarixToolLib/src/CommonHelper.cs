@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Ralrarix.Kernel;
-using Ralrarix.Kernel.Extensions;
-using Ralrarix.Kernel.Graphics;
-using Ralrarix.Kernel.Graphics.Renderer;
 using Ralrarix.Kernel.Storage;
 using Ralrarix.GeoData;
 using Ralrarix.Database;
@@ -17,9 +14,7 @@ using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.IO;
 using System.Drawing;
-using Ralrarix.Kernel.PixelFormats;
 using Newtonsoft.Json.Serialization;
-using Ralrarix.Kernel.Messaging;
 using Ralrarix.GeoData.Exchange;
 
 namespace Ralrarix.ToolLib

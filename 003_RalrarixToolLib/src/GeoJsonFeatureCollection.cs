@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Ralrarix.Kernel.GeoData;
 
 namespace Ralrarix.ToolLib
 {

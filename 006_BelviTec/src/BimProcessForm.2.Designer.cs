@@ -2,17 +2,6 @@ namespace BelviTec
 {
     partial class BimProcessForm
     {
-        private System.ComponentModel.IContainer components = null;
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
         #region Windows Form Designer generated code
 
         private void InitializeComponent()
@@ -218,7 +207,7 @@ namespace BelviTec
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(634, 229);
+            this.ClientSize = new System.Drawing.Size(990, 229);
             this.Controls.Add(this.cmdCreateMaterialGroup);
             this.Controls.Add(this.cmdMaterialGroupDir);
             this.Controls.Add(this.label2);
@@ -249,19 +238,6 @@ namespace BelviTec
 
         #endregion
 
-        private System.Windows.Forms.Label lblConvertCount;
-        private System.Windows.Forms.Button cmdResultDir;
-        private System.Windows.Forms.Button cmdSrcDir;
-        private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.TextBox textResultDir;
-        private System.Windows.Forms.TextBox textSrcDir;
-        private System.Windows.Forms.Button cmdCancel;
-        private System.Windows.Forms.Button cmdProcess;
-        private System.Windows.Forms.RadioButton radioCreateLayer;
-        private System.Windows.Forms.RadioButton radioMergeLayer;
-        private System.Windows.Forms.TextBox textMergeName;
-        private System.Windows.Forms.CheckBox checkOptimizeHighBuilding;
         private System.Windows.Forms.Button cmdMaterialGroupDir;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.TextBox textMaterialGroupDir;

@@ -8,135 +8,6 @@ namespace BelviTec
 {
     public partial class BimProcessForm : Form, Ralrarix.Kernel.ILongTaskListener
     {
-        /// <summary>
-        /// Shown in the window caption; SetTaskTitle appends the current file to it and
-        /// ClearTaskTitle restores it.
-        /// </summary>
-        private const string ToolTitle = "Ralrarix Fbx工具";
-
-        public BimProcessForm()
-        {
-            // InitializeComponent fills the path boxes with designer defaults, so the blanking
-            // below must come after it for the form to open with empty paths.
-            InitializeComponent();
-            textSrcDir.Text = "";
-            textResultDir.Text = "";
-            textMergeName.Text = "";
-        }
-
-        private string GetSrcDir()
-        {
-            return StorageHelper.ToValidDir(textSrcDir.Text.Trim());
-        }
-
-        private string GetDestDir()
-        {
-            return StorageHelper.ToValidDir(textResultDir.Text.Trim());
-        }
-
-        #region ILongTaskListener 成员
-
-        /// <summary>
-        /// One timer shared by every run; cmdProcess_Click restarts it, so progress times count
-        /// from the latest click.
-        /// </summary>
-        Ralrarix.ToolLib.LongTaskTimeHelper _timeHelper = new Ralrarix.ToolLib.LongTaskTimeHelper();
-
-        /// <summary>
-        /// The import runs on the UI thread. Refresh and DoEvents are what repaint the label while
-        /// it works. Button clicks can also be handled in the middle of a run.
-        /// </summary>
-        public void OnProgress(object sender, Ralrarix.Kernel.LongTaskEventArgs e)
-        {
-
-            string description = e.Description;
-            // Gives a label to count-only reports. With Name "导入", no description, Total 10 and
-            // Current 3, the text is "<time> 导入 总数:10 完成:3 ".
-            if (String.IsNullOrEmpty(description) && e.Total > 0)
-            {
-                description = "总数";
-            }
-            string text = e.Name + " " + description;
-            if (e.Total > 0)
-            {
-                text += String.Format(":{0} 完成:{1} ", e.Total, e.Current);
-            }
-
-            text = _timeHelper.GetUsedTimeString(e.Total, e.Current) + " " + text;
-            this.lblConvertCount.Text = text;
-            this.lblConvertCount.Refresh();
-
-            System.Windows.Forms.Application.DoEvents();
-        }
-
-        void ClearLongTaskMessage()
-        {
-            lblConvertCount.Text = "";
-            lblConvertCount.Refresh();
-        }
-
-        public void OnFinish(object sender)
-        {
-
-        }
-        #endregion
-
-        void SetTaskTitle(string taskName)
-        {
-            this.Text = ToolTitle + ": " + taskName;
-        }
-
-        void ClearTaskTitle()
-        {
-            this.Text = ToolTitle;
-        }
-
-
-        private void radioMergeLayer_CheckedChanged(object sender, EventArgs e)
-        {
-            UpdateMergeNameVisible();
-        }
-
-        void radioCreateLayer_CheckedChanged(object sender, EventArgs e)
-        {
-            UpdateMergeNameVisible();
-        }
-
-        /// <summary>
-        /// Both radio buttons route here, so visibility follows the merge option whichever one
-        /// raised the event.
-        /// </summary>
-        void UpdateMergeNameVisible()
-        {
-            textMergeName.Visible = this.radioMergeLayer.Checked;
-        }
-
-        private void cmdSrcDir_Click(object sender, EventArgs e)
-        {
-            System.Windows.Forms.FolderBrowserDialog folderDlg = new System.Windows.Forms.FolderBrowserDialog();
-            folderDlg.Description = "请选择Fbx文件所在目录";
-            if (folderDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-            {
-                textSrcDir.Text = folderDlg.SelectedPath;
-            }
-        }
-
-        private void cmdResultDir_Click(object sender, EventArgs e)
-        {
-            System.Windows.Forms.FolderBrowserDialog folderDlg = new System.Windows.Forms.FolderBrowserDialog();
-            folderDlg.Description = "请选择存放结果数据的目录";
-            if (folderDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-            {
-                textResultDir.Text = folderDlg.SelectedPath;
-            }
-        }
-
-        private void BimProcessForm_Load(object sender, EventArgs e)
-        {
-            // The designer hides the merge name box, so the initial state is synced once on load.
-            UpdateMergeNameVisible();
-        }
-
         private void cmdProcess_Click(object sender, EventArgs e)
         {
             try
@@ -170,12 +41,12 @@ namespace BelviTec
             }
         }
 
-        private void cmdCancel_Click(object sender, EventArgs e)
-        {
-            this.Close();
-        }
-
         #region 材质分组
+
+        /// <summary>
+        /// 最近一次处理写出的图层目录(每个文件一个, 或合并图层), 自动分组时使用
+        /// </summary>
+        List<string> _layerDirs = new List<string>();
 
         private void cmdMaterialGroupDir_Click(object sender, EventArgs e)
         {
@@ -228,7 +99,11 @@ namespace BelviTec
                 {
                     return;
                 }
-                MaterialGroupHelper.UpdateMaterialGroupToScene(destDir, dir);
+                // The layers lie below destDir, one folder per file or the merge name.
+                foreach (string layerDir in _layerDirs)
+                {
+                    MaterialGroupHelper.UpdateMaterialGroupToScene(layerDir, dir);
+                }
             }
             catch
             {
@@ -236,68 +111,5 @@ namespace BelviTec
         }
 
         #endregion //材质分组
-
-
-        private void ImportFromDir(string srcDir, string destDir, bool isMergeLayer, string mergeLayerName)
-        {
-            if (String.IsNullOrEmpty(srcDir))
-            {
-                MessageBox.Show("请选择原数据目录！");
-                return;
-            }
-            if (String.IsNullOrEmpty(destDir))
-            {
-                MessageBox.Show("请选择结果数据目录！");
-                return;
-            }
-
-            if (isMergeLayer && String.IsNullOrEmpty(mergeLayerName))
-            {
-                MessageBox.Show("请输入合并图层的名称！");
-                return;
-            }
-
-            srcDir = StorageHelper.ToValidDir(srcDir);
-            destDir = StorageHelper.ToValidDir(destDir);
-
-            // Only the top folder is searched. If there are no matches, the method returns without
-            // showing a message.
-            string[] files = Directory.GetFiles(srcDir, "*.fbx");
-            if (files.Length == 0)
-            {
-                return;
-            }
-            BimTopBuilder topBuilder = new BimTopBuilder(this);
-
-            if (isMergeLayer)
-            {
-                BimScene scene = new BimScene("");
-                FbxImporter importer = new FbxImporter(scene);
-                importer.Import(new List<string>(files), this);
-
-                string tileDestDir = destDir + mergeLayerName;
-                topBuilder.BuildTop(scene, tileDestDir);
-            }
-            else
-            {
-                // Each file gets its own scene and importer, while the one top builder is reused
-                // for every output folder.
-                for (int i = 0; i < files.Length; ++i)
-                {
-                    string srcFile = files[i];
-                    string name = Path.GetFileNameWithoutExtension(srcFile);
-                    SetTaskTitle(Ralrarix.Kernel.Helper.StringHelper.ExtractFinalDirectoryNamePart(srcFile));
-                    string tileDestDir = destDir + "\\" + name;
-                    BimScene scene = new BimScene("");
-                    FbxImporter importer = new FbxImporter(scene);
-                    importer.Import(new List<string>() { srcFile }, this);
-                    topBuilder.BuildTop(scene, tileDestDir);
-                }
-
-            }
-
-            ClearTaskTitle();
-            MessageBox.Show("转换结束!");
-        }
     }
 }

@@ -124,35 +124,6 @@ namespace BelviTec
             UpdateMergeNameVisible();
         }
 
-        private void cmdProcess_Click(object sender, EventArgs e)
-        {
-            try
-            {
-                // Started first so that elapsed times in OnProgress count from the click.
-                this._timeHelper.Start(false);
-                // Static setting, assigned on each run so that it reflects the current checkbox.
-                BimLod.IsOptimizeHighBuilding = this.checkOptimizeHighBuilding.Checked;
-
-                string srcDir = GetSrcDir();
-                string destDir = GetDestDir();
-                bool isMergeLayer = this.radioMergeLayer.Checked;
-                string mergeLayerName = "";
-                if (isMergeLayer)
-                {
-                    mergeLayerName = this.textMergeName.Text.Trim();
-                }
-
-                ImportFromDir(srcDir, destDir, isMergeLayer, mergeLayerName);
-                // Reached only on success. After an exception, the last progress text and task
-                // title stay on screen.
-                ClearLongTaskMessage();
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-        }
-
         private void cmdCancel_Click(object sender, EventArgs e)
         {
             this.Close();
@@ -162,6 +133,7 @@ namespace BelviTec
         // srcDir 保证要以"\\"为结尾，否则目录路径拼接会错误
         private void ImportFromDir(string srcDir, string destDir, bool isMergeLayer, string mergeLayerName)
         {
+            _layerDirs.Clear();
             // Validation failures show a message and return normally, so the caller still clears
             // the progress label.
             if (string.IsNullOrEmpty(srcDir))
@@ -205,6 +177,7 @@ namespace BelviTec
 
                 string layerDestDir = destDir + mergeLayerName;
                 processor.BuildTop(scene, layerDestDir);
+                _layerDirs.Add(layerDestDir);
             }
             else
             { // 每个文件创建单独的图层
@@ -221,6 +194,7 @@ namespace BelviTec
                     FbxImporter fbxImport = new FbxImporter(scene);
                     fbxImport.Import(new List<string>() { srcFile }, this);
                     processor.BuildTop(scene, layerDestDir);
+                    _layerDirs.Add(layerDestDir);
                 }
             }
 

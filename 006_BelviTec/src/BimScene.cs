@@ -97,7 +97,7 @@ namespace BelviTec
         /// <param name="nodeName">结点的名字</param>
         /// <param name="nodeType">1为Node，2为mesh</param>
         /// <param name="meshDatas">结点中Mesh数据</param>
-        public BimSceneNode AddNode(BimSceneNode fatherNode, string nodeName, int nodeType, List<BimMeshData> meshDatas)
+        public BimSceneNode AddNode(BimSceneNode fatherNode, string nodeName, int nodeType, List<BimMeshData> meshDatas = null)
         {
             // The node number is assigned before any meshes are created, so the meshes can record
             // it.

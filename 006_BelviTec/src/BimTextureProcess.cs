@@ -174,7 +174,9 @@ namespace BelviTec
 							rescaledBmp.Rescale(new Size(1, 1), FREE_IMAGE_FILTER.FILTER_BICUBIC);
 							var color = rescaledBmp.GetPixel(0, 0);
 							color = ReduceColorPrecision(color);
-							imageColor = ColorF.FromColor(color);
+							// FromIntRgba, not FromColor: Mono resolves FromColor across assemblies through its
+							// System.Windows.Media.Color overload and fails to load PresentationCore.
+							imageColor = ColorF.FromIntRgba(color.R, color.G, color.B, color.A);
 						}
                     	unitDatas.Add(new TextureDataUnit(textureNo, partBmp, imageColor, isPng));
 					}

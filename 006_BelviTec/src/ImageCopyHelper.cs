@@ -9,9 +9,7 @@ using FreeImageAPI;
 using Ralrarix.Kernel.Helper;
 using Ralrarix.Kernel.Storage;
 
-using Ralrarix.ToolLib.Json;
 using Ralrarix.ToolLib.Mat;
-using Ralrarix.ToolLib.Imaging;
 using Ralrarix.ToolLib.Texture;
 
 namespace BelviTec

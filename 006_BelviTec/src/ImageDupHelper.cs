@@ -7,7 +7,6 @@ using System.Drawing;
 
 using Ralrarix.Kernel;
 using Ralrarix.Kernel.Storage;
-using Ralrarix.Kernel.System;
 
 using Ralrarix.ToolLib.Mat;
 using Ralrarix.ToolLib.Texture;

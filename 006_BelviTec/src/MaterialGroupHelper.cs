@@ -85,7 +85,12 @@ namespace BelviTec
             {
                 MaterialGroup g = new MaterialGroup(groupName, fileNames);
                 g.PrepareGetNos(materialNames);
-                return g;
+                // A group that matches no material of this layer is left out (an empty number list
+                // can't be delta-encoded).
+                if (g.GetNos().Length > 0)
+                {
+                    return g;
+                }
             }
             return null;
         }

@@ -7,7 +7,6 @@ using Ralrarix.ToolLib.Storage;
 using MathUtil = System.Math;
 using Ralrarix.Kernel.Helper;
 using System.Drawing.Imaging;
-using Ralrarix.ToolLib.Mesh.Texture;
 using Ralrarix.Kernel.Storage;
 
 namespace Ralrarix.ToolLib.Mesh
@@ -22,6 +21,8 @@ namespace Ralrarix.ToolLib.Mesh
 
         //存储每个顶点重合的顶点页码
         private static List<List<int>> _overlapVertexPageNoList;
+        //_overlapVertexPageNoList 所属的mesh
+        private static MeshDataCommon _overlapMesh;
 
         /// <summary>
         /// 将mesh拆分成多个mesh，以达到指定的最大vertext数量
@@ -253,14 +254,17 @@ namespace Ralrarix.ToolLib.Mesh
         }
 
         /// <summary>
-        /// The overlap list is cached statically from the first mesh seen, and later meshes reuse
-        /// it. In each list, only the first vertex whose weight is not NaN is considered, and its
+        /// The overlap list is cached statically for the last mesh seen and rebuilt for another
+        /// mesh. In each list, only the first vertex whose weight is not NaN is considered, and its
         /// weight can only be lowered.
         /// </summary>
         public static void SetOverlapVertexWeight(MeshDataCommon mesh,double weight)
         {
-            if(_overlapVertexPageNoList == null)
+            if(_overlapVertexPageNoList == null || _overlapMesh != mesh)
+            {
                 _overlapVertexPageNoList = mesh.PrepareHelperForGenOverlapVertex();
+                _overlapMesh = mesh;
+            }
 
             for (int i = 0; i < _overlapVertexPageNoList.Count; i++)
             {

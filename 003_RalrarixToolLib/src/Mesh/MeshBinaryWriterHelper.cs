@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ralrarix.ToolLib.Locate;
 using Ralrarix.Kernel;
 using System.IO;
 using MathUtil = System.Math;

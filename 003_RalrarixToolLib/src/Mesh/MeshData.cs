@@ -91,6 +91,14 @@ namespace Ralrarix.ToolLib.Mesh
         }
 
         /// <summary>
+        /// 该SubMesh的三角形编号列表，同 EnumTriNos
+        /// </summary>
+        public List<Int32> GetTriIndexList()
+        {
+            return EnumTriNos();
+        }
+
+        /// <summary>
         /// A stored Bounds value is returned as is and is not checked against the current vertices.
         /// </summary>
         public BoundingBox GetBounds()
@@ -161,6 +169,14 @@ namespace Ralrarix.ToolLib.Mesh
         /// 该SubMesh的材质名称，在单个Mesh没有其他SubMesh的时候，它可以用于记录对应的材质
         /// </summary>
         public String MaterialName = "";        
+        /// <summary>
+        /// 按顶点数量拆分时的方式：0 从第一个三角形开始依次加入，超出后切换到新块；其它值 超出时把当前三角形留给新块
+        /// </summary>
+        public int PackType;
+        /// <summary>
+        /// 每个顶点的权重(LOD使用)，NaN表示该顶点固定不参与
+        /// </summary>
+        public double[] WeightArray;
 
         /// <summary>
         /// 这个主要是针对变形动画，在动画的时候，我们直接用顶点数据进行存储，
@@ -213,6 +229,78 @@ namespace Ralrarix.ToolLib.Mesh
         }
 
         /// <summary>
+        /// 指定三角形用到的顶点编号(不重复)，按首次使用的顺序，即生成Web顶点缓冲时的顺序
+        /// </summary>
+        public List<int> GetVertexPageNosInTrianglesByWeb(List<int> triNos)
+        {
+            List<int> result = new List<int>();
+            HashSet<int> used = new HashSet<int>();
+            for (int i = 0; i < triNos.Count; i++)
+            {
+                Triangle3 tri = this.Triangles[triNos[i]];
+                if (used.Add(tri.V0))
+                    result.Add(tri.V0);
+                if (used.Add(tri.V1))
+                    result.Add(tri.V1);
+                if (used.Add(tri.V2))
+                    result.Add(tri.V2);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 指定三角形用到的顶点编号(不重复)，从小到大
+        /// </summary>
+        public List<int> GetVertexPageNosInTriangles(List<int> triNos)
+        {
+            List<int> result = GetVertexPageNosInTrianglesByWeb(triNos);
+            result.Sort();
+            return result;
+        }
+
+        /// <summary>
+        /// 用指定的三角形构建新的网格：sub-meshes are rebuilt per material as in
+        /// MeshCreateHelper.CreateMeshFromSubSetNos, vertices renumbered from 0; the materials
+        /// list is shared.
+        /// </summary>
+        public MeshDataCommon PackMesh(List<int> triNos)
+        {
+            IntHashSet triNoSet = new IntHashSet();
+            for (int i = 0; i < triNos.Count; i++)
+            {
+                triNoSet.Add(triNos[i]);
+            }
+            MeshDataCommon result = MeshCreateHelper.CreateMeshFromSubSetNos(this, triNoSet, true);
+            result.Materials = this.Materials;
+            result.PackType = this.PackType;
+            return result;
+        }
+
+        /// <summary>
+        /// 重合顶点分组：每组为坐标完全相同的2个以上顶点的编号(从小到大)
+        /// </summary>
+        public List<List<int>> PrepareHelperForGenOverlapVertex()
+        {
+            Dictionary<Tuple<float, float, float>, List<int>> groups = new Dictionary<Tuple<float, float, float>, List<int>>();
+            List<List<int>> result = new List<List<int>>();
+            for (int i = 0; i < this.Vertexes.Count; i++)
+            {
+                Vector3 v = this.Vertexes[i];
+                var key = Tuple.Create(v.X, v.Y, v.Z);
+                List<int> group;
+                if (!groups.TryGetValue(key, out group))
+                {
+                    group = new List<int>();
+                    groups.Add(key, group);
+                    result.Add(group);
+                }
+                group.Add(i);
+            }
+            result.RemoveAll(g => g.Count < 2);
+            return result;
+        }
+
+        /// <summary>
         /// 缩放模型尺寸，以适应视图大小。
         /// </summary>
         /// <param name="scaleTo"></param>
@@ -260,9 +348,9 @@ namespace Ralrarix.ToolLib.Mesh
             for (int i = 0; i < this.SubMeshes.Count; i++)
             {
                 var subMesh = this.SubMeshes[i];
-                // Passes StartTriIndex as given while the count is TriCount * 3 indices; the same
-                // index array is shared by every sub-mesh.
-                var subBounds = MathFHelper.CalcBoundingBoxIndexed(verts, indexes, subMesh.StartTriIndex, subMesh.TriCount * 3);
+                // Start and count are positions in the index array shared by every sub-mesh, 3 per
+                // triangle.
+                var subBounds = MathFHelper.CalcBoundingBoxIndexed(verts, indexes, subMesh.StartTriIndex * 3, subMesh.TriCount * 3);
                 ranges.Add(subBounds);
             }
             return ranges;

@@ -1,5 +1,4 @@
 using System;
-using Ralrarix.Common.Dsx;
 using Ralrarix.Kernel;
 using Ralrarix.Kernel.Helper;
 

@@ -1,5 +1,6 @@
 using System;
 using Ralrarix.Kernel;
+using Ralrarix.Kernel.Helper;
 
 namespace Ralrarix.ToolLib.Mesh
 {

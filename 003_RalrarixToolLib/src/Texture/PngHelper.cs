@@ -83,6 +83,15 @@ namespace Ralrarix.ToolLib.Texture
 
         private static bool IsOtherTypeTrueTransparent(FreeImageBitmap srcFreeBitmap)
         {
+            // An image without an alpha channel is opaque; GetPixel reports alpha 0 for 24-bit
+            // pixels, so they must not reach the test below.
+            using (Bitmap probe = srcFreeBitmap.ToBitmap())
+            {
+                if (!Image.IsAlphaPixelFormat(probe.PixelFormat))
+                {
+                    return false;
+                }
+            }
             int width = srcFreeBitmap.Width;
             int height = srcFreeBitmap.Height;
             // Uses the same 1% threshold as the PNG check, read here pixel by pixel through

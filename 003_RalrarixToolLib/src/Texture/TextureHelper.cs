@@ -6,6 +6,7 @@ using Ralrarix.Kernel.Helper;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using BitmapData = System.Drawing.Imaging.BitmapData;
 
 namespace Ralrarix.ToolLib.Texture
 {
@@ -117,6 +118,29 @@ namespace Ralrarix.ToolLib.Texture
                     MemoryStream s = new MemoryStream();
                     FreeImageBitmap newBitmap = CopyToRgbBitmap(srcImage, PixelFormat.Format24bppRgb);
                     newBitmap.Save(s, FREE_IMAGE_FORMAT.FIF_JPEG, FREE_IMAGE_SAVE_FLAGS.JPEG_QUALITYGOOD);
+                    newBitmap.Dispose();
+                    return s.ToArray();
+                }
+                return null;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// As ToJpegBytes(srcImage) with the given JPEG save flags (quality).
+        /// </summary>
+        public static byte[] ToJpegBytes(FreeImageBitmap srcImage, FREE_IMAGE_SAVE_FLAGS flags)
+        {
+            try
+            {
+                if (null != srcImage)
+                {
+                    MemoryStream s = new MemoryStream();
+                    FreeImageBitmap newBitmap = CopyToRgbBitmap(srcImage, PixelFormat.Format24bppRgb);
+                    newBitmap.Save(s, FREE_IMAGE_FORMAT.FIF_JPEG, flags);
                     newBitmap.Dispose();
                     return s.ToArray();
                 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Ralrarix.Kernel;
+using Ralrarix.Kernel.Helper;
 using Ralrarix.Kernel.Imaging.Tile;
 using Ralrarix.Kernel.Log;
 using Ralrarix.Kernel.Memory;
@@ -124,5 +125,40 @@ namespace Ralrarix.Tests.Kernel
             copy.AddUserGroup("g2");
             Assert.Single(user.EnumGroupNames());
         }
+
+        [Fact]
+        public void NamedObjectStoreReloads()
+        {
+            var storage = new MemorySimpleStorage("objs");
+            var db = new SimpleStoragePersistObjectDb<Named>();
+            Assert.True(db.Open(storage));
+            db.AddObject(new Named { Name = "x", Size = 3 });
+            db.AddObject(new Named { Name = "y", Size = 4 });
+            db.RemoveObject("y");
+            var again = new SimpleStoragePersistObjectDb<Named>();
+            again.Open(storage);
+            again.Load(true);
+            Assert.Equal(1, again.Count);
+            Assert.Equal(3, again["x"].Size);
+        }
+
+        [Fact]
+        public void RuntimeBuiltDataObjects()
+        {
+            var rows = new List<IDictionary<string, object>>
+            {
+                new Hashtable<string, object> { { "Name", "x" }, { "Age", 3 } },
+            };
+            List<object> source = DataSourceHelper.ToListDataSource(rows);
+            Assert.Equal(3, DataSourceHelper.GetPropertyValue(source[0], "Age"));
+            DataSourceHelper.SetPropertyValue(source[0], "Name", "y");
+            Assert.Equal("y", DataSourceHelper.GetPropertyStringValue(source[0], "Name"));
+        }
+    }
+
+    public class Named : INameObject
+    {
+        public string Name { get; set; }
+        public int Size;
     }
 }

@@ -8,7 +8,6 @@ using Ralrarix.GeoData.DbSpatial;
 using Ralrarix.Database;
 using Ralrarix.Database.Memory;
 using Ralrarix.Kernel;
-using Ralrarix.Kernel.Text;
 
 namespace Ralrarix.Database.Memory
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using Ralrarix.Kernel;
-using Ralrarix.Kernel.Core;
 
 namespace Ralrarix.GeoData.Exchange
 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using Ralrarix.Geo.Core;
 
 namespace Ralrarix.GeoData.Exchange
 {

@@ -6,18 +6,8 @@ namespace Ralrarix.GeoData.Exchange
 {
     public class DxfImport
     {
-        /// <summary>
-        /// Reads the stream twice. GetBasicInfo reads to the end and then closes the reader it was
-        /// given, and only after that is the same reader passed to the parser.
-        /// </summary>
         public List<Geometry> Import(StreamReader streamReader, List<string> layerNames)
         {
-            var info = new DxfInfo(streamReader);
-            List<string> fileLayerNames;
-            System.Windows.Rect range;
-            int totalLineCount;
-            info.GetBasicInfo(out fileLayerNames, out range, out totalLineCount);
-
             // An empty layer list means every layer is imported.
             var names = new HashSet<string>(layerNames);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-using Ralrarix.GeoData.AttributeAccess;
 using Ralrarix.Database;
 using Ralrarix.Kernel.Log;
 using Ralrarix.Kernel;
@@ -50,8 +49,8 @@ namespace Ralrarix.GeoData.Log
             get
             {
                 
-                // The deleted tag is fetched alongside the requested fields; a single fetch is not
-                // checked against the tag, only reshaped to the requested fields.
+                // The deleted tag is fetched alongside the requested fields; a deleted row reads as
+                // null, and the rest is reshaped to the requested fields.
                 return FilterDeleted( _mainTable[no,PrepareFilterDeleteAttrFields(attrFieldNames)], attrFieldNames);
             }
         }
@@ -164,7 +163,7 @@ namespace Ralrarix.GeoData.Log
 
         protected Feature FilterDeleted(Feature feature, string[] originalAttrFields)
         {
-            if (feature == null)
+            if (feature == null || TableLogDeleteFieldConst.IsDeletedRow(feature.Attrs))
             {
                 return null;
             }

@@ -6,7 +6,6 @@ using System.Windows;
 using Ralrarix.Database;
 using Ralrarix.Kernel;
 using Ralrarix.Kernel.Log;
-using Ralrarix.GeoData.AttributeAccess;
 
 namespace Ralrarix.GeoData.Log
 {

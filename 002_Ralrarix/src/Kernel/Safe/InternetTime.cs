@@ -6,6 +6,19 @@ namespace Ralrarix.Kernel.Safe
 {
     class InternetTime
     {
+        /// <summary>
+        /// 取时间的服务器：应用配置InternetTimeUrl，其次环境变量RALRARIX_INTERNET_TIME_URL，缺省为本机
+        /// </summary>
+        private static string TimeServerUrl()
+        {
+            string url = System.Configuration.ConfigurationManager.AppSettings["InternetTimeUrl"];
+            if (string.IsNullOrEmpty(url))
+                url = Environment.GetEnvironmentVariable("RALRARIX_INTERNET_TIME_URL");
+            if (string.IsNullOrEmpty(url))
+                url = "http://127.0.0.1/";
+            return url;
+        }
+
         public static DateTime Now()
         {
             WebRequest wrt = null;
@@ -15,7 +28,7 @@ namespace Ralrarix.Kernel.Safe
 
             try
             {
-                wrt = WebRequest.Create("https://www.baidu.com");
+                wrt = WebRequest.Create(TimeServerUrl());
                 wrt.Timeout = 1000;
                 wrt.Credentials = CredentialCache.DefaultCredentials;
                 wrsp = wrt.GetResponse();

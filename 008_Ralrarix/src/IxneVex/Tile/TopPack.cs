@@ -5,7 +5,6 @@ using System.Windows;
 using Ralrarix.Kernel;
 using Ralrarix.ToolLib.Mat;
 using Ralrarix.ToolLib.Meshes;
-using Ralrarix.ToolLib.Node;
 using Ralrarix.ToolLib.Texture;
 using Ralrarix.ToolLib.Tile;
 using FreeImageAPI;

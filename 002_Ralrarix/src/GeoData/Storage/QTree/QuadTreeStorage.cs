@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ralrarix.Kernel;
-using Ralrarix.Kernel.Functional;
 using Ralrarix.Kernel.Memory;
 using Ralrarix.Kernel.Mat.Index;
 using Ralrarix.Kernel.Storage;
@@ -121,22 +120,18 @@ namespace Ralrarix.GeoData.Storage.QTree
 
 		public void Commit()
 		{
-			// Only works if the cache type implements IEnumerable; otherwise the cached blocks are
-			// skipped here and only reach the store when the cache releases them.
-			System.Collections.IEnumerable storages = _subStorageCache as System.Collections.IEnumerable;
-			if (storages != null)
+			// Every cached block is committed and written to the underlying store, then the config.
+			foreach (MemorySimpleStorage obj in _subStorageCache.EnumValues())
 			{
-				foreach (ISimpleStorage obj in storages)
-				{
-	                if (obj != null)
-	                    ((IStorageRoot)obj).Commit();
-				}
+                if (obj != null)
+                {
+                    obj.Commit();
+                    _storage.WriteData(obj.Name, obj.ToBytes());
+                }
 			}
 
 			_configSimpleStorage.Commit();
 
-			// The blocks are committed in memory first; only the config buffer is written to the
-			// underlying store in this method.
 			_storage.WriteData(_configSimpleStorage.Name, _configSimpleStorage.ToBytes());
 		}
 

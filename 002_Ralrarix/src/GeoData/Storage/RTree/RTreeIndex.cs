@@ -4,7 +4,6 @@ using System.Linq;
 using Ralrarix.Kernel.Storage;
 using System.Windows;
 using Ralrarix.Kernel;
-using Ralrarix.Kernel.Data;
 using System.IO;
 
 namespace Ralrarix.GeoData.Storage.RTree

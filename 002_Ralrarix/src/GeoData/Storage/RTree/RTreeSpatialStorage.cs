@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Windows;
 using Ralrarix.Kernel;
-using Ralrarix.Kernel.Functional;
 using Ralrarix.Kernel.Memory;
 using Ralrarix.Kernel.Mat;
 using Ralrarix.Kernel.Storage;
@@ -934,6 +933,8 @@ namespace Ralrarix.GeoData.Storage.RTree
         {
             if (geometry != null)
             {
+                // CreateItem hands out _nextNo, so the stored geometry carries its own number
+                geometry.No = _nextNo;
                 byte[] data = StorageHelper.PersistToBytes(geometry);
 
                 if (data == null)

@@ -7,7 +7,7 @@ namespace Ralrarix.GeoData.Topology.Storage
     /// Maps undo and redo of line log entries to the raw storage calls. Redo of an add re-inserts
     /// the line, and redo of a delete removes it again.
     /// </summary>
-    public class MemoryLineSetStorageLineLogDataSet<TNode, TLine> : IRevertibleDataSet<TLine>
+    public partial class MemoryLineSetStorageLineLogDataSet<TNode, TLine> : IRevertibleDataSet<TLine>
         where TNode : class, ITopoNode, new()
         where TLine : class, ITopoLine, new()
     {

@@ -10,39 +10,32 @@ namespace Ralrarix.GeoData.Topology.Storage
 	/// </summary>
 	/// <typeparam name="TNode"></typeparam>
 	/// <typeparam name="TLine"></typeparam>
-	class MemoryLineSetStorageNodeLogDataSet<TNode, TLine> : IRevertibleDataSet<TNode>
+	partial class MemoryLineSetStorageNodeLogDataSet<TNode, TLine> : IRevertibleDataSet<TNode>
 		where TNode : class, ITopoNode, new()
 		where TLine : class, ITopoLine, new()
 	{
-		private MemoryLineSetStorage<TNode, TLine> _lineSet;
-
-		public MemoryLineSetStorageNodeLogDataSet(MemoryLineSetStorage<TNode, TLine> lineSet)
-		{
-			_lineSet = lineSet;
-		}
-
 		#region IRevertibleDataSet 成员
 
 		TNode IRevertibleDataSet<TNode>.GetData(int no)
 		{
 			// The undo log never touches storage itself; every call goes through the owning
 			// storage's Log* hooks.
-			return _lineSet.LogNodeGetData(no);
+			return _topoStorage.LogNodeGetData(no);
 		}
 
 		void IRevertibleDataSet<TNode>.UndoModify(TNode data)
 		{
-			_lineSet.LogNodeUndoModify(data);
+			_topoStorage.LogNodeUndoModify(data);
 		}
 
 		void IRevertibleDataSet<TNode>.UndoDelete(TNode data)
 		{
-			_lineSet.LogNodeUndoDelete(data);
+			_topoStorage.LogNodeUndoDelete(data);
 		}
 
 		void IRevertibleDataSet<TNode>.UndoAdd(TNode data)
 		{
-			_lineSet.LogNodeUndoAdd(data);
+			_topoStorage.LogNodeUndoAdd(data);
 		}
 
 		#endregion
@@ -53,39 +46,32 @@ namespace Ralrarix.GeoData.Topology.Storage
 	/// </summary>
 	/// <typeparam name="TNode"></typeparam>
 	/// <typeparam name="TLine"></typeparam>
-	class MemoryLineSetStorageLineLogDataSet<TNode, TLine> : IRevertibleDataSet<TLine>
+	partial class MemoryLineSetStorageLineLogDataSet<TNode, TLine> : IRevertibleDataSet<TLine>
 		where TNode : class, ITopoNode, new()
 		where TLine : class, ITopoLine, new()
 	{
-		private MemoryLineSetStorage<TNode, TLine> _lineSet;
-
-		public MemoryLineSetStorageLineLogDataSet(MemoryLineSetStorage<TNode, TLine> lineSet)
-		{
-			_lineSet = lineSet;
-		}
-
 		#region IRevertibleDataSet 成员
 
 		TLine IRevertibleDataSet<TLine>.GetData(int no)
 		{
 			// Line undo uses the same hooks as nodes, so node and line undo stay in step inside
 			// one storage.
-			return _lineSet.LogLineGetData(no);
+			return _topoStorage.LogLineGetData(no);
 		}
 
 		void IRevertibleDataSet<TLine>.UndoModify(TLine data)
 		{
-			_lineSet.LogLineUndoModify(data);
+			_topoStorage.LogLineUndoModify(data);
 		}
 
 		void IRevertibleDataSet<TLine>.UndoDelete(TLine data)
 		{
-			_lineSet.LogLineUndoDelete(data);
+			_topoStorage.LogLineUndoDelete(data);
 		}
 
 		void IRevertibleDataSet<TLine>.UndoAdd(TLine data)
 		{
-			_lineSet.LogLineUndoAdd(data);
+			_topoStorage.LogLineUndoAdd(data);
 		}
 
 		#endregion

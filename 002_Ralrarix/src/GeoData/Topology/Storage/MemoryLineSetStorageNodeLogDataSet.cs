@@ -7,7 +7,7 @@ namespace Ralrarix.GeoData.Topology.Storage
     /// Maps undo and redo of node log entries to the raw storage calls. Redo of an add re-inserts
     /// the node, and redo of a delete removes it again.
     /// </summary>
-    public class MemoryLineSetStorageNodeLogDataSet<TNode, TLine> : IRevertibleDataSet<TNode>
+    public partial class MemoryLineSetStorageNodeLogDataSet<TNode, TLine> : IRevertibleDataSet<TNode>
         where TNode : class, ITopoNode, new()
         where TLine : class, ITopoLine, new()
     {

@@ -193,11 +193,9 @@ namespace Ralrarix.ExtData.Osg
 			for (int vNo = 0; vNo < positions.Length; vNo++)
 			{
 				Vector3 pos = positions[vNo];
-				// The cast binds before the multiplication, so (pos.X - minX) is truncated to a
-				// whole number first, and then scaled by coeX.
-				pos.X = minX + (int) (pos.X - minX)*coeX/step * step;
+				pos.X = minX + (int) ((pos.X - minX)*coeX/step) * step;
 			    pos.Y = minY + (int) (pos.Y - minY)/unitY*unitY;
-                pos.Z = minZ + (int) (pos.Z - minZ)*coeZ/step * step;
+                pos.Z = minZ + (int) ((pos.Z - minZ)*coeZ/step) * step;
 
 				positions[vNo] = pos;
 			}
@@ -220,11 +218,10 @@ namespace Ralrarix.ExtData.Osg
             Triangle3[] srcTriangles = mesh.Triangles;
             var resultTriangles = new List<Triangle3>();
 
-            TriangleIndex triIndex = new TriangleIndex(mesh.Positions, 64, 3);
             for (int srcTriNo = 0; srcTriNo < srcTriangles.Length; srcTriNo++)
             {
                 Vector3 triSize = info.TriSizes[srcTriNo];
-                Vector3 triSubCount = info.TriMaxSizes[srcTriNo];
+                float triSubCount = info.TriMaxSizes[srcTriNo];
                 // A triangle is dropped only if both its X and Z extents are under 0.1. Thin but
                 // long triangles are kept.
                 if (triSize.X < OriginalDataOffer_WarterMask_OutputDataSize && triSize.Z < OriginalDataOffer_WarterMask_OutputDataSize)

@@ -477,7 +477,7 @@ namespace Ralrarix.ExtData.Osg
             for (int i = 0; i < infos.Count; i++)
             {
                 var info = infos[i];
-                if (TopFile.ExtractLevel(info.FileName) == OsgConvert.MaxLevel)
+                if (TopHelper.ExtractLevel(info.FileName) == OsgConvert.MaxLevel)
                 {
                     info.ClearSubs();
                 }

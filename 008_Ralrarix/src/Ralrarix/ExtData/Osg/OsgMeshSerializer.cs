@@ -1,6 +1,7 @@
 using System.IO;
 using Ralrarix.Kernel.Storage;
 using Ralrarix.ToolLib.Mesh;
+using IxneVex.Tile;
 
 namespace Ralrarix.ExtData.Osg
 {
@@ -20,7 +21,7 @@ namespace Ralrarix.ExtData.Osg
 
     class OsgMeshSerializer : MeshBinaryWriterHelper
     {
-        private static byte[] MeshToBytes(OsgMesh mesh)
+        private static byte[] MeshToBytes(TileMesh mesh)
         {
             MemoryStream ms = new MemoryStream();
             GeoBinaryWriter writer = new GeoBinaryWriter(ms);
@@ -33,16 +34,16 @@ namespace Ralrarix.ExtData.Osg
             // The tags 100, 120 and 110 mark the vertex, texture coordinate and triangle blocks,
             // and are written in that order.
             writer.Write((int)100);
-            Drawing3D.Model.Data.MeshCompressWriter.WriteVector3ToIntArray(writer, mesh.Vertexes, csValueRange);
+            Ralrarix.ToolLib.Meshes.MeshCompressWriter.WriteVector3ToIntArray(writer, mesh.Positions, csValueRange);
             writer.Write((int)120);
-            Drawing3D.Model.Data.MeshCompressWriter.WriteVector2ToIntArray(writer, mesh.TextureCoords, csValueRange);
+            Ralrarix.ToolLib.Meshes.MeshCompressWriter.WriteVector2ToIntArray(writer, mesh.Uvs, csValueRange);
             writer.Write((int)110);
-            Drawing3D.Model.Data.MeshCompressWriter.WriteTriangle3Array(writer, mesh.Triangles);
+            Ralrarix.ToolLib.Meshes.MeshCompressWriter.WriteTriangle3Array(writer, mesh.Triangles);
 
             return ms.ToArray();
         }
 
-        public static byte[] GroupToBytes(OsgMeshGroup group)
+        public static byte[] GroupToBytes(TileMeshGroup group)
         {
             MemoryStream ms = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(ms);
@@ -52,7 +53,7 @@ namespace Ralrarix.ExtData.Osg
             writer.Write(meshCount);
             for (int i = 0; i < meshCount; i++)
             {
-                OsgMesh mesh = group.Meshes[i];
+                TileMesh mesh = group.Meshes[i];
                 byte[] meshBytes = MeshToBytes(mesh);
                 // Each mesh's bytes are written raw, with no length prefix, so a reader has to
                 // parse every mesh fully to find the next one.
@@ -61,7 +62,7 @@ namespace Ralrarix.ExtData.Osg
             return ms.ToArray();
         }
 
-        private static void WriteConfig(OsgMesh mesh, GeoBinaryWriter writer)
+        private static void WriteConfig(TileMesh mesh, GeoBinaryWriter writer)
         {
             // The leading 1 starts each mesh's config block, before its centre and radius.
             writer.Write(1);

@@ -28,13 +28,13 @@ namespace Ralrarix.ExtData.Osg
                 //none mesh files exists
                 if (meshGroup == null)
                 {
-                    ErrorNames.Add(fileName);
+                    lock (ErrorNames) ErrorNames.Add(fileName);
                 }
                 return meshGroup;
             }
             catch
             {
-                OsgTopBuilder._LogHelper.AppendLine("OsgMeshSource.FromFile: " + fileName);
+                lock (OsgTopBuilder._LogHelper) OsgTopBuilder._LogHelper.AppendLine("OsgMeshSource.FromFile: " + fileName);
                 return null;
             }
         }

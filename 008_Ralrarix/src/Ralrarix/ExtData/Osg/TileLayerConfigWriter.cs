@@ -231,9 +231,7 @@ namespace Ralrarix.ExtData.Osg
         {
             foreach (TileMesh mesh in group.Meshes)
             {
-                // The guard tests RangeList but the loop walks RangeDataList; a non-null RangeList
-                // with a null RangeDataList throws here.
-                if (mesh.RangeList != null)
+                if (mesh.RangeDataList != null)
                 {
                     foreach (string spliteFileName in mesh.RangeDataList)
                     {

@@ -68,29 +68,6 @@ namespace Ralrarix.ExtData.Osg
         }
 
         /// <summary>
-        /// Reads the number between "_L" and the next underscore, e.g. "Tile_L17_0.osgb" gives 17;
-        /// returns -1 when "_L" is absent or at position zero.
-        /// </summary>
-        public static int ExtractLevel(string fileName)
-        {
-            if (string.IsNullOrEmpty(fileName))
-            {
-                return -1;
-            }
-            int begin = fileName.IndexOf("_L");
-            if (begin > 0)
-            {
-                int end = fileName.IndexOf('_', begin+1);
-                // If no underscore follows, end is -1 and the length goes negative, so names must
-                // carry one.
-                return NumberHelper.ToInt(fileName.Substring(begin+2, end-begin-2));
-            }
-            return -1;
-
-        }
-
-
-        /// <summary>
         /// Follows the single splittable child chain from the folder's own root file until a child
         /// file reaches minTopLevel; returns an empty string when the chain branches or ends first.
         /// </summary>
@@ -114,7 +91,7 @@ namespace Ralrarix.ExtData.Osg
                 }
                 string sonFileNameWithoutRoot = mesh.RangeDataList[0];
                 string sonFileName = srcDir + sonFileNameWithoutRoot;
-                int levelInfile = ExtractLevel(sonFileNameWithoutRoot);
+                int levelInfile = TopHelper.ExtractLevel(sonFileNameWithoutRoot);
                 if (levelInfile >= minTopLevel)
                 {
                     return sonFileName;

@@ -6,11 +6,37 @@ using System.Windows;
 using Ralrarix.Kernel;
 using Ralrarix.ToolLib;
 using Ralrarix.ToolLib.Mat;
+using Ralrarix.ToolLib.Tile;
+using Ralrarix.Kernel.Helper;
+using IxneVex.Tile;
 
 namespace Ralrarix.ExtData.Osg
 {
     class TopHelper
     {
+        /// <summary>
+        /// Reads the number between "_L" and the next underscore, e.g. "Tile_L17_0.osgb" gives 17;
+        /// returns -1 when "_L" is absent or at position zero.
+        /// </summary>
+        public static int ExtractLevel(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return -1;
+            }
+            int begin = fileName.IndexOf("_L");
+            if (begin > 0)
+            {
+                int end = fileName.IndexOf('_', begin+1);
+                // If no underscore follows, end is -1 and the length goes negative, so names must
+                // carry one.
+                return NumberHelper.ToInt(fileName.Substring(begin+2, end-begin-2));
+            }
+            return -1;
+
+        }
+
+
         public static Box CalcBounds(Vector3[] points)
         {
             // Null or empty input gives a default Box instead of one built from the
@@ -89,12 +115,12 @@ namespace Ralrarix.ExtData.Osg
         /// </summary>
         /// <param name="meshes"></param>
         /// <returns></returns>
-        public static Box CalcMeshesBounds(List<OsgMesh> meshes)
+        public static Box CalcMeshesBounds(List<TileMesh> meshes)
         {
             Box box = new Box();
             for (int i = 0; i < meshes.Count; i++)
             {
-                OsgMesh mesh = meshes[i];
+                TileMesh mesh = meshes[i];
                 // The first mesh's bounds seed the result so the default Box never enters the
                 // union. An empty list returns the default Box.
                 if (i == 0)
@@ -110,13 +136,13 @@ namespace Ralrarix.ExtData.Osg
             return box;
         }
 
-        public static Box CalcMeshesBounds(List<TopMesh> meshes)
+        public static Box CalcMeshesBounds(List<RefTileMesh> meshes)
         {
             Box box = new Box();
             for (int i = 0; i < meshes.Count; i++)
             {
-                TopMesh mesh = meshes[i];
-                // Same seeding as the OsgMesh overload; an empty list returns the default Box.
+                RefTileMesh mesh = meshes[i];
+                // Same seeding as the TileMesh overload; an empty list returns the default Box.
                 if (i == 0)
                 {
                     box = mesh.Bounds;
@@ -135,7 +161,7 @@ namespace Ralrarix.ExtData.Osg
         /// </summary>
         /// <param name="meshes"></param>
         /// <returns></returns>
-        public static Rect CalcMeshesRange(List<TopMesh> meshes)
+        public static Rect CalcMeshesRange(List<RefTileMesh> meshes)
         {
             return CalcMeshesBounds(meshes).ToRect();
         }
@@ -146,7 +172,7 @@ namespace Ralrarix.ExtData.Osg
         /// <param name="range"></param>
         /// <param name="meshes"></param>
         /// <returns></returns>
-        public static Box CalcBoundsFromRange(Rect range, List<TopMesh> meshes)
+        public static Box CalcBoundsFromRange(Rect range, List<RefTileMesh> meshes)
         {
             Box box = CalcMeshesBounds(meshes);
 
@@ -192,12 +218,12 @@ namespace Ralrarix.ExtData.Osg
         /// <param name="range"></param>
         /// <param name="meshes"></param>
         /// <returns></returns>
-        public static List<TopMesh> SelectOverlapMeshes(Rect range, List<TopMesh> meshes)
+        public static List<RefTileMesh> SelectOverlapMeshes(Rect range, List<RefTileMesh> meshes)
         {
-            List<TopMesh> _meshes = new List<TopMesh>();
+            List<RefTileMesh> _meshes = new List<RefTileMesh>();
             for (int i = 0; i < meshes.Count; i++)
             {
-                TopMesh mesh = meshes[i];
+                RefTileMesh mesh = meshes[i];
                 if (range.IntersectsWith(mesh.Range))
                 {
                     _meshes.Add(mesh);
@@ -213,12 +239,12 @@ namespace Ralrarix.ExtData.Osg
         /// <param name="range"></param>
         /// <param name="meshes"></param>
         /// <returns></returns>
-        public static List<TopMesh> SelectContainedMeshes(Rect range, List<TopMesh> meshes)
+        public static List<RefTileMesh> SelectContainedMeshes(Rect range, List<RefTileMesh> meshes)
         {
-            List<TopMesh> containedMeshes = new List<TopMesh>();
+            List<RefTileMesh> containedMeshes = new List<RefTileMesh>();
             for (int i = 0; i < meshes.Count; i++)
             {
-                TopMesh mesh = meshes[i];
+                RefTileMesh mesh = meshes[i];
                 // Selection uses only the mesh centre, so across the cells of a split each mesh
                 // lands in at most one. SelectOverlapMeshes, by contrast, can return the same mesh
                 // for several ranges.
@@ -231,11 +257,11 @@ namespace Ralrarix.ExtData.Osg
             return containedMeshes;
         }
 
-        public static OsgTileInfo FindInfo(List<OsgTileInfo> infos, string name)
+        public static TileInfo FindInfo(List<TileInfo> infos, string name)
         {
             for (int i = 0; i < infos.Count; i++)
             {
-                OsgTileInfo info = infos[i];
+                TileInfo info = infos[i];
                 // The match is a substring search and the first hit wins, so a name contained in
                 // several file names returns the earliest one. Null is returned when nothing
                 // matches.
@@ -248,7 +274,7 @@ namespace Ralrarix.ExtData.Osg
             return null;
         }
 
-        public static int MaxLevel(List<TopMesh> meshes)
+        public static int MaxLevel(List<RefTileMesh> meshes)
         {
             // An empty list returns -int.MaxValue.
             int angle = -int.MaxValue;
@@ -293,7 +319,7 @@ namespace Ralrarix.ExtData.Osg
         /// </summary>
         /// <param name="meshes"></param>
         /// <returns></returns>
-        public static Rect CalcSquareRootRange(List<TopMesh> meshes)
+        public static Rect CalcSquareRootRange(List<RefTileMesh> meshes)
         {
             Rect meshRange = TopHelper.CalcMeshesRange(meshes);
 
@@ -305,13 +331,13 @@ namespace Ralrarix.ExtData.Osg
             return new Rect(meshRange.Left, meshRange.Top, 2.0 * halfWidth, 2.0 * halfWidth);
         }
 
-        private static List<TopNode> FilterEmptyGroup(List<TopNode> groups)
+        private static List<TileTopNode> FilterEmptyGroup(List<TileTopNode> groups)
         {
-            List<TopNode> validatedGroups = new List<TopNode>();
+            List<TileTopNode> validatedGroups = new List<TileTopNode>();
 
             for (int i = 0; i < groups.Count; i++)
             {
-                TopNode node = groups[i];
+                TileTopNode node = groups[i];
                 if (node.Meshes.Count > 0)
                 {
                     validatedGroups.Add(node);
@@ -321,21 +347,21 @@ namespace Ralrarix.ExtData.Osg
             return validatedGroups;
         }
 
-        public static List<TopNode> Split(List<TopMesh> meshes, int maxDownLevel)
+        public static List<TileTopNode> Split(List<RefTileMesh> meshes, int maxDownLevel)
         {
             // The meshes list itself becomes the root's list rather than a copy, so if the root is
             // returned unsplit it shares the caller's list.
             Rect range = CalcSquareRootRange(meshes);
 
-            TopNode rootNode = new TopNode(0, range, 0, 0, 0);
+            TileTopNode rootNode = new TileTopNode(0, range, 0, 0, 0);
             rootNode.Meshes = meshes;
 
             return Split(rootNode, maxDownLevel);
         }
 
-        public static List<TopNode> Split(TopNode rootNode, int maxDownLevel)
+        public static List<TileTopNode> Split(TileTopNode rootNode, int maxDownLevel)
         {
-            List<TopNode> resultNodes = new List<TopNode>();
+            List<TileTopNode> resultNodes = new List<TileTopNode>();
 
             SplitRecursive(0, rootNode, maxDownLevel, resultNodes);
 
@@ -352,10 +378,10 @@ namespace Ralrarix.ExtData.Osg
         /// <param name="node"></param>
         /// <param name="maxDownLevel"></param>
         /// <param name="resultNodes"></param>
-        private static void SplitRecursive(int downLevel, TopNode node, int maxDownLevel,
-            List<TopNode> resultNodes)
+        private static void SplitRecursive(int downLevel, TileTopNode node, int maxDownLevel,
+            List<TileTopNode> resultNodes)
         {
-            List<TopMesh> meshes = node.Meshes;
+            List<RefTileMesh> meshes = node.Meshes;
 
             // Recursion stops at the depth limit or when a node holds at most one mesh, so a
             // single mesh is never split further. Empty children still reach this point and are
@@ -366,7 +392,7 @@ namespace Ralrarix.ExtData.Osg
                 return;
             }
 
-            TopNode[] newNodes = new TopNode[4];
+            TileTopNode[] newNodes = new TileTopNode[4];
 
             Rect range = node.Range;
             double halfWidth = range.Width * 0.5;
@@ -381,13 +407,13 @@ namespace Ralrarix.ExtData.Osg
             // Child indices double the parent's and add 0 or 1 per axis, so they stay unique
             // within a level. For example, a parent at level 1 with XIndex 1 and ZIndex 0 gives
             // child 3 level 2, XIndex 3, ZIndex 1.
-            newNodes[0] = new TopNode(node.GroupId, new Rect(range.X, range.Y, halfWidth, halfHeight),
+            newNodes[0] = new TileTopNode(node.GroupId, new Rect(range.X, range.Y, halfWidth, halfHeight),
                 groupId + 1, rowIndex * 2, colIndex * 2);
-            newNodes[1] = new TopNode(node.GroupId, new Rect(range.X, range.Y + halfHeight, halfWidth, halfHeight),
+            newNodes[1] = new TileTopNode(node.GroupId, new Rect(range.X, range.Y + halfHeight, halfWidth, halfHeight),
                 groupId + 1, rowIndex * 2, colIndex * 2 + 1);
-            newNodes[2] = new TopNode(node.GroupId, new Rect(range.X + halfWidth, range.Y, halfWidth, halfHeight),
+            newNodes[2] = new TileTopNode(node.GroupId, new Rect(range.X + halfWidth, range.Y, halfWidth, halfHeight),
                 groupId + 1, rowIndex * 2 + 1, colIndex * 2);
-            newNodes[3] = new TopNode(node.GroupId, new Rect(range.X + halfWidth, range.Y + halfHeight, halfWidth, halfHeight),
+            newNodes[3] = new TileTopNode(node.GroupId, new Rect(range.X + halfWidth, range.Y + halfHeight, halfWidth, halfHeight),
                 groupId + 1, rowIndex * 2 + 1, colIndex * 2 + 1);
 
             // Each mesh goes to exactly one child, chosen by its XZ centre. Rect.Contains includes
@@ -395,12 +421,12 @@ namespace Ralrarix.ExtData.Osg
             // (0, 1, 2, 3).
             for (int i = 0; i < meshes.Count; i++)
             {
-                TopMesh mesh = meshes[i];
+                RefTileMesh mesh = meshes[i];
                 Point p = new Point(mesh.Center.X, mesh.Center.Z);
 
                 for (int j = 0; j < newNodes.Length; j++)
                 {
-                    TopNode childNode = newNodes[j];
+                    TileTopNode childNode = newNodes[j];
                     if (childNode.Range.Contains(p))
                     {
                         childNode.Meshes.Add(mesh);
@@ -413,7 +439,7 @@ namespace Ralrarix.ExtData.Osg
 
             for (int i = 0; i < newNodes.Length; i++)
             {
-                TopNode n = newNodes[i];
+                TileTopNode n = newNodes[i];
                 SplitRecursive(downLevel + 1, n, maxDownLevel, resultNodes);
             }
         }

@@ -3,42 +3,17 @@ using System.Xml;
 
 using Ralrarix.Kernel;
 using Ralrarix.Kernel.Storage;
+using Ralrarix.ToolLib.Mat;
+using Ralrarix.ToolLib.Tile;
 
 namespace Ralrarix.ExtData.Osg
 {
     /// <summary>
-    /// 只投影坐标
-    /// 假如是WGS84坐标系，则存储经纬度坐标
-    /// </summary>
-    class OsgProjection
-    {
-        /// <summary>
-        /// SRS 表示坐标系统
-        /// 格式为：epsg: 4326
-        /// epsg是标准的早已被约定好的，属于固定坐标轴的；
-        /// </summary>
-        public string SRS;
-        /// <summary>
-        /// SrsOrigin 表示原点坐标
-        /// </summary>
-        public Point3F SrsOrigin;
-
-        public OsgProjection()
-        { }
-
-        public OsgProjection(string srs, Point3F srsOrigin)
-        {
-            this.SRS = srs;
-            this.SrsOrigin = srsOrigin;
-        }
-    }
-
-    /// <summary>
     /// 源数据元信息
     /// </summary>
-    class OsgMetaInfo
+    static class TilesetMetaInfo
     {
-        private static OsgProjection ProjectionFromMetaFile(string fileName)
+        private static TileProjection ProjectionFromMetaFile(string fileName)
         {
             try
             {
@@ -82,17 +57,17 @@ namespace Ralrarix.ExtData.Osg
                     }
                     // The Y and Z components are swapped here: the file's second value goes into Z
                     // and its third into Y.
-                    Point3F srsOrigin = new Point3F(dx, dz, dy);
-                    return new OsgProjection(srs, srsOrigin);
+                    Vector3 srsOrigin = new Vector3(dx, dz, dy);
+                    return new TileProjection { SRS = srs, SrsOrigin = srsOrigin };
                 }
             }
             catch
             { }
             // Any load or parse error is swallowed and yields a default projection.
-            return new OsgProjection();
+            return new TileProjection();
         }
 
-        public static OsgProjection ProjectionFromDir(string srcDir)
+        public static TileProjection ProjectionFromDir(string srcDir)
         {
             srcDir = StorageHelper.ToValidDir(srcDir);
             string fileName = srcDir + "metadata.xml";

@@ -4,13 +4,13 @@ using Ralrarix.ToolLib.Texture;
 using FreeImageAPI;
 using System;
 
-namespace Ralrarix.ExtData.Osg
+namespace IxneVex.Tile
 {
     /// <summary>
     /// Image helpers for tile textures. Methods that take a FreeImageBitmap dispose it, so callers
     /// must not use the passed image afterwards.
     /// </summary>
-    class OsgTextureUtil
+    class TileTextureHelper
     {
         /// <summary>
         /// 压缩图片，大小不大于 512*512
@@ -179,7 +179,7 @@ namespace Ralrarix.ExtData.Osg
 
         public static void Test()
         {
-            var img = OsgTextureUtil.FillBlackPixels(TextureHelper.OpenImage(@"D:\Temp\bmp\src.jpg"));
+            var img = TileTextureHelper.FillBlackPixels(TextureHelper.OpenImage(@"D:\Temp\bmp\src.jpg"));
             var bytes = TextureHelper.ToJpegBytes(img, FREE_IMAGE_SAVE_FLAGS.JPEG_QUALITYGOOD);
             StorageHelper.WriteFileData(@"D:\Temp\bmp\result.jpg", bytes);
             img.Dispose();
@@ -254,7 +254,7 @@ namespace Ralrarix.ExtData.Osg
                         // Rescales to the exact size, so aspect ratio may change.
                         srcImg.Rescale(new System.Drawing.Size((int)width, (int)height), FREE_IMAGE_FILTER.FILTER_BILINEAR);
                     }
-                    return OsgTextureUtil.ImageToDataArray(srcImg);
+                    return TileTextureHelper.ImageToDataArray(srcImg);
                 }
             }
             catch (Exception)
@@ -319,7 +319,7 @@ namespace Ralrarix.ExtData.Osg
         public static byte[] ToJpgBytesRestrictSize(uint[,] pixelGrid, int maxSize, FREE_IMAGE_SAVE_FLAGS flags = FREE_IMAGE_SAVE_FLAGS.JPEG_QUALITYGOOD)
         {
             // Always flips Y, so the grid is treated as bottom-up.
-            var srcImage = OsgTextureUtil.ImageFromDataArray(pixelGrid, true);
+            var srcImage = TileTextureHelper.ImageFromDataArray(pixelGrid, true);
             TextureHelper.VerifyMinSizeTextureInPlace(srcImage, maxSize);
             var jpgBytes = TextureHelper.ToJpegBytes(srcImage, flags);
             srcImage.Dispose();
@@ -358,19 +358,17 @@ namespace Ralrarix.ExtData.Osg
                     {
                         // 确保非纯黑
                         byte C = (byte)(byte.MaxValue / 2 + (byte)((byte.MaxValue / 2 + 1f) * (depth - minDepth) / (maxDepth - minDepth)));
-                        // Because + binds tighter than <<, this computes (0xFF000000 + C) << 16,
-                        // not 0xFF000000 + (C << 16).
-                        uint cur = ((uint)0xff << 24) + C << 16;
+                        uint cur = ((uint)0xff << 24) + ((uint)C << 16);
                         pixelGrid[j, i] = cur;
                     }
                 }
             }
-            OsgTextureUtil.PixelGridToBmpFile(pixelGrid, fileName);
+            TileTextureHelper.PixelGridToBmpFile(pixelGrid, fileName);
         }
 
         public static void PixelGridToBmpFile(uint[,] pixelGrid, string fileName)
         {
-            var bmpImage = OsgTextureUtil.ImageFromDataArray(pixelGrid, true);
+            var bmpImage = TileTextureHelper.ImageFromDataArray(pixelGrid, true);
             var bytes = TextureHelper.ToBmpBytes(bmpImage);
             bmpImage.Dispose();
             StorageHelper.WriteFileData(fileName, bytes);

@@ -1,28 +1,31 @@
 using Ralrarix.Kernel.Helper;
 using Ralrarix.ToolLib.Mat;
+using Ralrarix.ToolLib.Meshes;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
+using Ralrarix.ExtData.Osg;
 
-namespace Ralrarix.ExtData.Osg
+namespace IxneVex.Tile
 {
     /// <summary>
     /// Lightweight handle for a tile, built from a file path or from a mesh already in memory.
     /// Range is the tile's footprint in the X and Z directions.
     /// </summary>
-    class TopMesh
+    public class RefTileMesh : RefMesh<TileMesh>, IBounds
     {
-        // 读取这个文件或者直接关联 OsgMesh
+        // 读取这个文件或者直接关联 TileMesh
         string _fileName;
-        OsgMesh _refMesh;
+        TileMesh _refMesh;
+        IMeshReader<TileMesh> _reader;
 
         public readonly string _RootNodeName;
         public readonly string _FileNameOnly;
         public readonly string _Directory;
         public readonly int _Level;
 
-        public readonly Ralrarix.Kernel.Box Bounds;
+        public Ralrarix.Kernel.Box Bounds { get; }
         public readonly Rect Range;
         public readonly Ralrarix.Kernel.Point3 Center;
         public readonly double Radius;
@@ -37,9 +40,10 @@ namespace Ralrarix.ExtData.Osg
         /// <summary>
         /// Reads the file once here to get its bounds, and reads it again on each call to ReadMesh.
         /// </summary>
-        public TopMesh(string fileName)
+        public RefTileMesh(string fileName, IMeshReader<TileMesh> reader)
         {
             _fileName = fileName;
+            _reader = reader;
 
             var mesh = ReadMesh();
 
@@ -55,7 +59,7 @@ namespace Ralrarix.ExtData.Osg
                 _RootNodeName = rootNodeName;
                 _FileNameOnly = Path.GetFileNameWithoutExtension(_fileName);
                 _Directory = Path.GetDirectoryName(_fileName) + "\\";
-                _Level = TopFile.ExtractLevel(_FileNameOnly);
+                _Level = TopHelper.ExtractLevel(_FileNameOnly);
             }
         }
 
@@ -63,30 +67,24 @@ namespace Ralrarix.ExtData.Osg
         /// For meshes built in memory, bounds come from the vertices, and the name, directory and
         /// level fields stay null or 0.
         /// </summary>
-        TopMesh(OsgMesh mesh)
+        RefTileMesh(TileMesh mesh)
         {
             _refMesh = mesh;
 
-            Bounds = MathFHelper.ToBox(MathFHelper.CalcBoundingBox(mesh.Vertexes));
+            Bounds = MathFHelper.ToBox(MathFHelper.CalcBoundingBox(mesh.Positions));
             Range = new Rect(Bounds.Min.X, Bounds.Min.Z, Bounds.Max.X - Bounds.Min.X, Bounds.Max.Z - Bounds.Min.Z);
             Center = mesh.Center;
             Radius = mesh.Radius;
             TriCount = mesh.Triangles.Length;
         }
 
-        public OsgMesh ReadMesh()
+        public override TileMesh ReadMesh()
         {
             if (_refMesh != null)
                 return _refMesh;
 
-            var group = OsgMeshReader.Read(_fileName);
-
-            // 只有最顶层一个 mesh
-            if (group == null || group.Meshes.Count <= 0)
-                return null;
-
-            // Only the first top-level mesh is used.
-            return group.Meshes[0];
+            // 只有最顶层一个 mesh: the reader returns the first top-level mesh, or null.
+            return _reader.ReadMesh(_fileName);
         }
 
         public List<string> ReadSubFiles()
@@ -103,7 +101,7 @@ namespace Ralrarix.ExtData.Osg
                     for (int i = 0; i < mesh.RangeDataList.Length; i++)
                     {
                         // Child paths are resolved against this tile's directory; _Directory is
-                        // null for a mesh-backed TopMesh.
+                        // null for a mesh-backed RefTileMesh.
                         string subFileName = this._Directory + mesh.RangeDataList[i];
                         subFiles.Add(subFileName);
                     }
@@ -112,34 +110,21 @@ namespace Ralrarix.ExtData.Osg
             return subFiles;
         }
 
-        public static TopMesh FromMesh(OsgMesh mesh)
+        public static RefTileMesh FromMesh(TileMesh mesh)
         {
-            return new TopMesh(mesh);
+            return new RefTileMesh(mesh);
         }
 
-        public static List<TopMesh> FromMeshes(List<OsgMesh> meshes)
+        public static List<RefTileMesh> FromMeshes(List<TileMesh> meshes)
         {
-            List<TopMesh> infos = new List<TopMesh>();
+            List<RefTileMesh> infos = new List<RefTileMesh>();
 
             for (int i = 0; i < meshes.Count; i++)
             {
-                infos.Add(new TopMesh(meshes[i]));
+                infos.Add(new RefTileMesh(meshes[i]));
             }
 
             return infos;
-        }
-
-        public static List<OsgMesh> ToMeshes(List<TopMesh> infos)
-        {
-            List<OsgMesh> meshes = new List<OsgMesh>();
-
-            for (int i = 0; i < infos.Count; i++)
-            {
-                // Entries can be null when a file can no longer be read.
-                meshes.Add(infos[i].ReadMesh());
-            }
-
-            return meshes;
         }
     }
 }

@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using Ralrarix.Database;
+using Ralrarix.Database.Memory;
+using Ralrarix.GeoData;
+using Ralrarix.GeoData.Log;
+using Xunit;
+
+namespace Ralrarix.Tests.Geo
+{
+    /// <summary>
+    /// 002 jobs 1 and 3: memory feature database (with and without logs, save/load) and feature
+    /// logs (logical delete, check marks, snapshots).
+    /// </summary>
+    public class FeatureDatabaseTests
+    {
+        private static Feature PointFeature(double x, double y)
+        {
+            return new Feature(Geometry.CreateFromPoint(new Point(x, y)));
+        }
+
+        [Fact]
+        public void MemoryFeatureDatabaseStoresSearchesAndReloads()
+        {
+            var db = new MemoryFeatureDatabase("db");
+            Assert.True(db.CreateFeatureStorage("roads", "NAME text", true));
+            Assert.True(db.CreateFeatureStorage("wells", "NAME text", false));
+            Assert.False(db.CreateFeatureStorage("roads", "NAME text", true));
+            Assert.True(db.IsFeatureStorageExists("wells"));
+
+            IFeatureStorage roads = db.GetFeatureStorage("roads");
+            Assert.IsType<LogFeatureStorage>(roads);
+            int r1 = roads.Add(PointFeature(1, 2));
+            int r2 = roads.Add(PointFeature(50, 60));
+            Assert.True(r1 > 0 && r2 > r1);
+
+            var moved = PointFeature(5, 6);
+            moved.No = r1;
+            Assert.True(roads.Modify(moved));
+            Assert.Equal(new Point(5, 6), roads[r1].Geometry.Position);
+
+            var found = roads.SearchRect(new Rect(0, 0, 10, 10), null);
+            Assert.Equal(new[] { r1 }, found.Select(f => f.No).ToArray());
+
+            Assert.True(roads.Delete(r2));
+            Assert.Equal(new[] { r1 }, roads.Search("", null, null).Select(f => f.No).ToArray());
+
+            IFeatureStorage wells = db.GetFeatureStorage("wells");
+            int w1 = wells.Add(PointFeature(3, 4));
+            Assert.True(w1 > 0);
+            Assert.Equal(new Point(3, 4), wells[w1].Geometry.Position);
+            Assert.True(wells.Delete(w1));
+            Assert.Empty(wells.Search("", null, null));
+            wells.Add(PointFeature(7, 8));
+
+            MemoryDatabase_Persist persist = db.SaveToPerist(false);
+            var db2 = new MemoryFeatureDatabase("db");
+            Assert.True(db2.LoadFromPersist(persist));
+            Assert.True(db2.IsFeatureStorageExists("roads"));
+            IFeatureStorage roads2 = db2.GetFeatureStorage("roads");
+            Assert.Equal(new[] { r1 }, roads2.Search("", null, null).Select(f => f.No).ToArray());
+            Assert.Equal(new Point(5, 6), roads2[r1].Geometry.Position);
+            Assert.Equal(new Point(7, 8), db2.GetFeatureStorage("wells").Search("", null, null).Single().Geometry.Position);
+
+            Assert.True(db2.DropFeatureStorage("wells"));
+            Assert.False(db2.IsFeatureStorageExists("wells"));
+        }
+
+        [Fact]
+        public void FeatureLogDeletesLogicallyAndQueriesSnapshots()
+        {
+            var db = new MemoryFeatureDatabase("db");
+            db.CreateFeatureStorage("parcels", "", true);
+            var parcels = (LogFeatureStorage)db.GetFeatureStorage("parcels");
+
+            int a = parcels.Add(PointFeature(1, 1));
+            int b = parcels.Add(PointFeature(2, 2));
+            int mark = parcels.PushCheckMark("m1", "two points");
+            Assert.True(mark > 0);
+
+            var movedA = PointFeature(9, 9);
+            movedA.No = a;
+            parcels.Modify(movedA);
+            parcels.Delete(b);
+            int c = parcels.Add(PointFeature(3, 3));
+
+            Assert.Null(parcels[b]);
+            Assert.Equal(new[] { a, c }, parcels.Search("", null, null).Select(f => f.No).OrderBy(n => n).ToArray());
+
+            Assert.Contains(parcels.EnumCheckMarks(), m => m.Name == "m1");
+
+            List<Feature> snapshot = parcels.QuerySnapshotObjects(mark, "");
+            Assert.Equal(new[] { a, b }, snapshot.Select(f => f.No).OrderBy(n => n).ToArray());
+            Assert.Equal(new Point(1, 1), snapshot.Single(f => f.No == a).Geometry.Position);
+        }
+
+        [Fact]
+        public void DeletedFeatureCannotBeModified()
+        {
+            var db = new MemoryFeatureDatabase("db");
+            db.CreateFeatureStorage("t", "", true);
+            IFeatureStorage t = db.GetFeatureStorage("t");
+            int a = t.Add(PointFeature(1, 1));
+            t.Delete(a);
+
+            var moved = PointFeature(4, 4);
+            moved.No = a;
+            Assert.False(t.Modify(moved));
+        }
+    }
+}
