@@ -78,7 +78,7 @@ namespace Ralrarix.GeoData.Exchange
                             // 点
                             case GeoType.Point:
                                 {
-                                    WritePoint(geo.Position3.X, geo.Position3.Y);
+                                    WritePoint(geo.Position.X, geo.Position.Y);
                                     break;
                                 }
                             // 线
@@ -96,7 +96,7 @@ namespace Ralrarix.GeoData.Exchange
                             // 其他情况
                             default:
                                 {
-                                    WritePoint(geo.Position3.X, geo.Position3.Y);
+                                    WritePoint(geo.Position.X, geo.Position.Y);
                                     break;
                                 }
                         }

@@ -49,7 +49,7 @@ namespace Ralrarix.GeoData.Exchange
             // numbers start at 1.
             m_nContentLen = 0; // 初始值
             m_nOffset = 100;
-            m_nShapeType = 0;
+            m_nShapeType = _geoSet.Count > 0 ? GeometryTypeToShapeType(_geoSet[0].GeoType) : 0; // 按第一个对象的类型
             m_nFileLen = 50;
             m_nRecNum = 1;
             // The first 100 bytes of both files are reserved for the headers. These are written
