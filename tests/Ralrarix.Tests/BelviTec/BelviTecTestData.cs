@@ -253,36 +253,15 @@ namespace Ralrarix.Tests.BelviTec
     /// </summary>
     internal class FormDriver : IDisposable
     {
-        static Process _xvfb;
         public readonly BimProcessForm Form;
         public readonly List<string> Messages = new List<string>();
 
         public FormDriver()
         {
-            EnsureDisplay();
+            FormTestHelper.EnsureDisplay();
             Form = new BimProcessForm();
             Form.Show();
             Application.DoEvents();
-        }
-
-        static void EnsureDisplay()
-        {
-            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")) || _xvfb != null)
-            {
-                return;
-            }
-            int no = 50 + new Random().Next(400);
-            while (File.Exists("/tmp/.X11-unix/X" + no) || File.Exists("/tmp/.X" + no + "-lock"))
-            {
-                no++;
-            }
-            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", ":" + no + " -nolisten tcp -terminate -screen 0 1280x800x24") { UseShellExecute = false });
-            for (int i = 0; i < 100 && !File.Exists("/tmp/.X11-unix/X" + no); i++)
-            {
-                Thread.Sleep(100);
-            }
-            Environment.SetEnvironmentVariable("DISPLAY", ":" + no);
-            AppDomain.CurrentDomain.ProcessExit += delegate { try { _xvfb.Kill(); } catch { } };
         }
 
         public T Field<T>(string name)
@@ -302,18 +281,7 @@ namespace Ralrarix.Tests.BelviTec
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 50;
-            timer.Tick += delegate
-            {
-                foreach (Form f in new List<Form>(OpenForms()))
-                {
-                    FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                    if (text != null && f.Visible)
-                    {
-                        Messages.Add((string)text.GetValue(f));
-                        f.Close();
-                    }
-                }
-            };
+            timer.Tick += delegate { FormTestHelper.CloseMessageBoxes(Messages); };
             timer.Start();
             try
             {
@@ -324,14 +292,6 @@ namespace Ralrarix.Tests.BelviTec
             {
                 timer.Stop();
                 timer.Dispose();
-            }
-        }
-
-        static IEnumerable<Form> OpenForms()
-        {
-            foreach (Form f in Application.OpenForms)
-            {
-                yield return f;
             }
         }
 

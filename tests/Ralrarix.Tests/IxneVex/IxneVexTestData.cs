@@ -315,7 +315,6 @@ namespace Ralrarix.Tests.IxneVex
     /// </summary>
     internal class OsgbFormDriver : IDisposable
     {
-        static Process _xvfb;
         public readonly global::IxneVex.OsgbProcessForm Form;
         public readonly List<string> Messages = new List<string>();
         readonly System.Windows.Forms.Timer _timer;
@@ -323,7 +322,7 @@ namespace Ralrarix.Tests.IxneVex
 
         public OsgbFormDriver()
         {
-            EnsureDisplay();
+            FormTestHelper.EnsureDisplay();
             // BackgroundWorker posts progress and completion to the context of the thread that starts it
             _oldContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
@@ -332,47 +331,8 @@ namespace Ralrarix.Tests.IxneVex
             Application.DoEvents();
             _timer = new System.Windows.Forms.Timer();
             _timer.Interval = 50;
-            _timer.Tick += delegate { CloseMessageBoxes(); };
+            _timer.Tick += delegate { FormTestHelper.CloseMessageBoxes(Messages); };
             _timer.Start();
-        }
-
-        static void EnsureDisplay()
-        {
-            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")) || _xvfb != null)
-            {
-                return;
-            }
-            Random random = new Random();
-            int no = 50 + random.Next(400);
-            while (File.Exists("/tmp/.X" + no + "-lock"))
-            {
-                no = 50 + random.Next(400);
-            }
-            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", ":" + no + " -nolisten tcp -screen 0 1280x800x24") { UseShellExecute = false });
-            for (int i = 0; i < 100 && !File.Exists("/tmp/.X11-unix/X" + no); i++)
-            {
-                Thread.Sleep(100);
-            }
-            Environment.SetEnvironmentVariable("DISPLAY", ":" + no);
-            AppDomain.CurrentDomain.ProcessExit += delegate { try { _xvfb.Kill(); } catch { } };
-        }
-
-        void CloseMessageBoxes()
-        {
-            List<Form> forms = new List<Form>();
-            foreach (Form f in Application.OpenForms)
-            {
-                forms.Add(f);
-            }
-            foreach (Form f in forms)
-            {
-                FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                if (text != null && f.Visible)
-                {
-                    Messages.Add((string)text.GetValue(f));
-                    f.Close();
-                }
-            }
         }
 
         public T Field<T>(string name)
