@@ -20,11 +20,9 @@
 #include <osg/Texture>
 #include <osg/TriangleIndexFunctor>
 #include <osgDB/ReadFile>
-#include <osgDB/Registry>
 
 #include <cstdint>
 #include <cstring>
-#include <sstream>
 #include <string>
 #include <vector>
 
@@ -284,23 +282,6 @@ extern "C"
             }
         }
         osg::ref_ptr<osg::Node> node = osgDB::readRefNodeFile(path);
-        return BuildTile(node.get());
-    }
-
-    OSGREAD_API void* Tile_OpenBytes(const uint8_t* buffer, uint64_t length)
-    {
-        if (buffer == nullptr)
-        {
-            return nullptr;
-        }
-        osgDB::ReaderWriter* rw = osgDB::Registry::instance()->getReaderWriterForExtension("osgb");
-        if (rw == nullptr)
-        {
-            return nullptr;
-        }
-        std::istringstream stream(std::string(reinterpret_cast<const char*>(buffer), (size_t)length));
-        osgDB::ReaderWriter::ReadResult rr = rw->readNode(stream);
-        osg::ref_ptr<osg::Node> node = rr.getNode();
         return BuildTile(node.get());
     }
 

@@ -8,12 +8,10 @@ namespace Ralrarix.Kernel
     public class OperationEventArgs : EventArgs
     {
         private bool _success;
-        private string _message;
 
         public OperationEventArgs(bool success, string message)
         {
             _success = success;
-            _message = message;
         }
 
         /// <summary>
@@ -22,14 +20,6 @@ namespace Ralrarix.Kernel
         public bool Success
         {
             get { return _success; }
-        }
-
-        /// <summary>
-        /// 附加信息
-        /// </summary>
-        public string Message
-        {
-            get { return _message; }
         }
     }
 }

@@ -109,30 +109,7 @@ namespace Ralrarix.ToolLib.Texture
             }
             return null;
         }
-        public static byte[] ToJpegBytes(FreeImageBitmap srcImage)
-        {
-            try
-            {
-                if (null != srcImage)
-                {
-                    MemoryStream s = new MemoryStream();
-                    FreeImageBitmap newBitmap = CopyToRgbBitmap(srcImage, PixelFormat.Format24bppRgb);
-                    newBitmap.Save(s, FREE_IMAGE_FORMAT.FIF_JPEG, FREE_IMAGE_SAVE_FLAGS.JPEG_QUALITYGOOD);
-                    newBitmap.Dispose();
-                    return s.ToArray();
-                }
-                return null;
-            }
-            catch
-            {
-                return null;
-            }
-        }
-
-        /// <summary>
-        /// As ToJpegBytes(srcImage) with the given JPEG save flags (quality).
-        /// </summary>
-        public static byte[] ToJpegBytes(FreeImageBitmap srcImage, FREE_IMAGE_SAVE_FLAGS flags)
+        public static byte[] ToJpegBytes(FreeImageBitmap srcImage, FREE_IMAGE_SAVE_FLAGS flags = FREE_IMAGE_SAVE_FLAGS.JPEG_QUALITYGOOD)
         {
             try
             {

@@ -147,10 +147,10 @@ namespace Ralrarix.Kernel.Log
             // do backward
             if (currentItemNo > destItemNo)
             {
-                // Going back from item 7 to a mark at 3 undoes items 7 down to 4, newest first. A
-                // mark at 1 or below undoes everything down to item 1.
+                // Going back from item 7 to a mark at 3 undoes items 7 down to 4, newest first. The
+                // base mark (0) undoes everything down to item 1.
                 int minItemNo = Math.Max(1, destItemNo);
-                if (minItemNo > 1) // action for destination item wasn't finished
+                if (destItemNo > 0) // action for destination item wasn't finished
                 {
                     minItemNo = minItemNo + 1;
                 }
@@ -166,10 +166,10 @@ namespace Ralrarix.Kernel.Log
             }
             else if (currentItemNo < destItemNo) // do forward
             {
-                // Going forward from item 3 to item 7 redoes items 4 to 7, oldest first. From item
-                // 1 it starts at item 1, and it never goes past the last item.
+                // Going forward from item 3 to item 7 redoes items 4 to 7, oldest first. From the
+                // base mark it starts at item 1, and it never goes past the last item.
                 int maxItemNo = Math.Min(_logItems.Count, destItemNo);
-                if (currentItemNo > 1)
+                if (currentItemNo > 0)
                 {
                     currentItemNo = currentItemNo + 1;
                 }

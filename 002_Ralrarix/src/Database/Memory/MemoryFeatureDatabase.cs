@@ -256,7 +256,9 @@ namespace Ralrarix.Database.Memory
                     MemoryFeatureStorage storage2 = SystemHelper.CastObject<MemoryFeatureStorage>(tbl);
                     // 无日志、无属性表绑定时直接使用要素表
                     if (storage2 != null && attrTableBinding == null && tbl.LogType == MemoryTableLogType.None)
+                    {
                         return storage2;
+                    }
                     if (storage2 != null)
                     {
                         return new MultiLogFeatureStorage(storage2, this, attrTableBinding);

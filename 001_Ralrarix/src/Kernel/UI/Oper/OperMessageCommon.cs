@@ -10,9 +10,6 @@ namespace Ralrarix.Kernel.UI.Oper
     /// </summary>
     public class OperMessageCommon
     {
-        private Point _pointDevice;
-        private bool _hasPointDevice = false;
-
         /// <summary>
         /// 鼠标消息类型，键盘消息为None
         /// </summary>
@@ -22,16 +19,11 @@ namespace Ralrarix.Kernel.UI.Oper
         /// </summary>
         public Point Point { get; set; }
         /// <summary>
-        /// 设备坐标下的鼠标位置，没有设置时同Point
+        /// 设备坐标下的鼠标位置，同Point
         /// </summary>
         public Point PointDevice
         {
-            get { return _hasPointDevice ? _pointDevice : Point; }
-            set
-            {
-                _pointDevice = value;
-                _hasPointDevice = true;
-            }
+            get { return Point; }
         }
         /// <summary>
         /// 消息产生时是否有按键按下

@@ -17,10 +17,6 @@ namespace Ralrarix.GeoData.Exchange.DxfParser
         private int _groupCode;
         private string _groupValue;
 
-        public Importer()
-        {
-        }
-
         /// <summary>
         /// 读取整个文件
         /// </summary>

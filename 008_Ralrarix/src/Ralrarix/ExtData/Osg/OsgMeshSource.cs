@@ -28,13 +28,13 @@ namespace Ralrarix.ExtData.Osg
                 //none mesh files exists
                 if (meshGroup == null)
                 {
-                    lock (ErrorNames) ErrorNames.Add(fileName);
+                    ErrorNames.Add(fileName);
                 }
                 return meshGroup;
             }
             catch
             {
-                lock (OsgTopBuilder._LogHelper) OsgTopBuilder._LogHelper.AppendLine("OsgMeshSource.FromFile: " + fileName);
+                OsgTopBuilder._LogHelper.AppendLine("OsgMeshSource.FromFile: " + fileName);
                 return null;
             }
         }

@@ -11,7 +11,7 @@ namespace Ralrarix.ExtData.Osg
     /// <summary>
     /// 源数据元信息
     /// </summary>
-    static class TilesetMetaInfo
+    class TilesetMetaInfo
     {
         private static TileProjection ProjectionFromMetaFile(string fileName)
         {
@@ -58,7 +58,7 @@ namespace Ralrarix.ExtData.Osg
                     // The Y and Z components are swapped here: the file's second value goes into Z
                     // and its third into Y.
                     Vector3 srsOrigin = new Vector3(dx, dz, dy);
-                    return new TileProjection { SRS = srs, SrsOrigin = srsOrigin };
+                    return new TileProjection(srs, srsOrigin);
                 }
             }
             catch

@@ -22,7 +22,6 @@ namespace Ralrarix.ExtData.Osg
         public readonly uint XIndex;
         public readonly uint ZIndex;
         public Rect RangeWithContainedMesh;
-        private Box _bounds;
 
         private List<TopMesh> _overlapMeshes = new List<TopMesh>();
         private int _downLevel = -1;
@@ -109,37 +108,6 @@ namespace Ralrarix.ExtData.Osg
             {
                 RangeWithContainedMesh = Range;
             }
-        }
-
-        public int GetTotalTriangleCount()
-        {
-            int total = 0;
-            for (int i = 0; i < Meshes.Count; i++)
-            {
-                total += Meshes[i].TriCount;
-            }
-            return total;
-        }
-
-        /// <summary>
-        /// Only the root accepts supplied bounds; other levels compute theirs lazily from range and
-        /// meshes.
-        /// </summary>
-        public void SetAsRootBounds(Box bounds)
-        {
-            if (Level == 0)
-            {
-                _bounds = bounds;
-            }
-        }
-
-        public Box GetBounds()
-        {
-            if (null == _bounds)
-            {
-                _bounds = TopHelper.CalcBoundsFromRange(Range,Meshes);
-            }
-            return _bounds;
         }
 
         private List<TopNode> EnumLeafNode()
