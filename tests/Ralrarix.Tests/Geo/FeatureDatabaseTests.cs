@@ -52,6 +52,11 @@ namespace Ralrarix.Tests.Geo
             Assert.Equal(new Point(3, 4), wells[w1].Geometry.Position);
             Assert.True(wells.Delete(w1));
             Assert.Empty(wells.Search("", null, null));
+            // a polygon is stored as "POLYGON ( (...) )" and read back whole
+            Point[] ring = { new Point(1, 1), new Point(4, 1), new Point(4, 3), new Point(1, 1) };
+            int p1 = wells.Add(new Feature(Geometry.CreateFromPointArray(GeoType.Polygon, ring)));
+            Assert.Equal(ring, wells[p1].Geometry.Points);
+            Assert.True(wells.Delete(p1));
             wells.Add(PointFeature(7, 8));
 
             MemoryDatabase_Persist persist = db.SaveToPerist(false);

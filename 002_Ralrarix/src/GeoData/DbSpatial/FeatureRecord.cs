@@ -151,7 +151,8 @@ namespace Ralrarix.GeoData.DbSpatial
         const string PolygonToken = "polygon";
         /// <summary>
         /// Reads only the first ring: the text runs up to the first ')'. For "polygon ((1 2, 3 4))"
-        /// the start moves past the doubled '(' and the coordinates come out as "1 2, 3 4".
+        /// or "polygon ( (1 2, 3 4) )" the start moves past the second '(' and the coordinates come
+        /// out as "1 2, 3 4".
         /// </summary>
         private static bool ExtractCoordData(string text,out string typeName, out List<Point3> points)
         {
@@ -170,7 +171,7 @@ namespace Ralrarix.GeoData.DbSpatial
             int idx2 = text.IndexOf(')');
             if (typeName == PolygonToken) // polygon
             {
-                idx++;
+                idx = text.IndexOf('(', idx + 1);
             }
             if (idx2 > 0)
             {
