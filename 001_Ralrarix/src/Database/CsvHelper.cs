@@ -43,7 +43,7 @@ namespace Ralrarix.Database
             bool isFirstLineFieldName = false, bool autoRemoveBracetInFieldName = true, bool autoSkipPrefixEmptyNoRows = false)
         {
             // Reading the schema consumes the first line, so ReadIntoTable is told there is no
-            // header.
+            // header; without a header that line is data, so reading starts again from the top.
             List<FieldSchema> fieldSchemas = ReadFieldSchemas(reader, isFirstLineFieldName, autoRemoveBracetInFieldName);
             if (fieldSchemas.Count <= 0)
             {
@@ -51,6 +51,11 @@ namespace Ralrarix.Database
             }
 
             MemoryDataTable dataTable = new MemoryDataTable(fieldSchemas, null);
+            if (!isFirstLineFieldName)
+            {
+                reader.BaseStream.Position = 0;
+                reader = new StreamReader(reader.BaseStream, reader.CurrentEncoding);
+            }
 
             ReadIntoTable(reader, dataTable, false, autoSkipPrefixEmptyNoRows);
             return dataTable;

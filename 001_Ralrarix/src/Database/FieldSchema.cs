@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Xml.Serialization;
 using Newtonsoft.Json;
 
 namespace Ralrarix.Database
@@ -35,9 +36,10 @@ namespace Ralrarix.Database
         private Type _sysType = null;
 
         /// <summary>
-        /// 对应的系统类型，由DbType得到（json中不保存，读取后用RestoreSysType恢复）
+        /// 对应的系统类型，由DbType得到（json和xml中不保存，读取后用RestoreSysType恢复）
         /// </summary>
         [JsonIgnore]
+        [XmlIgnore]
         public Type SysType
         {
             get

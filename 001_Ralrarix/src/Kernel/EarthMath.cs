@@ -33,10 +33,10 @@ namespace Ralrarix.Kernel
         public static double LongitudePerMeter(double latitudeDegree)
         {
             double narrowness = Math.Cos(Math2.ToRadians(latitudeDegree));
-            // At exactly ±90° the cosine is zero and the division would give infinity, so the
-            // equatorial value is used instead. Near the poles the result still grows without
-            // bound.
-            if (narrowness == 0)
+            // At ±90° the cosine is zero in theory (about 6e-17 in doubles) and the division would
+            // give a huge value, so the equatorial value is used instead. Near the poles the result
+            // still grows without bound.
+            if (Math2.NearZero(narrowness))
             {
                 narrowness = 1;
             }

@@ -17,10 +17,10 @@ namespace Ralrarix.Tests.Kernel
     /// </summary>
     public class DatabaseAndGeoDataTests
     {
-        private static DataRowEdit Row(string name)
+        private static DataRowEdit Row(string kind)
         {
-            var row = new DataRowEdit(new List<string> { "NAME" });
-            row["NAME"] = name;
+            var row = new DataRowEdit(new List<string> { "KIND" });
+            row["KIND"] = kind;
             return row;
         }
 
@@ -28,7 +28,7 @@ namespace Ralrarix.Tests.Kernel
         public void MemoryDatabaseTables()
         {
             var db = new MemoryDatabaseService();
-            Assert.True(db.CreateTable("T", "ID int IDENTITY (1,1) PRIMARY KEY, NAME text", null));
+            Assert.True(db.CreateTable("T", "ID int IDENTITY (1,1) PRIMARY KEY, KIND text", null));
             Assert.True(db.IsTableExists("T"));
             Assert.True(db.AddRows("T", new List<DataRowEdit> { Row("a"), Row("b"), Row("c") }));
             Assert.Equal(3, db.SelectMaxInt("T", "ID"));
@@ -36,7 +36,8 @@ namespace Ralrarix.Tests.Kernel
             Assert.True(db.RemoveRow("T", SqlStringHelper.WhereFieldEqualInt("ID", 1)));
             MemoryDataTable all = db.Query("T", "select * from T where ID in (1,2,3)");
             Assert.Equal(2, all.Rows.Count);
-            Assert.Equal("bb", db.Query("T", "select * from T where ID = 2").Rows[0]["NAME"]);
+            Assert.Equal("bb", db.Query("T", "select * from T where ID = 2").Rows[0]["KIND"]);
+            Assert.Single(db.Query("T", "select * from T where KIND in ('c')").Rows);
             Assert.Equal(2, db.SelectRows("T", "ID", new List<int> { 2, 3 }).Count);
         }
 
@@ -44,7 +45,7 @@ namespace Ralrarix.Tests.Kernel
         public void TransactionRunsEveryCommandKind()
         {
             var db = new MemoryDatabaseService();
-            db.CreateTable("T", "ID int IDENTITY (1,1) PRIMARY KEY, NAME text", null);
+            db.CreateTable("T", "ID int IDENTITY (1,1) PRIMARY KEY, KIND text", null);
             db.AddRows("T", new List<DataRowEdit> { Row("a"), Row("b") });
             Assert.True(db.ExecuteTransaction(new[]
             {
@@ -52,7 +53,7 @@ namespace Ralrarix.Tests.Kernel
                 TableUpdateCommand.NewModifyCommand("T", SqlStringHelper.WhereFieldEqualInt("ID", 2), Row("b2")),
                 TableUpdateCommand.NewRemoveCommand("T", SqlStringHelper.WhereFieldEqualInt("ID", 1)),
             }));
-            List<object> names = db.Query("T", "select * from T where ID in (1,2,3)").EnumValues("NAME");
+            List<object> names = db.Query("T", "select * from T where ID in (1,2,3)").EnumValues("KIND");
             Assert.Equal(new List<object> { "b2", "c" }, names);
         }
 
@@ -67,6 +68,7 @@ namespace Ralrarix.Tests.Kernel
             Stream written = CsvHelper.TableToStream(table);
             string text = Encoding.GetEncoding(936).GetString(StorageHelper.StreamToBytes(written));
             Assert.Contains("bob", text);
+            Assert.Equal(2, CsvHelper.ReadTable(new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes("1,2\n3,4"))), false).Rows.Count);
         }
 
         [Fact]
@@ -87,7 +89,8 @@ namespace Ralrarix.Tests.Kernel
             table.AddRow(row);
             foreach (bool json in new[] { true, false })
             {
-                IntKeyMemoryTable back = MemoryTablePersistHelper.CreateTable(MemoryTablePersistHelper.CreateBackupTable(table, json));
+                string xml = XmlSerializeHelper.ToString(new MemoryDatabase_Persist { Tables = new[] { MemoryTablePersistHelper.CreateBackupTable(table, json) } });
+                IntKeyMemoryTable back = MemoryTablePersistHelper.CreateTable(XmlSerializeHelper.FromString<MemoryDatabase_Persist>(xml).Tables[0]);
                 Assert.Equal(2, back.EnumRows().Count);
                 Assert.Equal("中文", back.GetRow(1)["NAME"]);
             }

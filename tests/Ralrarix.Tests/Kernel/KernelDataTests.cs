@@ -46,6 +46,8 @@ namespace Ralrarix.Tests.Kernel
             Assert.Equal(new List<string> { "中文", "b" }, StorageHelper.ReadLinesFromFile(file));
             Assert.True(StorageHelper.WriteFileData(file, new byte[] { 1, 2 }));
             Assert.Equal(new byte[] { 1, 2 }, StorageHelper.ReadFileData(file));
+            Assert.True(StorageHelper.DeleteFilesRecursive(dir));
+            Assert.False(Directory.Exists(dir));
         }
 
         [Fact]
@@ -165,6 +167,7 @@ namespace Ralrarix.Tests.Kernel
         public void NumbersAndSmallCollections()
         {
             Assert.Equal(999.765, NumberHelper.RestrictPrecision(999.76483, 3), 6);
+            Assert.Equal(-1.235, NumberHelper.RestrictPrecision(-1.23456, 3), 6);
             Assert.Equal(8u, NumberHelper.ToPowerOfTwo(5));
             Assert.Equal("5,2,5,", IntArrayCompress.ToString(new[] { 5, 7, 12 }));
             Assert.Equal(new[] { 5, 7, 12 }, IntArrayCompress.FromString("5,2,5,"));

@@ -31,6 +31,7 @@ namespace Ralrarix.Tests.Kernel
         public void SphereMeasures()
         {
             Assert.Equal(86511, EarthMath.Distance(116, 39, 117, 39), 0);
+            Assert.Equal(EarthMath.LatitudePerMeter(), EarthMath.LongitudePerMeter(90));
             var square = new[] { new Point(0, 0), new Point(0.01, 0), new Point(0.01, 0.01), new Point(0, 0.01) };
             Assert.InRange(EarthMath.CalcArea(square), 1.2385e6, 1.2395e6);
             Point[] buffer = EarthMath.BufferPoint(new Point(116, 39), 100);

@@ -74,7 +74,7 @@ namespace Ralrarix.Database.Memory
             fieldValues = new StringHashSet();
             sqlWhere = ClearUselessChars(sqlWhere, " ");
             string valueString;
-            StringHelper.SplitNoCase(sqlWhere, "in", out fieldName, out valueString);
+            StringHelper.SplitNoCase(sqlWhere, " in ", out fieldName, out valueString);
             if (!string.IsNullOrEmpty(valueString))
             {
                 foreach (string part in StringHelper.FilterEmptyParts(valueString.Split(',')))

@@ -77,8 +77,8 @@ namespace Ralrarix.Kernel.Helper
             // 将小数部分放大, 例如对999.76483，该行取得7648
             var fraction = (int) (val * scalingFactor);
 
-            // 有2步，第一步+5相当与四舍五入，第二步去掉多出的1位后再乘回10。
-            fraction = (SystemHelper.ToInt((fraction + 5) / 10))*10;
+            // 有2步，第一步+5(负数-5)相当与四舍五入，第二步去掉多出的1位后再乘回10。
+            fraction = (SystemHelper.ToInt((fraction + Math.Sign(fraction) * 5) / 10))*10;
 
             // Example, 999.76483 at 3 digits: scalingFactor is 10000, 7648 becomes (7653/10)*10 =
             // 7650, and the result is 999.765.

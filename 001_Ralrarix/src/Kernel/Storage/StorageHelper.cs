@@ -438,7 +438,7 @@ namespace Ralrarix.Kernel.Storage
                     {
                         if (!dir.ToString().Contains("$") && !dir.ToString().Contains("Boot"))  //过滤掉文件夹名为"$RECYCLE.BIN"(回收站)和"Boot"的文件夹
                         {
-                            DeleteFilesRecursive(dirInfo.ToString() + "\\" + dir.ToString());  //递归调用删除子目录下的内容
+                            DeleteFilesRecursive(dirInfo.ToString() + "\\" + dir.Name);  //递归调用删除子目录下的内容
                         }
                     }
                 }
