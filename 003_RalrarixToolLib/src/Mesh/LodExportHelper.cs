@@ -168,7 +168,10 @@ namespace Ralrarix.ToolLib.Mesh
                     {
                         // A single triangle is kept even if it alone exceeds the limit.
                         if(curTriIndexes.Count > 1)
+                        {
                             curTriIndexes.RemoveAt(curTriIndexes.Count - 1);
+                            i--; // 该三角形留给新块
+                        }
                     }
                     else // 个数没超，一直加
                     {

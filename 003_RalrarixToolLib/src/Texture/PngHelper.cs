@@ -28,7 +28,7 @@ namespace Ralrarix.ToolLib.Texture
         {
             int width = srcBmp.Width;
             int height = srcBmp.Height;
-            BitmapData srcdata = srcBmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
+            BitmapData srcdata = srcBmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             // Threshold is 1% of the pixels, e.g. 100x100 gives 100, so more than 100 non-opaque
             // pixels are needed to count as transparent.
             int total = (int)(width * height * 0.01);
