@@ -228,14 +228,17 @@ namespace Ralrarix.Database
 
         public void BeginTransaction(string transactionName)
         {
+            _dbSystem.BeginTransaction(transactionName);
         }
 
         public void CommitTransaction(string transactionName)
         {
+            _dbSystem.CommitTransaction(transactionName);
         }
 
         public void RollbackTransaction(string transactionName)
         {
+            _dbSystem.RollbackTransaction(transactionName);
         }
     }
 }

@@ -144,7 +144,7 @@ namespace Ralrarix.Database
             }
             DataRow dr = updateInfo.dataSet.Tables[0].NewRow();
             dr.BeginEdit();
-            dr = drSrc;
+            dr.ItemArray = drSrc.ItemArray;
             dr.EndEdit();
             try
             {

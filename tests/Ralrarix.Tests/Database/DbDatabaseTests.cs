@@ -81,6 +81,12 @@ namespace Ralrarix.Tests.Database
                     TableUpdateCommand.NewAddCommand(T, TestDb.Row("id", 4, "name", "dup", "v", 0.0)),
                 }));
                 Assert.Equal(new List<string> { "1", "4" }, Ids(db, T));
+
+                // the caller's own transaction: a rolled-back row is gone
+                db.BeginTransaction("t");
+                db.AddRow(T, TestDb.Row("id", 6, "name", "f", "v", 6.0));
+                db.RollbackTransaction("t");
+                Assert.Equal(new List<string> { "1", "4" }, Ids(db, T));
                 db.DropTable(T);
             }
         }

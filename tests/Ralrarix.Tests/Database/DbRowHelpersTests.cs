@@ -77,6 +77,9 @@ namespace Ralrarix.Tests.Database
                 Assert.Equal(120, System.Convert.ToInt32(DbFieldValueHelper.MaxValueByOneField(dbSystem, T, "pop", SqlStringHelper.WhereFieldCompareInt("id", "<>", 2))));
                 Assert.Equal("Jena", DbFieldValueHelper.LastValueByOnField(dbSystem, T, "name", SqlStringHelper.WhereFieldEqualInt("id", 3)));
                 Assert.Null(DbFieldValueHelper.LastValueByOnField(dbSystem, T, "name", SqlStringHelper.WhereFalse));
+                jena["id"] = 4;
+                Assert.True(DbModifyHelper.AddOneRow(dbSystem, T, jena));
+                Assert.Equal(2, DbRowHelper.GetRowCount(dbSystem, T, SqlStringHelper.WhereFieldCompareInt("pop", "=", 110)));
                 new DbDatabase(dbSystem).DropTable(T);
             }
         }
