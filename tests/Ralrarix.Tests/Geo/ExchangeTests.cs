@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Windows;
 using Ralrarix.Database;
@@ -61,6 +62,18 @@ namespace Ralrarix.Tests.Geo
             Assert.Equal(3, attrs.Rows.Count);
             Assert.Equal("road", attrs.Rows[1].GetValueAsString("NAME"));
             Assert.Equal("3", attrs.Rows[2].GetValueAsString("ID"));
+
+            // five objects, one of them a two-section PLINE: one event per geometry
+            string multi = Path.Combine(Path.GetDirectoryName(mif), "multi.mif");
+            File.WriteAllText(multi, "Version 300\nCoordSys Earth Projection 1, 104\nColumns 1\n  ID Integer\nData\n" +
+                "Point 1 2\nLine 0 0 1 1\nPline 2\n0 0\n1 0\nPline Multiple 2\n2\n0 0\n1 1\n2\n2 2\n3 3\nPoint 5 5\n");
+            int events = 0;
+            var counted = new MifImport();
+            counted.OnAfterImportOneGeometry = () => events++;
+            read.Clear();
+            Assert.True(counted.ReadGeoData(multi, read, out coordType));
+            Assert.Equal(5, read.Count);
+            Assert.Equal(5, events);
         }
 
         /// <summary>
@@ -112,6 +125,7 @@ namespace Ralrarix.Tests.Geo
             Assert.Equal(GeoType.Line, info.GeoType);
             Assert.True(info.HasAttr);
             Assert.Equal(new Rect(0, 0, 10, 20), info.Bounds);
+            Assert.Equal(2, info.GeometryTotal);
 
             var read = new List<Geometry>();
             Assert.True(import.ReadGeoData(shp, read));
@@ -130,6 +144,22 @@ namespace Ralrarix.Tests.Geo
             Assert.True(new ShpImport().ReadGeoData(pts, readPts));
             Assert.Equal(new Point(3, 4), readPts.Single().Position);
             Assert.Null(new ShpImport().ReadAttrData(pts));
+
+            // PointZ (type 11): two records of X Y Z M, file code and lengths big-endian
+            string pz = Path.Combine(dir, "wellsz.shp");
+            using (var w = new BinaryWriter(File.Create(pz)))
+            {
+                w.Write(IPAddress.HostToNetworkOrder(9994)); w.Write(new byte[20]);
+                w.Write(IPAddress.HostToNetworkOrder(50 + 2 * 22)); w.Write(1000); w.Write(11); w.Write(new byte[64]);
+                for (int i = 1; i <= 2; i++)
+                {
+                    w.Write(IPAddress.HostToNetworkOrder(i)); w.Write(IPAddress.HostToNetworkOrder(18)); w.Write(11);
+                    w.Write(i * 1.0); w.Write(i * 2.0); w.Write(7.0); w.Write(0.0);
+                }
+            }
+            var readZ = new List<Geometry>();
+            Assert.True(new ShpImport().ReadGeoData(pz, readZ));
+            Assert.Equal(new[] { new Point(1, 2), new Point(2, 4) }, readZ.Select(g => g.Position).ToArray());
         }
 
         private static string Dxf(params object[] groups)

@@ -28,6 +28,8 @@ namespace Ralrarix.Tests.Geo
             Assert.True(db.CreateFeatureStorage("wells", "NAME text", false));
             Assert.False(db.CreateFeatureStorage("roads", "NAME text", true));
             Assert.True(db.IsFeatureStorageExists("wells"));
+            Assert.True(db.CreateFeatureStorage("pipes", (IFeatureAttrTableBinding)null, false));
+            Assert.True(db.GetFeatureStorage("pipes").Add(PointFeature(1, 1)) > 0);
 
             IFeatureStorage roads = db.GetFeatureStorage("roads");
             Assert.IsType<LogFeatureStorage>(roads);
@@ -86,6 +88,8 @@ namespace Ralrarix.Tests.Geo
             int c = parcels.Add(PointFeature(3, 3));
 
             Assert.Null(parcels[b]);
+            Assert.Empty(parcels.SearchRect(new Rect(1.5, 1.5, 1, 1), null));
+            Assert.Equal(2, parcels.SearchDataSet("", null, new[] { "GEONO" }).Rows.Count);
             Assert.Equal(new[] { a, c }, parcels.Search("", null, null).Select(f => f.No).OrderBy(n => n).ToArray());
 
             Assert.Contains(parcels.EnumCheckMarks(), m => m.Name == "m1");

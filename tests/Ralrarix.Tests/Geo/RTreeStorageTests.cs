@@ -69,6 +69,9 @@ namespace Ralrarix.Tests.Geo
             moved.UpdateFromPointArray(new[] { new Point(40, 40), new Point(41, 40), new Point(41, 41), new Point(40, 40) });
             Assert.True(store.Modify(moved));
             Assert.True(store.Delete(b));
+            // more squares than a leaf holds: the tree gets inner nodes
+            for (int i = 0; i < 8; i++)
+                store.Add(Square(100 + i * 3, 100));
             store.Save(blob);
 
             var reloaded = new RTreeSpatialStorage();
@@ -76,13 +79,16 @@ namespace Ralrarix.Tests.Geo
             Assert.Empty(reloaded.Search(new Rect(-1, -1, 8, 8)));
             Assert.Equal(new[] { a, c }, Nos(reloaded.Search(new Rect(39, 39, 20, 20))));
             Assert.Null(reloaded[b]);
-            int d = reloaded.Add(Square(60, 60));
-            Assert.True(d > c);
 
             var back = reloaded[c];
             back.UpdateFromPointArray(new[] { new Point(-30, -30), new Point(-29, -30), new Point(-29, -29), new Point(-30, -30) });
             Assert.True(reloaded.Modify(back));
             Assert.Equal(new[] { c }, Nos(reloaded.Search(new Rect(-31, -31, 3, 3))));
+
+            // into the full leaf of the last squares, whose package was not read since the reload
+            int d = reloaded.Add(Square(121, 101));
+            Assert.True(d > c);
+            Assert.Equal(9, reloaded.Search(new Rect(99, 99, 30, 5)).Count);
         }
 
         [Fact]

@@ -56,6 +56,7 @@ namespace Ralrarix.Tests.Geo
                 TopoLine l = set.GetLine(no);
                 Assert.Contains(new Point(5, 3), new[] { l.Points[0], l.Points[l.Points.Length - 1] });
             }
+            Assert.Contains(new Point(5, 3), set.GetLineByNode(line1.Start, mid.No).Points);
 
             // undo the move, then the split
             Assert.True(set.LogManager.Rollback(1));
@@ -135,6 +136,14 @@ namespace Ralrarix.Tests.Geo
             var blocked = new LengthEdgeWeightProvider<TopoNode, TopoLine>(set);
             blocked.ExcludedNodes.Add(n3);
             Assert.Empty(alg.ShortestPath(factory.CreateGraphAdvance(set, set.EnumLines(), blocked), n1, n3));
+
+            // a loose line whose start is moved onto node 2 merges into it and joins the graph
+            int l26 = set.AddLineFromData(new[] { P(5, 5), P(6, 5) });
+            int n6 = set.GetLine(l26).End;
+            Assert.True(set.MoveNode(set.GetLine(l26).Start, P(1, 0)));
+            Assert.Equal(l26, set.GetLineByNode(n2, n6).No);
+            var joined = alg.ShortestPath(factory.CreateGraphAdvance(set, set.EnumLines(), length), n1, n6);
+            Assert.Equal(new[] { l12, l26 }, helper.ToLines(joined).Select(l => l.No).ToArray());
         }
     }
 }

@@ -206,12 +206,12 @@ namespace Ralrarix.Database.Memory
                 featureTable.LogType = MemoryTableLogType.LogSubTable;
             }
 
-            // 创建附表
-            MultiLogFeatureStorage multiStorage = new MultiLogFeatureStorage(featureTable, this, attrTableBinding);
-            multiStorage.CreateAttrTables(enableLog);
-
             if (attrTableBinding != null)
             {
+                // 创建附表
+                MultiLogFeatureStorage multiStorage = new MultiLogFeatureStorage(featureTable, this, attrTableBinding);
+                multiStorage.CreateAttrTables(enableLog);
+
                 // 持久化时需要
                 List<string> tblnames;
                 List<List<FieldSchema>> fields;

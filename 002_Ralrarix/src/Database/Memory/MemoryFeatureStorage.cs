@@ -264,9 +264,7 @@ namespace Ralrarix.Database.Memory
         {
             List<int> nos = SearchNoInRange(range);
 
-            // The attrFields argument is not passed on, so results are loaded with the default
-            // attribute set.
-            return GetSpatialObject(nos);
+            return GetSpatialObject(nos, attrFields);
         }
 
         public Ralrarix.Database.MemoryDataTable SearchDataSet(string sqlWhere, SpatialCondition[] spatialConditions, string[] attrFields)

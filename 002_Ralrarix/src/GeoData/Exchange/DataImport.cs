@@ -44,7 +44,7 @@ namespace Ralrarix.GeoData.Exchange
         /// All adders go through here, so OnAfterImportOneGeometry fires exactly once per appended
         /// geometry.
         /// </summary>
-        private void commitAddGeometry(List<Geometry> geometrySet, Geometry geometry)
+        protected void commitAddGeometry(List<Geometry> geometrySet, Geometry geometry)
         {
             geometrySet.Add(geometry);
             if (OnAfterImportOneGeometry != null)

@@ -594,7 +594,7 @@ namespace Ralrarix.GeoData.Exchange
 
                 // 创建多重线空间对象并插入
                 Geometry newMultiLine = Geometry.CreateFromGeometryArray(geosets.ToArray());
-                _destGeometrySet.Add(newMultiLine);
+                commitAddGeometry(_destGeometrySet, newMultiLine);
             }
 
             return true;

@@ -29,43 +29,43 @@ namespace Ralrarix.GeoData.Exchange
         /// <summary>
         /// Shape with measure
         /// </summary>
-        pointM = 11,
+        pointM = 21,
 
         /// <summary>
         /// Shape with measure
         /// </summary>
-        polylineM = 13,
+        polylineM = 23,
 
         /// <summary>
         /// Shape with measure
         /// </summary>
-        polyM = 15,
+        polyM = 25,
 
         /// <summary>
         /// Shape with measure
         /// </summary>
-        multipointM = 18,
+        multipointM = 28,
 
 
         /// <summary>
         /// Shape with Z
         /// </summary>
-        pointZ = 21,
+        pointZ = 11,
 
         /// <summary>
         /// Shape with Z
         /// </summary>
-        polylineZ = 23,
+        polylineZ = 13,
 
         /// <summary>
         /// Shape with Z
         /// </summary>
-        polyZ = 25,
+        polyZ = 15,
 
         /// <summary>
         /// Shape with Z
         /// </summary>
-        multipointZ = 28,
+        multipointZ = 18,
 
         /// <summary>
         /// Shape with Z

@@ -58,8 +58,8 @@ namespace Ralrarix.GeoData.Exchange
         {
             info = new DataImportInfo();
 
-            // Only the 100-byte header is read here, to report the type, extent and whether a .dbf
-            // sits beside the file. The reader is closed before returning.
+            // The 100-byte header gives the type and extent, the record headers the count; also
+            // whether a .dbf sits beside the file. The reader is closed before returning.
             _inReader = OpenReader(fileName);
             if (_inReader == null)
             {
@@ -72,6 +72,12 @@ namespace Ralrarix.GeoData.Exchange
             info.HasAttr = File.Exists(dbfFile);
 
             ReadHeader();
+            // 逐条读记录头, 跳过记录内容, 得到最后的记录序号
+            _dwObjectID = 0;
+            while (ReadRecordHead())
+            {
+                _inReader.BaseStream.Seek(_nContentLen * 2, SeekOrigin.Current);
+            }
             switch (_nShapeType)
             {
                 case ShapeElemType.point:

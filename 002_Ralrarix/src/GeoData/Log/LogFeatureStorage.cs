@@ -206,10 +206,11 @@ namespace Ralrarix.GeoData.Log
         protected MemoryDataTable FilterDeletedTable(MemoryDataTable srcTable, string[] originalAttrFields)
         {
             List<DataRowEdit> finalRows = new List<DataRowEdit>();
-            // Rows are reshaped but not checked against the deleted tag.
+            // Rows tagged as deleted are dropped, the rest reshaped.
             foreach (var srcRow in srcTable.Rows)
             {
-                finalRows.Add(FilterDeletedTagField(srcRow, originalAttrFields));
+                if (!TableLogDeleteFieldConst.IsDeletedRow(srcRow))
+                    finalRows.Add(FilterDeletedTagField(srcRow, originalAttrFields));
             }
 
             return MemoryDataTable.CreateFromDataRows(finalRows);

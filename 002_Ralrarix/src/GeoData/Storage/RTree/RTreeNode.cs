@@ -755,6 +755,8 @@ namespace Ralrarix.GeoData.Storage.RTree
             this._level = reader.ReadInt32();
             this._range = reader.ReadRect();
             this._dataSize = reader.ReadInt32();
+            this.Father = reader.ReadInt32();
+            this.BranchIndex = reader.ReadInt32();
             // The array is at least large enough for the stored count, even when it exceeds the
             // level capacity.
             this._branch = new Branch[Math.Max(this._maxkids, this._count)];
@@ -765,7 +767,8 @@ namespace Ralrarix.GeoData.Storage.RTree
             }
         }
         /// <summary>
-        /// Layout: number, count, level, range, data size, then count pairs of child and rectangle.
+        /// Layout: number, count, level, range, data size, father, branch index, then count pairs
+        /// of child and rectangle.
         /// </summary>
         internal void SaveToBinary(GeoBinaryWriter writer)
         {
@@ -774,6 +777,8 @@ namespace Ralrarix.GeoData.Storage.RTree
             writer.Write(this._level);
             writer.Write(this._range);
             writer.Write(this._dataSize);
+            writer.Write(this.Father);
+            writer.Write(this.BranchIndex);
             for (int i = 0; i < this._count; i++)
             {
                 writer.Write(this._branch[i].Child);

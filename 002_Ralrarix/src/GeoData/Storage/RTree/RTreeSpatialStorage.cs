@@ -611,10 +611,13 @@ namespace Ralrarix.GeoData.Storage.RTree
                 else  //发生调整
                 {
                     int oldId = _no2Store[no - 1];
+                    // 已删除的对象(存储编号为0)不随分裂调整, 保持删除
+                    if (oldId == 0)
+                        continue;
                     oldPackageNo = RTreeHandle.GetNodeNo(oldId);
                     oldSubNo = RTreeHandle.GetBranchIndex(oldId);
 
-                    Package oldPackage = _packageSets.AccessObject(oldPackageNo, false);
+                    Package oldPackage = _packageSets.AccessObject(oldPackageNo, true);
                     sourcedata = oldPackage.GetData(oldSubNo);
 
                     int size = oldPackage.GetDataSize(oldSubNo);

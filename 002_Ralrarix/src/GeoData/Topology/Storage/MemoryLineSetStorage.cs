@@ -209,6 +209,7 @@ namespace Ralrarix.GeoData.Topology.Storage
 
         public virtual bool ModifyLine(TLine line)
         {
+            AddNode2LineMapping(line);
             return true;
         }
 

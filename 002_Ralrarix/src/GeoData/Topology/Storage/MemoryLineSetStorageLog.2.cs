@@ -134,14 +134,13 @@ namespace Ralrarix.GeoData.Topology.Storage
 
         public override bool ModifyLine(TLine line)
         {
-            // Replaces the line in the table only; the pair lookup is not updated, so changing a
-            // line's ends here leaves it under the old pair.
+            // Replaces the line in the table and in the pair lookup with a clone.
             _logManager.PushItem(new LogItem<TLine>(_lineLogDataSet, LogItemType.Modified, GetLine(line.No)));
 
             TLine cloneLine = (TLine)line.CreateFromClone();
             _hashLines[cloneLine.No] = cloneLine;
 
-            return true;
+            return base.ModifyLine(cloneLine);
         }
 
         public override bool DeleteLine(int lineNo)
