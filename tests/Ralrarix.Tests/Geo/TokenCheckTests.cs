@@ -8,14 +8,32 @@ namespace Ralrarix.Tests.Geo
 {
     /// <summary>
     /// 002 job 11: the licence token check refuses tokens that are not valid. The internet time
-    /// comes from a server on this machine named by RALRARIX_INTERNET_TIME_URL.
+    /// comes from a server on this machine named by RALRARIX_INTERNET_TIME_URL; no check
+    /// here asks the default server.
     /// </summary>
-    public class TokenCheckTests
+    public class TokenCheckTests : IDisposable
     {
         private const string App = "RalrarixGeoTestApp";
+        private readonly HttpListener _listener;
 
         /// <summary>
-        /// Serves one request on 127.0.0.1 with the given Date header.
+        /// Every check in this class asks a time server on this machine, which says 2030-03-04.
+        /// </summary>
+        public TokenCheckTests()
+        {
+            string url;
+            _listener = ServeDate(new DateTime(2030, 3, 4, 12, 0, 0, DateTimeKind.Utc), out url);
+            Environment.SetEnvironmentVariable("RALRARIX_INTERNET_TIME_URL", url);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("RALRARIX_INTERNET_TIME_URL", null);
+            _listener.Close();
+        }
+
+        /// <summary>
+        /// Serves every request on 127.0.0.1 with the given Date header until closed.
         /// </summary>
         private static HttpListener ServeDate(DateTime date, out string url)
         {
@@ -31,9 +49,12 @@ namespace Ralrarix.Tests.Geo
                 {
                     try
                     {
-                        HttpListenerContext ctx = listener.GetContext();
-                        ctx.Response.Headers["Date"] = date.ToString("R");
-                        ctx.Response.Close();
+                        while (true)
+                        {
+                            HttpListenerContext ctx = listener.GetContext();
+                            ctx.Response.Headers["Date"] = date.ToString("R");
+                            ctx.Response.Close();
+                        }
                     }
                     catch { }
                 });
@@ -44,21 +65,9 @@ namespace Ralrarix.Tests.Geo
         [Fact]
         public void InvalidTokenIsRefused()
         {
-            // the time server on this machine says 2030-03-04; a token given now must expire on
-            // 2031-03-04, so one dated otherwise is refused before anything else
-            string url;
-            using (HttpListener listener = ServeDate(new DateTime(2030, 3, 4, 12, 0, 0, DateTimeKind.Utc), out url))
-            {
-                Environment.SetEnvironmentVariable("RALRARIX_INTERNET_TIME_URL", url);
-                try
-                {
-                    Assert.False(SV.Vtk(App, "someone." + App + ".20991231_AAAA"));
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("RALRARIX_INTERNET_TIME_URL", null);
-                }
-            }
+            // a token given now must expire on 2031-03-04, so one dated otherwise is refused
+            // before anything else
+            Assert.False(SV.Vtk(App, "someone." + App + ".20991231_AAAA"));
 
             // a token that is not even shaped as one
             Assert.False(SV.Vtk(App, "not-a-token"));
@@ -67,19 +76,7 @@ namespace Ralrarix.Tests.Geo
         [Fact]
         public void InternetTimeComesFromTheConfiguredLocalServer()
         {
-            string url;
-            using (HttpListener listener = ServeDate(new DateTime(2030, 3, 4, 12, 0, 0, DateTimeKind.Utc), out url))
-            {
-                Environment.SetEnvironmentVariable("RALRARIX_INTERNET_TIME_URL", url);
-                try
-                {
-                    Assert.Equal(new DateTime(2030, 3, 4), InternetTime.Now().ToUniversalTime().Date);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("RALRARIX_INTERNET_TIME_URL", null);
-                }
-            }
+            Assert.Equal(new DateTime(2030, 3, 4), InternetTime.Now().ToUniversalTime().Date);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace Ralrarix.Kernel.Safe
     class InternetTime
     {
         /// <summary>
-        /// 取时间的服务器：应用配置InternetTimeUrl，其次环境变量RALRARIX_INTERNET_TIME_URL，缺省为本机
+        /// 取时间的服务器：应用配置InternetTimeUrl，其次环境变量RALRARIX_INTERNET_TIME_URL，缺省为https://www.baidu.com
         /// </summary>
         private static string TimeServerUrl()
         {
@@ -15,7 +15,7 @@ namespace Ralrarix.Kernel.Safe
             if (string.IsNullOrEmpty(url))
                 url = Environment.GetEnvironmentVariable("RALRARIX_INTERNET_TIME_URL");
             if (string.IsNullOrEmpty(url))
-                url = "http://127.0.0.1/";
+                url = "https://www.baidu.com";
             return url;
         }
 
