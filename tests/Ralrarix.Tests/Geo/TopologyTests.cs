@@ -61,6 +61,7 @@ namespace Ralrarix.Tests.Geo
             // undo the move, then the split
             Assert.True(set.LogManager.Rollback(1));
             Assert.Equal(new Point(5, 0), set.GetNode(mid.No).Position);
+            Assert.DoesNotContain(new Point(5, 3), set.GetLineByNode(line1.Start, mid.No).Points);
             Assert.True(set.LogManager.Rollback(1));
             Assert.Equal(2, set.LineCount);
             Assert.Equal(new Point[] { new Point(0, 0), new Point(10, 0) }, set.GetLine(l1).Points);

@@ -39,7 +39,7 @@ namespace Ralrarix.Tests.Kernel
         [Fact]
         public void FileLinesRoundTripInGb2312()
         {
-            string dir = TestDirs.New("lines");
+            string dir = TestDirs.New("Bootlines"); // a "Boot" in the path above does not stop the delete
             string file = dir + "\\sub\\a.txt";
             StorageHelper.CreateDir(dir + "\\sub\\");
             Assert.True(StorageHelper.WriteLinesToFile(new List<string> { "中文", "b" }, file));

@@ -436,7 +436,7 @@ namespace Ralrarix.Kernel.Storage
                 {
                     foreach (DirectoryInfo dir in dirInfo.GetDirectories())
                     {
-                        if (!dir.ToString().Contains("$") && !dir.ToString().Contains("Boot"))  //过滤掉文件夹名为"$RECYCLE.BIN"(回收站)和"Boot"的文件夹
+                        if (!dir.Name.Contains("$") && !dir.Name.Contains("Boot"))  //过滤掉文件夹名为"$RECYCLE.BIN"(回收站)和"Boot"的文件夹
                         {
                             DeleteFilesRecursive(dirInfo.ToString() + "\\" + dir.Name);  //递归调用删除子目录下的内容
                         }

@@ -82,7 +82,9 @@ namespace Ralrarix.GeoData.Topology.Storage
             // replace node to prevent node cache reference
             if (_hashLines[data.No] != null)
             {
+                RemoveNode2LineMapping(_hashLines[data.No]);
                 _hashLines[data.No] = (TLine)data.CreateFromClone();
+                AddNode2LineMapping(_hashLines[data.No]);
             }
         }
 
