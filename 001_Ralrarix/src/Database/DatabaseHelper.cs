@@ -76,6 +76,10 @@ namespace Ralrarix.Database
             string sqlSelect = SqlStringHelper.Select(tableName, fieldListString, sqlWhere);
              MemoryDataTable dataSet = dbService.Query(tableName, sqlSelect);
             List<T> results = new List<T>();
+            if (dataSet == null)
+            {
+                return results;
+            }
             foreach (DataRowEdit row in dataSet.Rows)
             {
                 T instance = SystemHelper.NewObject< T>(objectTypeName);
