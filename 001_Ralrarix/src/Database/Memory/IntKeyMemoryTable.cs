@@ -354,9 +354,9 @@ namespace Ralrarix.Database.Memory
             //首先将Where语句转换成NO的列表，将sql剩余的部分添加到过滤中去
             List<int> nos = GetNosFromWhere(resultSql);
             List<DataRowEdit> rows;
-            // A WHERE clause that matches nothing, or cannot be parsed, yields no keys, and then
-            // every row is returned rather than none.
-            if (nos.Count <= 0)
+            // A WHERE clause that cannot be parsed, such as SqlStringHelper.WhereTrue, returns every
+            // row; one that is parsed but matches nothing yields no keys and so no rows.
+            if (!MemoryServiceHelper.ExtractWhereCompare(resultSql, out _, out _) && !MemoryServiceHelper.ExtractWhereIn(resultSql, out _, out _))
             {
                 rows = EnumRows();      //第一步是获得初始的行
             }
