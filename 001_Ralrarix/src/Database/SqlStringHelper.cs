@@ -319,7 +319,7 @@ namespace Ralrarix.Database
             bool isFirst = true;
             foreach (string fieldName in fieldNameToValue.Keys)
             {
-                string fieldValue = fieldNameToValue[fieldName].ToString();
+                string fieldValue = Convert.ToString(fieldNameToValue[fieldName]);
                 if (!isFirst)
                 { sqlValues = sqlValues + ", "; }
                 sqlValues = sqlValues + fieldName + " = '" + EscapeQuote(fieldValue) + "' ";
