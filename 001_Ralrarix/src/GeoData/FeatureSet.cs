@@ -497,6 +497,7 @@ namespace Ralrarix.GeoData
             {
                 _geomeryStorage.Delete(no);
                 _tableService.RemoveRows(Name, _keyFieldName, new List<int>() { no });
+                _featuresToAdd.RemoveAll(f => f.Attrs != null && Convert.ToInt32(f.Attrs[_keyFieldName]) == no);
                 return true;
             }
 
@@ -612,6 +613,7 @@ namespace Ralrarix.GeoData
             {
                 _geomeryStorage.Delete(no);
                 _table.RemoveRow(no);
+                _featuresToAdd.RemoveAll(f => f.Attrs != null && Convert.ToInt32(f.Attrs[_keyFieldName]) == no);
                 return true;
             }
 
