@@ -52,7 +52,7 @@ namespace Ralrarix.GeoData
             FieldSchema.CreateFromDbType(FeatureTableFieldNames.UUID, "char(50)"),       //要素UUID
             FieldSchema.CreateFromDbType(FeatureTableFieldNames.OBJECT, "geography"),           //要素SQLGEOGRAPHY
 
-            FieldSchema.CreateFromDbType(FeatureTableFieldNames.SPATYPE, "FeatureTableFieldNames.SpaType"),      //要素的空间类型 PointStamp,PolyLineStamp...
+            FieldSchema.CreateFromDbType(FeatureTableFieldNames.SPATYPE, "int"),      //要素的空间类型 PointStamp,PolyLineStamp...
             FieldSchema.CreateFromDbType(FeatureTableFieldNames.TOPO, "varchar(256)"),      //要素所关联的拓扑元素编号 [2001,3001,4001]   json int[]
             FieldSchema.CreateFromDbType(FeatureTableFieldNames.OBJECT_TYPE, "varchar(256)"),      //对象要素存储聚合中对象的类型  
 
