@@ -143,7 +143,18 @@ namespace Ralrarix.Kernel.Collections
             }
 
             // Adding a sub to a second object under the same name replaces the first in this
-            // table, but the old object's sub list still holds it.
+            // table, and the sub is taken out of the old object's sub list.
+            TGroup oldGroup = hashGroup[groupName] as TGroup;
+            if (oldGroup != null && oldGroup.No != groupObject.No)
+            {
+                Group2SubNo<TSub> oldGroup2SubNo = GetGroup2SubNo(groupName);
+                List<TSub> oldSubs = oldGroup2SubNo.GetSubObjects(oldGroup.No);
+                if (oldSubs != null)
+                {
+                    oldSubs.RemoveAll(s => Equals(s, subObject));
+                    if (oldSubs.Count == 0) oldGroup2SubNo.Remove(oldGroup.No);
+                }
+            }
             hashGroup[groupName] = groupObject;//设置子元素属于某个group的某个元素
 
             // Group objects are keyed by No, so two objects with the same No share one sub list.
@@ -203,8 +214,8 @@ namespace Ralrarix.Kernel.Collections
         /// <param name="groupObject"></param>
         public void RemoveGroupObject(string groupName, TGroup groupObject, bool deleteSubObject = false)
         {
-            // When the group has no subs this list is null, and both branches use it as is.
-            List<TSub> subObjects = GroupToSub(groupName, groupObject);
+            // When the group has no subs an empty list is used in both branches.
+            List<TSub> subObjects = GroupToSub(groupName, groupObject) ?? new List<TSub>();
             if (deleteSubObject)
             {
                 RemoveSubObjects(subObjects);
@@ -282,8 +293,9 @@ namespace Ralrarix.Kernel.Collections
         /// <returns></returns>
         public bool ContainsSub(string groupName, TSub subObject)
         {
-            // groupName is not used: true whenever the sub is in any group.
-            return _hashSub2Group.ContainsKey(subObject);
+            // True only when the sub belongs to an object under this group name.
+            GroupCollection hashGroup = _hashSub2Group[subObject];
+            return hashGroup != null && hashGroup.ContainsKey(groupName);
         }
 
         /// <summary>
