@@ -39,13 +39,13 @@ namespace Ralrarix.Kernel.Helper
                 return null;
             }
 
-            // Every row is allocated with the length of the last non-null source row.
+            // Every row is allocated with the length of the longest non-null source row.
             var tmpDim2Count = 0;
             for (var iii = 0; iii < srcArray.Length; iii++)
             {
                 if (srcArray[iii] != null)
                 {
-                    tmpDim2Count = srcArray[iii].Length;
+                    tmpDim2Count = Math.Max(tmpDim2Count, srcArray[iii].Length);
                 }
             }
 
@@ -59,7 +59,10 @@ namespace Ralrarix.Kernel.Helper
             var resArray = CreateArray2<ElemType>(srcArray.Length, tmpDim2Count);
             for (var iii = 0; iii < srcArray.Length; iii++)
             {
-                Array.Copy(srcArray[iii], resArray[iii], srcArray[iii].Length);
+                if (srcArray[iii] != null)
+                {
+                    Array.Copy(srcArray[iii], resArray[iii], srcArray[iii].Length);
+                }
             }
 
             return resArray;
