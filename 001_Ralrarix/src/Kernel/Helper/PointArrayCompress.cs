@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 
 namespace Ralrarix.Kernel.Helper
 {
@@ -56,9 +57,9 @@ namespace Ralrarix.Kernel.Helper
             sb.Append(count.ToString() + SEPCHAR);
 
             // 写粒度
-            sb.Append(scalex.ToString() + SEPCHAR);
-            sb.Append(scaley.ToString() + SEPCHAR);
-            sb.Append(scalez.ToString() + SEPCHAR);
+            sb.Append(scalex.ToString(CultureInfo.InvariantCulture) + SEPCHAR);
+            sb.Append(scaley.ToString(CultureInfo.InvariantCulture) + SEPCHAR);
+            sb.Append(scalez.ToString(CultureInfo.InvariantCulture) + SEPCHAR);
 
             // 反转比例
             double revertX = 1.0;
@@ -83,11 +84,11 @@ namespace Ralrarix.Kernel.Helper
             double minx = points[0].X;
             double miny = points[0].Y;
             double minz = points[0].Z;
-            // Doubles are written with the current culture and the default round-trip-unsafe
-            // format, and FromString parses with the current culture too.
-            sb.Append(minx.ToString() + SEPCHAR);
-            sb.Append(miny.ToString() + SEPCHAR);
-            sb.Append(minz.ToString() + SEPCHAR);
+            // Doubles are written with the invariant culture and the default round-trip-unsafe
+            // format, and FromString parses with the invariant culture too.
+            sb.Append(minx.ToString(CultureInfo.InvariantCulture) + SEPCHAR);
+            sb.Append(miny.ToString(CultureInfo.InvariantCulture) + SEPCHAR);
+            sb.Append(minz.ToString(CultureInfo.InvariantCulture) + SEPCHAR);
 
             // 第2~N个点根据量化除以粒度，即乘以粒度倒数，取整
             for (int i = 1; i < points.Count; i++)
@@ -154,14 +155,14 @@ namespace Ralrarix.Kernel.Helper
                     int count = int.Parse(datas[0]);
 
                     // 粒度值
-                    double gridX = double.Parse(datas[1]);
-                    double gridY = double.Parse(datas[2]);
-                    double gridZ = double.Parse(datas[3]);
+                    double gridX = double.Parse(datas[1], CultureInfo.InvariantCulture);
+                    double gridY = double.Parse(datas[2], CultureInfo.InvariantCulture);
+                    double gridZ = double.Parse(datas[3], CultureInfo.InvariantCulture);
 
                     // 读第一个点
-                    double resultx = double.Parse(datas[4]);
-                    double resulty = double.Parse(datas[5]);
-                    double resultz = double.Parse(datas[6]);
+                    double resultx = double.Parse(datas[4], CultureInfo.InvariantCulture);
+                    double resulty = double.Parse(datas[5], CultureInfo.InvariantCulture);
+                    double resultz = double.Parse(datas[6], CultureInfo.InvariantCulture);
                     points.Add(new Point3(resultx, resulty, resultz));
 
                     int[] xarr = new int[count];
