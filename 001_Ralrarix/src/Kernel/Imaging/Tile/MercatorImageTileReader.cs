@@ -40,6 +40,7 @@ namespace Ralrarix.Kernel.Imaging.Tile
             int xIndex = QuadTreeHandle.GetXIndex(handle);
             int zIndex = QuadTreeHandle.GetYIndex(handle);
 
+            zIndex = GetReverseZIndex(level, xIndex, zIndex);
             handle = QuadTreeHandle.FormHandle(level, xIndex, zIndex, 0);
 
             return handle;
