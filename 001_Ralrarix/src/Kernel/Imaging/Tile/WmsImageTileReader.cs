@@ -59,6 +59,7 @@ namespace Ralrarix.Kernel.Imaging.Tile
             {
                 // Only a bare service URL gets the default GetMap parameters added; a full URL
                 // keeps its own.
+                if (url.IndexOf('?') < 0) url += "?";
                 url += "LAYERS=" + ImageName + "&SERVICE=WMS&VERSION=1.0.0&REQUEST=GetMap&STYLES=&FORMAT=image/png&SRS=EPSG:4326&";
             }
             else
