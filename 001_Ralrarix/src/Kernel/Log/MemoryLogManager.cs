@@ -56,7 +56,7 @@ namespace Ralrarix.Kernel.Log
 
             LogCheckMark curCheckMark = GetCurrentCheckMark();
             // No new mark is made unless items were pushed since the current mark.
-            if (curCheckMark != null && _logItems.Count <= curCheckMark.ItemId) // no new log items
+            if (curCheckMark != null && (_logItems.Count <= curCheckMark.ItemId || this._currentCheckMarkNo < this._checkMarks.Count)) // no new log items
             {
                 return -1;
             }
