@@ -71,7 +71,7 @@ namespace Ralrarix.Kernel.Log
 
             // The mark stores the highest log item id at this moment. A snapshot later undoes only
             // items with a greater id. For example, if the log holds ids 1..40, the mark stores 40
-            // and the snapshot reverts items 41 and up. An empty log gives 1 here.
+            // and the snapshot reverts items 41 and up. An empty log gives 0 here.
             int logItemNo = GetCurrentLogItemNo();
             int oldCheckMarkNo = GetCurrentCheckMarkNo();
             TableLogCheckMark checkMark = new TableLogCheckMark(name, logItemNo, description);
@@ -425,7 +425,7 @@ namespace Ralrarix.Kernel.Log
             int no = _tableService.SelectMaxInt(_tableNames.LogTable, TableLogFieldNames.ID);
             if (no < 1)
             {
-                no = 1;
+                no = 0;
             }
             return no;
         }
