@@ -106,6 +106,7 @@ namespace Ralrarix.Kernel.Log
             TableNames tableNames = new TableNames(dataTableName);
             tableService.DropTable(tableNames.LogTable);
             tableService.DropTable(tableNames.LogDataTable);
+            tableService.DropTable(tableNames.CheckMarkTable);
         }
 
         /// <summary>
