@@ -52,8 +52,8 @@ namespace Ralrarix.Kernel.Mat
 
             for (var i = 0; i < count; i++)
             {
-                // u never reaches 1, which keeps (1 - mu) non-zero for the division in
-                // CalcOneBezierPoint.
+                // u never reaches 1; the point for u = 1 is the last control point, added by the
+                // caller.
                 var u = (double)i / (double)count;
                 var pt = CalcOneBezierPoint(controlPoints, pointCount - 1, u);
                 resultPoints.Add(pt);
@@ -76,7 +76,7 @@ namespace Ralrarix.Kernel.Mat
 
             muk = 1.0;
             // The Bernstein weight mu^k·(1-mu)^(n-k) is built step by step: munk starts at
-            // (1-mu)^n and is divided by (1-mu) for each k.
+            // (1-mu)^n and is recomputed as (1-mu)^(n-k) for each k.
             munk = Math.Pow(1 - mu, n);
 
             for (k = 0; k <= n; k++)
@@ -86,7 +86,7 @@ namespace Ralrarix.Kernel.Mat
                 nkn = n - k;
                 blend = muk * munk;
                 muk *= mu;
-                munk /= (1 - mu);
+                munk = Math.Pow(1 - mu, n - k - 1);
                 // This multiplies by n! while dividing by k! and (n-k)! in the same loop, so no
                 // full factorial is formed. For n=2, k=1 it gives 2.
                 while (nn >= 1)
