@@ -187,9 +187,9 @@ namespace Ralrarix.Kernel.Mat.Index
         public bool Search(Point3 pos, double radius, out List<T> results)
         {
             results = new List<T>();
-            // Groups are matched by centre distance, at least 2*_minRadius, because members can
-            // drift from a moving centre; each member is then tested exactly.
-            double searchRadius = Math.Max(_minRadius * 2, radius);//方格对角线长度
+            // Groups are matched by centre distance, the query radius plus 2*_minRadius, because
+            // members can drift from a moving centre; each member is then tested exactly.
+            double searchRadius = radius + _minRadius * 2;//方格对角线长度
             double searchSquareRadius = searchRadius * searchRadius;
 
             int gpCount = _groups.Count;
