@@ -227,7 +227,7 @@ namespace Ralrarix.Kernel.Mat.Projection
             // zone: 117 gives (117/6 + 1)*6 - 3 = 117, and 120 gives 123.
             int central_longitude = centralLongitude;
 
-            central_longitude = SystemHelper.ToInt((((central_longitude / 6) + 1) * 6 - 3));
+            central_longitude = SystemHelper.ToInt((((int)Math.Floor(central_longitude / 6.0) + 1) * 6 - 3));
             _gauXY.central_longitude = central_longitude;
             _gauXY.zone_width = zoneWidth;
             _gauBL.zone_width = zoneWidth;
