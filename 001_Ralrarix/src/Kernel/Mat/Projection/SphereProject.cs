@@ -38,15 +38,15 @@ namespace Ralrarix.Kernel.Mat.Projection
                 y = 0;
                 return true;
             }
-            // Polar aspect: the zenith distance is 90 minus latitude and the azimuth is the
-            // longitude itself, so calcP is bypassed and stereographic spacing is always used.
+            // Polar aspect: the zenith distance is 90 minus latitude and the azimuth follows from
+            // the longitude difference to the centre; calcP gives the spacing of the projection.
             if (this.central_latitude == 90)
             {
                 Z = (Sqf.Degree_to_arc(90) - Sqf.Degree_to_arc(latitude));
-                A = Sqf.Degree_to_arc(longitude);
-                p = 2 * this.radius * Math.Tan(Z * 0.5);
+                A = Math.PI - Sqf.Degree_to_arc(longitude - this.central_longitude);
+                p = calcP(this.radius, Z);
                 x = p * Math.Cos(A);
-                y = -p * Math.Sin(A);
+                y = p * Math.Sin(A);
                 return true;
             }
             this.sphereBL.latitude = latitude;
@@ -175,12 +175,8 @@ namespace Ralrarix.Kernel.Mat.Projection
             }
             p = Math.Sqrt(x * x + y * y);
 
-            // Clamps p to the radius, which keeps the arcsine forms in range, since Asin(p/r)
-            // needs p ≤ r and 2·Asin(p/2r) needs p ≤ 2r.
-            if (p > this.radius)
-            {
-                p = this.radius;
-            }
+            // The arcsine forms keep their own ranges, since Asin(p/r) needs p ≤ r and
+            // 2·Asin(p/2r) needs p ≤ 2r.
             // When x is 0 and y is not, y/x is ±infinity and Atan returns ±π/2. The x < 0 step
             // extends the result to the left half-plane.
             A = Math.Atan(y / x);
@@ -205,9 +201,9 @@ namespace Ralrarix.Kernel.Mat.Projection
             this.tgL = (sinZ * sinA) / (cosB0 * cosZ - sinB0 * sinZ * cosA);
 
             B = Sqf.Arc_to_degree(Math.Asin(sinB));
-            // Atan returns only ±90 degrees about L0, so points more than 90 degrees of longitude
-            // from the centre fold back.
-            L = Sqf.Arc_to_degree(L0 + Math.Atan(tgL));
+            // Atan2 keeps the quadrant, so points more than 90 degrees of longitude from the
+            // centre keep their side.
+            L = Sqf.Arc_to_degree(L0 + Math.Atan2(sinZ * sinA, cosB0 * cosZ - sinB0 * sinZ * cosA));
             return true;
         }
 
@@ -235,7 +231,7 @@ namespace Ralrarix.Kernel.Mat.Projection
 
         private double IsosqareCalcZ(double radius, double p)
         {
-            return 2 * Math.Asin(p * 0.5 / radius);
+            return 2 * Math.Asin(Math.Min(p * 0.5 / radius, 1.0));
         }
 
         //等距方位投影：投影后的点是反映等角线的面距相等
@@ -261,7 +257,7 @@ namespace Ralrarix.Kernel.Mat.Projection
         //投射到与球面相切的圆柱面上，把圆柱面沿垂直边线剪开，展为平面。
         private double ZhengsheCalcZ(double radius, double p)
         {
-            return Math.Asin(p / radius);
+            return Math.Asin(Math.Min(p / radius, 1.0));
         }
 
         //正射方位投影：把地球想象为透明球体，以无穷远处哦一点对球体进行正投影，
