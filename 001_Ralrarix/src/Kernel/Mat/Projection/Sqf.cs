@@ -65,7 +65,7 @@ namespace Ralrarix.Kernel.Mat.Projection
 
         internal static double Dms_to_arc(double angle)
         {
-            return angle * Math.PI / 180;
+            return Dms_to_degree(angle) * Math.PI / 180;
         }
 
         //把度转换为弧度
@@ -79,7 +79,7 @@ namespace Ralrarix.Kernel.Mat.Projection
 
         internal static double Arc_to_dms(double angle)
         {
-            return angle * 180 / Math.PI;
+            return Degree_to_dms(angle * 180 / Math.PI);
         }
 
         //把弧度转换为度
