@@ -26,8 +26,7 @@ namespace Ralrarix.Kernel
             double distance = double.MaxValue;
             Vector3d distVec = new Vector3d();
 
-            // ToVector narrows to float, so the query point loses precision compared with the
-            // segment ends.
+            // ToVector keeps double precision, matching the segment ends.
             Vector3d vec1 = ToVector(point);
             for (int i = 0; i < points.Length - 1; i++)
             {
@@ -186,7 +185,7 @@ namespace Ralrarix.Kernel
 
         public static Vector3d ToVector(Point3 point)
         {
-            return new Vector3d((float)point.X, (float)point.Y, (float)point.Z);
+            return new Vector3d(point.X, point.Y, point.Z);
         }
 
         #region 空间运算
@@ -328,6 +327,20 @@ namespace Ralrarix.Kernel
             out Point3 intersectPt)
         {
             intersectPt = new Point3();
+            if (x0 == x1 && y0 != y1)
+            {
+                Point3 p;
+                bool hit = IntersectSphere(y0, x0, z0, y1, x1, z1, r, out p);
+                intersectPt = new Point3(p.Y, p.X, p.Z);
+                return hit;
+            }
+            if (x0 == x1 && z0 != z1)
+            {
+                Point3 p;
+                bool hit = IntersectSphere(z0, y0, x0, z1, y1, x1, r, out p);
+                intersectPt = new Point3(p.Z, p.Y, p.X);
+                return hit;
+            }
             double a, b;
             if (x0 == x1)
             {
