@@ -211,28 +211,29 @@ namespace Ralrarix.Kernel
             int intersectPointNum = 0, flag = 0;
             Point interPoint;
             double left = rect.X, top = rect.Y, right = rect.X + rect.Width, bottom = rect.Y + rect.Height;
-            // Each edge is tested in turn and every hit is stored. A segment through a corner hits
-            // two edges at that one point, and only the first two stored hits are ever used.
+            // Each edge is tested in turn and every distinct hit is stored. A segment through a
+            // corner hits two edges at that one point, which is kept once, and only the first two
+            // stored hits are ever used.
             flag = IntersectSegment(x1, y1, x2, y2, left, top, left, bottom, out interPoint) ? 1 : 0;
-            if (1 == flag)
+            if (1 == flag && Array.IndexOf(flagPoint, interPoint, 0, intersectPointNum) < 0)
             {
                 flagPoint[intersectPointNum] = interPoint;
                 intersectPointNum++;
             }
             flag = IntersectSegment(x1, y1, x2, y2, left, bottom, right, bottom, out interPoint) ? 1 : 0;
-            if (1 == flag)
+            if (1 == flag && Array.IndexOf(flagPoint, interPoint, 0, intersectPointNum) < 0)
             {
                 flagPoint[intersectPointNum] = interPoint;
                 intersectPointNum++;
             }
             flag = IntersectSegment(x1, y1, x2, y2, right, bottom, right, top, out interPoint) ? 1 : 0;
-            if (1 == flag)
+            if (1 == flag && Array.IndexOf(flagPoint, interPoint, 0, intersectPointNum) < 0)
             {
                 flagPoint[intersectPointNum] = interPoint;
                 intersectPointNum++;
             }
             flag = IntersectSegment(x1, y1, x2, y2, right, top, left, top, out interPoint) ? 1 : 0;
-            if (1 == flag)
+            if (1 == flag && Array.IndexOf(flagPoint, interPoint, 0, intersectPointNum) < 0)
             {
                 flagPoint[intersectPointNum] = interPoint;
                 intersectPointNum++;
