@@ -279,6 +279,7 @@ namespace Ralrarix.Kernel.Memory
 
             public void ProcLoaderThread ()
 	        {
+                bool loaded = false;
                 try 
 	            {
                     if (Loader == null)
@@ -291,6 +292,7 @@ namespace Ralrarix.Kernel.Memory
                     }
 
                     TObject obj = Loader.LoadObject(Key);
+                    loaded = true;
                     if (Listener != null)
                     {
                         Listener.OnLoaderThreadEnd(Key, obj);
@@ -299,6 +301,10 @@ namespace Ralrarix.Kernel.Memory
 	            catch (Exception ex)
 	            {
                     Debug.WriteLine(ex.Message);
+                    if (!loaded && Listener != null)
+                    {
+                        Listener.OnLoaderThreadEnd(Key, null);
+                    }
 	            }
 	        }
         }
