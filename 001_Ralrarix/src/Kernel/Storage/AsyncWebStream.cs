@@ -350,7 +350,15 @@ namespace Ralrarix.Kernel.Storage
             List<AsyncWebStreamTask> arr = SelectAnMarkTasks(movingTskMax);
             foreach (AsyncWebStreamTask t in arr)
             {
-                StartOneLoader(new InnerTaskUnit(OnDataReadComplete, t.TaskName, t.Url, t.CallBack, t.TaskId, t.Priority));
+                InnerTaskUnit unit = new InnerTaskUnit(OnDataReadComplete, t.TaskName, t.Url, t.CallBack, t.TaskId, t.Priority);
+                try
+                {
+                    StartOneLoader(unit);
+                }
+                catch (UriFormatException)
+                {
+                    OnDataReadComplete(unit, null);
+                }
             }
         }
         private static int _retryMaxCount = 2;
