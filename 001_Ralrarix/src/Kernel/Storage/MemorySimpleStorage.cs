@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Ralrarix.Kernel;
 
@@ -521,7 +522,7 @@ namespace Ralrarix.Kernel.Storage
         public static bool ExtractStringAllowSpace(ref string str, out string strDest)
         {
             strDest = "";
-            str.Trim();
+            str = str.Trim();
             if (string.IsNullOrEmpty(str))
                 return false;
             string[] desStr = str.Split(_seperator, 2);
@@ -531,7 +532,7 @@ namespace Ralrarix.Kernel.Storage
                 str = SubtractString(str, strDest);
                 strDest = strDest.Trim();
             }
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(strDest))
                 return false;
             return true;
         }
@@ -586,8 +587,8 @@ namespace Ralrarix.Kernel.Storage
             }
             else
             {
-                // double.Parse uses the current culture and throws on text that is not a number.
-                dDest = double.Parse(strDest);
+                // double.Parse uses the invariant culture and throws on text that is not a number.
+                dDest = double.Parse(strDest, CultureInfo.InvariantCulture);
             }
 
             return true;
