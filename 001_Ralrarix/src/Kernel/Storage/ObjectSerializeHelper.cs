@@ -78,6 +78,10 @@ namespace Ralrarix.Kernel.Storage
                 return FromStringWithPrefix(strData);
             }
             ObjectXmlPersistData xmlPersist = XmlSerializeHelper.FromString<ObjectXmlPersistData>(strData);
+            if (null == xmlPersist)
+            {
+                return null;
+            }
             Assembly assemblyInfo = Assembly.Load(xmlPersist.Assembly);
             if (null == assemblyInfo)
             {
@@ -166,6 +170,10 @@ namespace Ralrarix.Kernel.Storage
             }
             List<T> objList = new List<T>();
             ObjectXmlPersistData xmlPersist = XmlSerializeHelper.FromString<ObjectXmlPersistData>(strData);
+            if (null == xmlPersist)
+            {
+                return objList;
+            }
             List<string> strList = FromStringTyped<List<string>>(xmlPersist.Data);
             if (strList == null)
             {
