@@ -115,9 +115,11 @@ namespace Ralrarix.Kernel.Storage
             {
                 return;
             }
-            // Only the stored bytes change; the set keeps the instance it already holds.
+            // The stored bytes change and the set takes the given instance in place of the old one.
             byte[] buffer = ObjectSerializeHelper.ToBytes(nameObject);
             _storage.WriteData(nameObject.Name, buffer);
+            this._memoryObjectDb.Remove(nameObject.Name);
+            this._memoryObjectDb.Add(nameObject);
         }
     }
 }
