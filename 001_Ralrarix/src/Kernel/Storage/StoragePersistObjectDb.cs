@@ -341,6 +341,7 @@ namespace Ralrarix.Kernel.Storage
                             GeoBinaryWriter writer = new GeoBinaryWriter(memoryStream);
                             persist3.Save(writer);
                             memoryStream.Flush();
+                            this._storage.WriteData(name, memoryStream.ToArray());
                             memoryStream.Close();
                             break;
                         }
@@ -384,9 +385,8 @@ namespace Ralrarix.Kernel.Storage
                 PersistType persistType;
                 this.LoadObjectConfig(name, out persistType, out assemblyName, out str2);
                 TObject local = default(TObject);
-                // Only storage kinds rebuild the object from the recorded assembly and type; for
-                // Binary, local is still null here, so its Load throws and the catch returns null.
-                if ((persistType == PersistType.Storage) || (persistType == PersistType.SimpleStorage))
+                // Storage and Binary kinds rebuild the object from the recorded assembly and type.
+                if ((persistType == PersistType.Storage) || (persistType == PersistType.SimpleStorage) || (persistType == PersistType.Binary))
                 {
                     if ((assemblyName == null) || (str2 == null))
                     {
