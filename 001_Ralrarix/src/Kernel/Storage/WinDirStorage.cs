@@ -211,6 +211,10 @@ namespace Ralrarix.Kernel.Storage
         /// <returns>成功则返回true，否则返回false</returns>
         public bool Rename(string oldName, string newName)
         {
+            if (IsReadOnly)
+            {
+                return false;
+            }
             try
             {
                 string srcFilename = FormFileName(oldName);
@@ -239,6 +243,10 @@ namespace Ralrarix.Kernel.Storage
         /// <returns>成功则返回true，否则返回false</returns>
         public bool Remove(string dataName)
         {
+            if (IsReadOnly)
+            {
+                return false;
+            }
             try
             {
                 string fileName = FormFileName(dataName);
