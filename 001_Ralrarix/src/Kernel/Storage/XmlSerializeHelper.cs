@@ -91,7 +91,9 @@ namespace Ralrarix.Kernel.Storage
             int nPos = strDataObject.IndexOf('>');
             if (nPos > 1)
             {
-                return strDataObject.Substring(1, nPos - 1).Replace("/", "").Trim();
+                string strName = strDataObject.Substring(1, nPos - 1).Replace("/", "").Trim();
+                int nSpace = strName.IndexOfAny(new char[] { ' ', '\t', '\r', '\n' });
+                return nSpace > 0 ? strName.Substring(0, nSpace) : strName;
             }
             return "";
         }
@@ -99,7 +101,7 @@ namespace Ralrarix.Kernel.Storage
         private static string ExtractTypeClassName(Type objType)
         {
             string strTypeName = objType.ToString();
-            int nPos = strTypeName.LastIndexOf('.');
+            int nPos = strTypeName.LastIndexOfAny(new char[] { '.', '+' });
             if (nPos > 1)
             {
                 return strTypeName.Substring(nPos + 1, strTypeName.Length - nPos - 1);
@@ -116,13 +118,21 @@ namespace Ralrarix.Kernel.Storage
                 {
                     return strDataObject;
                 }
+                XmlRootAttribute rootAttr = (XmlRootAttribute)Attribute.GetCustomAttribute(objType, typeof(XmlRootAttribute));
+                if (rootAttr != null && !string.IsNullOrEmpty(rootAttr.ElementName))
+                {
+                    strTypeName = rootAttr.ElementName;
+                }
                 string strDataClassName = ExtractDataClassName(strDataObject);
                 if (strDataClassName == strTypeName)
                 {
                     return strDataObject;
                 }
-                string strContent = strDataObject.Substring(strDataClassName.Length + 2, strDataObject.Length - 2 * strDataClassName.Length - 2 - 3);
-                return "<" + strTypeName + ">" + strContent + "</" + strTypeName + ">";
+                int nOpenEnd = strDataObject.IndexOf('>');
+                int nCloseStart = strDataObject.LastIndexOf("</");
+                string strOpenRest = strDataObject.Substring(1 + strDataClassName.Length, nOpenEnd - strDataClassName.Length);
+                string strContent = strDataObject.Substring(nOpenEnd + 1, nCloseStart - nOpenEnd - 1);
+                return "<" + strTypeName + strOpenRest + strContent + "</" + strTypeName + ">";
             }
             catch
             {
