@@ -71,11 +71,11 @@ namespace Ralrarix.Kernel
             {
                 val = 0;
             }
-            // val is clamped to [0, 32]. At exactly 32, p1 wraps to index 0, so the top of the
-            // range returns blue, not red.
-            if (val > COLOR_COUNT)
+            // val is clamped to [0, 31], the last table index, so the top of the range returns
+            // red.
+            if (val > COLOR_COUNT - 1)
             {
-                val = COLOR_COUNT;
+                val = COLOR_COUNT - 1;
             }
 
             // 插值获取颜色值
