@@ -83,7 +83,7 @@ namespace Ralrarix.Kernel.UI
             Color newValue = (Color)e.NewValue;
             // The guard is set again before each channel write because each channel callback
             // clears it, so none of them writes SelectedColor back. A channel that already holds
-            // its value raises no callback and leaves the guard set for the next change.
+            // its value raises no callback, so the guard is cleared after the last write.
             target._ignoreChanged = true;
             target.A = newValue.A;
             target._ignoreChanged = true;
@@ -92,6 +92,7 @@ namespace Ralrarix.Kernel.UI
             target.G = newValue.G;
             target._ignoreChanged = true;
             target.B = newValue.B;
+            target._ignoreChanged = false;
 
             target.SetStopColors();
         }
