@@ -52,9 +52,8 @@ namespace Ralrarix.Kernel.UI
                 return null;
             }
 
-            // The lookup uses the key's string form, so it finds a row only when the stored key
-            // was itself that string.
-            return hashRows[keyVal.ToString()];
+            // The lookup uses the key's raw value, matching how rows were stored in SetData.
+            return hashRows[keyVal];
 
         }
     }
