@@ -21,6 +21,10 @@ namespace Ralrarix.Kernel.UI
             // selection; it is restored by name.
             string selectName = GetSelectName(listBox);
             List<string> newItems = CollectionHelper.Exclude(items, excludes);
+            if (listBox.ItemsSource == null)
+            {
+                listBox.Items.Clear();
+            }
             listBox.ItemsSource = newItems;
             SetFocus(listBox, selectName);
         }
@@ -104,9 +108,7 @@ namespace Ralrarix.Kernel.UI
             {
                 for (int i = 0; i < listBox.Items.Count; i++)
                 {
-                    // Uses ToString directly, unlike the selection methods, so a ListBoxItem gives
-                    // its type-qualified string here.
-                    ret.Add(listBox.Items[i].ToString());
+                    ret.Add(ListItemToString(listBox.Items[i]));
                 }
             }
             return ret;
@@ -133,9 +135,18 @@ namespace Ralrarix.Kernel.UI
             int i = list.SelectedIndex;
             if (i != -1)
             {
-                // Removes through Items, which works only when the box is filled item by item and
-                // not through ItemsSource.
-                list.Items.RemoveAt(i);
+                // Removes through Items when the box is filled item by item; otherwise the source
+                // is rebuilt without the item.
+                if (list.ItemsSource != null)
+                {
+                    List<string> names = GetAllNames(list);
+                    names.RemoveAt(i);
+                    list.ItemsSource = names;
+                }
+                else
+                {
+                    list.Items.RemoveAt(i);
+                }
             }
             // Selects the item before the removed one, or the first; with nothing selected, i is
             // -1 and becomes 0.
@@ -323,7 +334,7 @@ namespace Ralrarix.Kernel.UI
                 string[] result = new string[listView.Items.Count];
                 for (int i = 0; i < listView.Items.Count; i++)
                 {
-                    result[i] = listView.Items[i].ToString();
+                    result[i] = ListItemToString(listView.Items[i]);
                 }
                 return result;
             }
