@@ -199,6 +199,10 @@ namespace Ralrarix.Kernel.UI
             if (_popup != null)
             {
                 _popup.IsOpen = false;
+                if (_popContainer != null)
+                {
+                    _popContainer.ContentRoot.Children.Clear();
+                }
                 _popup = null;
             }
 
