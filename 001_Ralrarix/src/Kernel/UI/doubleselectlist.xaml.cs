@@ -62,6 +62,10 @@ namespace Ralrarix.Kernel.UI
         private void SortFill(ListBox list, List<string> names)
         {
             var sortedNames = new List<string>(names);
+            if (IsSortItems)
+            {
+                sortedNames.Sort();
+            }
             ListHelper.Fill(list, sortedNames);
         }
 
