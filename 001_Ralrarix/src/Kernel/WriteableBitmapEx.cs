@@ -53,7 +53,7 @@ namespace Ralrarix.Kernel
                 BitmapImage bmpImage = new BitmapImage(new Uri(url, UriKind.RelativeOrAbsolute));
                 bmpImage.CreateOptions = BitmapCreateOptions.None;
                 WriteableBitmapEx wex = new WriteableBitmapEx();
-                wex._bitmap = new WriteableBitmap(bmpImage);
+                wex._bitmap = new WriteableBitmap(bmpImage.Format.BitsPerPixel == 32 ? (BitmapSource)bmpImage : new FormatConvertedBitmap(bmpImage, PixelFormats.Pbgra32, null, 0));
                 if (callback != null)
                 {
                     callback(wex);
@@ -146,7 +146,7 @@ namespace Ralrarix.Kernel
             {
                 return null;
             }
-            BitmapSource bmp = (BitmapSource)srcBitmap;
+            BitmapSource bmp = srcBitmap.Format.BitsPerPixel == 32 ? (BitmapSource)srcBitmap : new FormatConvertedBitmap(srcBitmap, PixelFormats.Pbgra32, null, 0);
             // The same format and palette are kept so CopyBitmap's format check passes.
             WriteableBitmap newBitmap = new WriteableBitmap(bmp.PixelWidth, bmp.PixelHeight, 96, 96, bmp.Format, bmp.Palette);
             CopyBitmap(bmp, newBitmap);
@@ -327,6 +327,7 @@ namespace Ralrarix.Kernel
                 return;
             }
             CopyBitmap(_bitmap, destBitmap._bitmap);
+            destBitmap._pixels = null;
         }
 
         /// <summary>
