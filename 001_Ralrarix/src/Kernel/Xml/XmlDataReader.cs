@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 
@@ -200,7 +201,7 @@ namespace Ralrarix.Kernel.Xml
             string str = ReadString(key, fatherNode);
             if (!String.IsNullOrEmpty(str))
             {
-                // atof uses double.TryParse with the current culture, so unparsable text silently
+                // atof uses double.TryParse with the invariant culture, so unparsable text silently
                 // becomes 0.
                 result = (float)atof(str.ToString());
             }
@@ -581,12 +582,12 @@ namespace Ralrarix.Kernel.Xml
 
 #region Assistant Method
         /// <summary>
-        /// Culture-sensitive parse. A failure leaves result at 0.
+        /// Invariant-culture parse. A failure leaves result at 0.
         /// </summary>
         private double atof(string s)
         {
             double result = 0;
-            double.TryParse(s, out result);
+            double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
             return result;
         }
 
