@@ -244,7 +244,7 @@ namespace Ralrarix.Kernel.Xml
                 XmlNodeSimple subNode = (XmlNodeSimple)subNodes[i];
                 if (subNode != null)
                 {
-                    subNode.RecursivelyFindNodes(pattern, matchedNodes, isSingle);
+                    subNode.RecursivelyFindNodes(new List<string>(pattern), matchedNodes, isSingle);
                 }
             }
         }
