@@ -168,6 +168,8 @@ namespace Ralrarix.Kernel.Xml
                 //开闭白元素
                 tagStyle = OPEN_CLOSE_TAG;
                 s = strElement.Substring(1, strElement.Length - 1 - 2);
+                //该节点开始的地方
+                _nodeStartPos = _tokenizer.GetCurPos() - strElement.Length;
             }
             else if (strElement.StartsWith(closeBeginBracket))
             {
