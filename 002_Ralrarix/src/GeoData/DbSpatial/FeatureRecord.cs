@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
@@ -202,7 +203,7 @@ namespace Ralrarix.GeoData.DbSpatial
                         for (int i = 0; i < num; i++)
                         {
                             double v;
-                            if (double.TryParse(ss2[i].Trim(), out v))
+                            if (double.TryParse(ss2[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                             {
                                 switch (i)
                                 {
@@ -231,12 +232,12 @@ namespace Ralrarix.GeoData.DbSpatial
         const char PointSepChar = ' ';
 
         /// <summary>
-        /// Writes X, Z, Y, matching the order ExtractPoints reads. The numbers use the current
-        /// culture, so a comma decimal separator would break the WKT.
+        /// Writes X, Z, Y, matching the order ExtractPoints reads. The numbers use the invariant
+        /// culture, so the decimal separator is always '.'.
         /// </summary>
         private static string PointToSqlString(Point3 point)
         {
-            return point.X.ToString() + PointSepChar + point.Z.ToString() + PointSepChar + point.Y.ToString();
+            return point.X.ToString(CultureInfo.InvariantCulture) + PointSepChar + point.Z.ToString(CultureInfo.InvariantCulture) + PointSepChar + point.Y.ToString(CultureInfo.InvariantCulture);
         }
         private string PointsToSqlString(List<Point3> points)
         {
