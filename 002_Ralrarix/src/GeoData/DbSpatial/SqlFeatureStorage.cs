@@ -95,13 +95,13 @@ namespace Ralrarix.GeoData.DbSpatial
             bool bExcute = DbExecuteHelper.ExecuteNonQuery(_dbSystem, sql);
             if (bExcute)
             {
+                Feature objNew = this.GetByUuid(uuid);
                 CheckLogStatus();
-                if (_logManager != null)
+                if (_logManager != null && objNew != null)
                 {
-                    _logManager.PushAddItem(0);
+                    _logManager.PushAddItem(objNew.No);
                 }
 
-                Feature objNew = this.GetByUuid(uuid);
                 if (objNew != null)
                 {
                     return objNew.No;
@@ -143,7 +143,7 @@ namespace Ralrarix.GeoData.DbSpatial
             }
 
 
-            return true;
+            return false;
         }
         public bool ModifyAttr(int no, DataRowEdit attrDataRow)
         {
@@ -175,7 +175,7 @@ namespace Ralrarix.GeoData.DbSpatial
                 return true;
             }
 
-            return true;
+            return false;
         }
       
         /// <summary>
@@ -284,7 +284,7 @@ namespace Ralrarix.GeoData.DbSpatial
             string sqlSpaFunc, sqlSpaWhere;
             SqlSpatialTableHelper.PrepareSpatialConditionSql(sqlWhere, spatialConditions, out sqlSpaFunc, out sqlSpaWhere);
 
-            var strFields = SqlStringHelper.FieldList(new List<string>(attrFieldNames));
+            var strFields = attrFieldNames == null ? "*" : SqlStringHelper.FieldList(new List<string>(attrFieldNames));
             string sql = sqlSpaFunc + SqlStringHelper.Select(tableName, strFields, sqlSpaWhere);
             return sql;
 
@@ -361,7 +361,7 @@ namespace Ralrarix.GeoData.DbSpatial
                 {
                     _logManager = new SqlSpatialTableLogManager(this, _database, _tableName, "GEONO");
                 }
-                else
+                else if (!value)
                 {
                     _logManager = null;
                 }
