@@ -121,8 +121,8 @@ namespace Ralrarix.GeoData.DbSpatial
 
             string varName = GetNextVarName();
             // STDistance on geography with SRID 4326 returns metres, so radius is in metres. The
-            // number uses culture formatting.
-            whereString = varName + ".STDistance("+FeatureTableFieldNames.GEOOBJ+") <" + radius.ToString();
+            // number uses invariant culture formatting.
+            whereString = varName + ".STDistance("+FeatureTableFieldNames.GEOOBJ+") <" + radius.ToString(System.Globalization.CultureInfo.InvariantCulture);
             declareString = GetSpatialDeclareString(varName, spatialObject);
             return true;
         }
