@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 
@@ -256,7 +257,7 @@ namespace Ralrarix.GeoData.Exchange
                             invaild = true;
                             break;
                         }
-                        left = double.Parse(_groupDataLine);
+                        left = double.Parse(_groupDataLine, CultureInfo.InvariantCulture);
 
                         ReadNextGroup();
                         if (20 != _groupNo)
@@ -264,7 +265,7 @@ namespace Ralrarix.GeoData.Exchange
                             invaild = true;
                             break;
                         }
-                        bottom = double.Parse(_groupDataLine);
+                        bottom = double.Parse(_groupDataLine, CultureInfo.InvariantCulture);
                         foundRange2 = true;
                     }
                     // Top right point
@@ -276,7 +277,7 @@ namespace Ralrarix.GeoData.Exchange
                             invaild = true;
                             break;
                         }
-                        right = double.Parse(_groupDataLine);
+                        right = double.Parse(_groupDataLine, CultureInfo.InvariantCulture);
 
                         ReadNextGroup();
                         if (20 != _groupNo)
@@ -284,7 +285,7 @@ namespace Ralrarix.GeoData.Exchange
                             invaild = true;
                             break;
                         }
-                        top = double.Parse(_groupDataLine);
+                        top = double.Parse(_groupDataLine, CultureInfo.InvariantCulture);
                         foundRange1 = true;
                     }
                 }
@@ -294,9 +295,9 @@ namespace Ralrarix.GeoData.Exchange
                     break;
                 }
             }
-            // Rect throws if the width or height is negative, for example when the max corner lies
-            // below the min corner.
-            range = new Rect(left, bottom, right - left, top - bottom);
+            // A negative width or height, for example when the max corner lies
+            // below the min corner, gives an empty range.
+            range = (right < left || top < bottom) ? Rect.Empty : new Rect(left, bottom, right - left, top - bottom);
             return !invaild;
         }
         #endregion
