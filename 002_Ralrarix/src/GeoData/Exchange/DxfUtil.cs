@@ -68,8 +68,9 @@ namespace Ralrarix.GeoData.Exchange
                 // of 10 with an angle of pi/2 gives 5/sin(pi/4), about 7.07.
                 dfRadius = Math.Abs(dfDis / 2 / Math.Sin(dfTheta / 2));                   // 根据圆心角和距离计算半径
                 // This is the distance from the chord midpoint to the centre along the
-                // perpendicular, e.g. 5/tan(pi/4) = 5 for the same case.
-                double dist = Math.Abs(dfDis / 2 / Math.Tan(dfTheta / 2));            // 扁平三角的中点到中心的距离
+                // perpendicular, e.g. 5/tan(pi/4) = 5 for the same case. It is negative for an arc
+                // over a half circle, whose centre lies on the other side of the chord.
+                double dist = dfDis / 2 / Math.Tan(dfTheta / 2);            // 扁平三角的中点到中心的距离
 
                 double angle = Ralrarix.Kernel.Math2.CalcAngle(x1, y1, x2, y2);
 
