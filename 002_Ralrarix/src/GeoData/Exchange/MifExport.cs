@@ -105,6 +105,7 @@ namespace Ralrarix.GeoData.Exchange
             }
             catch
             {
+                throw;
             }
         }
     }
