@@ -210,6 +210,15 @@ namespace Ralrarix.GeoData.Exchange
             return _objectTypes.ContainsKey(command);
         }
 
+        /// <summary>
+        /// 判断下一行是否是Mif对象定义。
+        /// </summary>
+        private bool IsNextLineObject()
+        {
+            string next = _reader.PeekNextCommand();
+            return IsObjectType(next == null ? null : next.ToUpper());
+        }
+
         bool ExtractPoint(ref string textLine, out double x, out double y)
         {
             x = y = 0;
@@ -345,7 +354,7 @@ namespace Ralrarix.GeoData.Exchange
             string strAttr = "";
             // A style line is read only when the next line is not an object keyword, so an object
             // without style lines is not swallowed.
-            if (!IsObjectType(_reader.PeekNextCommand()))
+            if (!IsNextLineObject())
             {
                 strAttr = _reader.ReadLine();
             }
@@ -680,8 +689,8 @@ namespace Ralrarix.GeoData.Exchange
                 twoCoord.Add(new Point(x2, y2));
 
                 // Read attribute
-                string anotherline = _reader.ReadLine();
-                string font = _reader.ReadLine();
+                string anotherline = IsNextLineObject() ? "" : _reader.ReadLine();
+                string font = IsNextLineObject() ? "" : _reader.ReadLine();
 
                 AddOneText(_destGeometrySet, twoCoord, tStr, anotherline, font);
             }
@@ -735,7 +744,8 @@ namespace Ralrarix.GeoData.Exchange
             this._dimension = 0;
 
             // 如果头解析成功,继续解析
-            if (ReadMifHeader(this._reader, out coordType))
+            bool headerRead = ReadMifHeader(this._reader, out coordType);
+            if (headerRead)
             {
                 while (true)
                 {
@@ -823,10 +833,10 @@ namespace Ralrarix.GeoData.Exchange
                     }
                 }
             }
-            // The caller's stream is closed here even if the header failed, and the method still
-            // returns true.
+            // The caller's stream is closed here even if the header failed, and the method
+            // returns whether the header was read.
             streamReader.Close();
-            return true;
+            return headerRead;
         }
         #endregion
     }
