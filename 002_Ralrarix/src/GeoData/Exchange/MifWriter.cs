@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using System.Data.Common;
 using System.Windows;
 
@@ -131,7 +132,7 @@ namespace Ralrarix.GeoData.Exchange
                 return;
             }
 
-            string str = string.Format("Point {0} {1}", x, y);
+            string str = string.Format(CultureInfo.InvariantCulture, "Point {0} {1}", x, y);
             m_mifOut.WriteLine(str);
         }
 
@@ -145,7 +146,7 @@ namespace Ralrarix.GeoData.Exchange
                 return;
             }
 
-            string str = string.Format("Line {0} {1} {2} {3}", x1, y1, x2, y2);
+            string str = string.Format(CultureInfo.InvariantCulture, "Line {0} {1} {2} {3}", x1, y1, x2, y2);
             m_mifOut.WriteLine(str);
             //写出线样式
             m_mifOut.WriteLine("   Pen (1,0,0)");
@@ -170,7 +171,7 @@ namespace Ralrarix.GeoData.Exchange
             m_mifOut.WriteLine(str + points.Length.ToString());
             for (int i = 0; i < points.Length; i++)
             {
-                m_mifOut.WriteLine(points[i].X.ToString() + " " + points[i].Y.ToString());
+                m_mifOut.WriteLine(points[i].X.ToString(CultureInfo.InvariantCulture) + " " + points[i].Y.ToString(CultureInfo.InvariantCulture));
             }
             //写出线样式
             m_mifOut.WriteLine("   Pen (1,0,0)");
@@ -195,7 +196,7 @@ namespace Ralrarix.GeoData.Exchange
             m_mifOut.WriteLine(str + xCoords.Length.ToString());
             for (int i = 0; i < xCoords.Length; i++)
             {
-                m_mifOut.WriteLine(xCoords[i].ToString() + " " + yCoords[i].ToString());
+                m_mifOut.WriteLine(xCoords[i].ToString(CultureInfo.InvariantCulture) + " " + yCoords[i].ToString(CultureInfo.InvariantCulture));
             }
             //写出线样式
             m_mifOut.WriteLine("   Pen (1,0,0)");
@@ -222,7 +223,7 @@ namespace Ralrarix.GeoData.Exchange
 
             for (int i = 0; i < points.Length; i++)
             {
-                m_mifOut.WriteLine(points[i].X.ToString() + " " + points[i].Y.ToString());
+                m_mifOut.WriteLine(points[i].X.ToString(CultureInfo.InvariantCulture) + " " + points[i].Y.ToString(CultureInfo.InvariantCulture));
             }
 
             //写出线样式
@@ -367,7 +368,7 @@ namespace Ralrarix.GeoData.Exchange
                 // the last. For example, fields 1, "ab" and 2.5 become 1,"ab",2.5.
                 if (fieldType == "System.String")
                 {
-                    valStr = "\"" + valStr + "\"";
+                    valStr = "\"" + valStr.Replace("\"", "\"\"") + "\"";
                 }
 
                 if (curIndex < totalCount - 1)
