@@ -1,6 +1,7 @@
 namespace Ralrarix.GeoData.Exchange
 {
     using System;
+    using System.Globalization;
     using System.Linq;
 
     /// <summary>
@@ -103,9 +104,9 @@ namespace Ralrarix.GeoData.Exchange
             }
             else
             {
-                // Throws FormatException on non-numeric text and parses with the current culture,
-                // so the decimal mark depends on the machine.
-                dDest = double.Parse(strDest);
+                // Throws FormatException on non-numeric text and parses with the invariant culture,
+                // so the decimal mark is always a dot.
+                dDest = double.Parse(strDest, CultureInfo.InvariantCulture);
             }
             return true;
         }
