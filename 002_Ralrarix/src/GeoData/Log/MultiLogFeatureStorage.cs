@@ -226,8 +226,7 @@ namespace Ralrarix.GeoData.Log
         }
 
         /// <summary>
-        /// Assumes the attribute table depends only on geometry type, reusing the empty row while
-        /// the type repeats even if the template differs.
+        /// Reuses the empty row while both the geometry type and the template repeat.
         /// </summary>
         private List<Feature> AssignFeatureAttrMultiRow(List<Feature> features, List<Hashtable<int, DataRowEdit>> multiAttrRows)
         {
@@ -236,6 +235,7 @@ namespace Ralrarix.GeoData.Log
                 return new List<Feature>();
             }
             var lastGeoType = GeoType.Point;
+            string lastTemplate = null;
 
             string attrTable;
             List<FieldSchema> attrSchema;
@@ -245,13 +245,14 @@ namespace Ralrarix.GeoData.Log
             {
                 Feature feature = features[i];
                 //根据要素找表
-                if (feature.Geometry.GeoType != lastGeoType || attrEmptyRow == null)
+                if (feature.Geometry.GeoType != lastGeoType || feature.Template != lastTemplate || attrEmptyRow == null)
                 {
                     // Passes an empty name here while the writing path passes Name, so lookups for
                     // reading and writing can differ.
                     this._attrTableBinding.GetAttrTableInfo("",feature.Geometry.GeoType, feature.Template, out attrTable, out attrSchema);
                     attrEmptyRow = DataRowEdit.CreateFromFieldSchemas(attrSchema);
                     lastGeoType = feature.Geometry.GeoType;
+                    lastTemplate = feature.Template;
                 }
                 AssignFeatureAttrMultiRowDefault(feature, multiAttrRows, attrEmptyRow);
             }
@@ -378,6 +379,9 @@ namespace Ralrarix.GeoData.Log
                 attrRow = DataRowEdit.CreateFromFieldSchemas(logManager.TableSchemas);
                 attrRow.SetValues(feature.Attrs);
                 attrRow["ATTR_GEONO"] = feature.No.ToString();
+                this._dbService.AddRow(logManager.TableName, attrRow);
+                logManager.LogManager.PushAddItem(feature.No);
+                return;
             }
             else
             {
@@ -386,7 +390,7 @@ namespace Ralrarix.GeoData.Log
             //修改属性记录
             logManager.LogManager.PushModifyItem(feature.No);
             List<int> Noes = new List<int>() { feature.No };
-            // When no row existed, the new row is passed to a modify by key rather than added.
+            // Only an existing row reaches the modify by key; a missing one was added above.
             this._dbService.ModifyRows(logManager.TableName, "ATTR_GEONO", Noes,attrRow);           
             //属性只有新增（物理）、修改（逻辑）
         }
