@@ -38,8 +38,8 @@ namespace Ralrarix.GeoData.Storage.RTree
 
         private RTreeIndex _index;           // 该节点所属的空间索引
         /// <summary>
-        /// Fixed when the node is created from its level; later level changes do not resize
-        /// _branch.
+        /// Set from the level when the node is created or loaded; later level changes do not
+        /// resize _branch.
         /// </summary>
         private int _maxkids;               // 允许的最大分支总和
 
@@ -182,7 +182,7 @@ namespace Ralrarix.GeoData.Storage.RTree
             this.Father = 0;
             this.BranchIndex = -1;
             // The capacity comes from the level passed in. Nodes created for loading use level 0,
-            // so they get the leaf capacity.
+            // and LoadFromBinary then sets the capacity of the loaded level.
             _maxkids = _index.GetBranchCount(_level);
             _range = new Rect();
             _branch = new Branch[_maxkids];
@@ -753,6 +753,7 @@ namespace Ralrarix.GeoData.Storage.RTree
             this._no = reader.ReadInt32();
             this._count = reader.ReadInt32();
             this._level = reader.ReadInt32();
+            this._maxkids = _index.GetBranchCount(this._level);
             this._range = reader.ReadRect();
             this._dataSize = reader.ReadInt32();
             this.Father = reader.ReadInt32();
