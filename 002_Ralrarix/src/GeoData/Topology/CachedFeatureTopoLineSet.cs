@@ -617,7 +617,7 @@ namespace Ralrarix.GeoData.Topology
 			}
 
 			//增加的节点和线要素
-			CommitNewlyAddObjects(addNos);
+			CommitNewlyAddObjects(addNos, modifyNos);
 
 			if (LogManager != null)
 				LogManager.PushCheckMark("BatchUpdate", "");
@@ -627,7 +627,7 @@ namespace Ralrarix.GeoData.Topology
 			ClearLocalModify();
 		}
 
-		private void CommitNewlyAddObjects(HashSet<int> addNos)
+		private void CommitNewlyAddObjects(HashSet<int> addNos, HashSet<int> modifyNos)
 		{
 			List<int> nodeNos = new List<int>();
 			List<int> lineNos = new List<int>();
@@ -671,17 +671,30 @@ namespace Ralrarix.GeoData.Topology
 				TLine feaLine = _topoLineSet.GetLine(feaNo);
 				if (feaLine != null) updatedLines.Add(feaLine);
 			}
+			// Nodes and lines modified in this commit were written with local numbers of added
+			// objects, so they are rewritten through the maps as well.
+			foreach (int no in modifyNos)
+			{
+				TNode feaNode = _topoLineSet.GetNode(no);
+				if (feaNode != null) updatedNodes.Add(feaNode);
+				TLine feaLine = _topoLineSet.GetLine(no);
+				if (feaLine != null) updatedLines.Add(feaLine);
+			}
 
 			foreach (TNode n in updatedNodes)
 			{
 				List<int> oldLineNos = new List<int>();
-				// Only line numbers present in lineNoMap survive. References to lines that were
-				// not added in this commit are dropped from the node.
+				// Line numbers present in lineNoMap are remapped. References to lines that were
+				// not added in this commit are kept as they are.
 				foreach (int lineNo in n.LineNos)
 				{
 					if (lineNoMap.ContainsKey(lineNo))
 					{
 						oldLineNos.Add(lineNoMap[lineNo]);
+					}
+					else
+					{
+						oldLineNos.Add(lineNo);
 					}
 				}
 				n.LineNos.Clear();
@@ -692,10 +705,10 @@ namespace Ralrarix.GeoData.Topology
 
 			foreach (TLine l in updatedLines)
 			{
-				// The indexer is used here with no ContainsKey check, so Start and End are
-				// expected to be nodes added in this same commit.
-				l.Start = nodeNoMap[l.Start];
-				l.End = nodeNoMap[l.End];
+				// Start and End are remapped only when they are nodes added in this same commit;
+				// numbers of existing nodes are kept.
+				if (nodeNoMap.ContainsKey(l.Start)) l.Start = nodeNoMap[l.Start];
+				if (nodeNoMap.ContainsKey(l.End)) l.End = nodeNoMap[l.End];
 
 				_featureTable.Modify(l.Feature);
 			}
