@@ -91,10 +91,10 @@ namespace Ralrarix.GeoData.Topology.Storage
         {
             if ((object)node == null) return 0;
 
-            base.AddNode(node);
+            node.No = base.AddNode((TNode)node.CreateFromClone());
 
-            // Logs the caller's instance, which is also the one now stored.
-            _logManager.PushItem(new LogItem<TNode>(_nodeLogDataSet, LogItemType.Added, node));
+            // Logs a clone of the stored node.
+            _logManager.PushItem(new LogItem<TNode>(_nodeLogDataSet, LogItemType.Added, GetNode(node.No)));
 
             return node.No;
         }
@@ -125,9 +125,9 @@ namespace Ralrarix.GeoData.Topology.Storage
         {
             if ((object)line == null) return 0;
 
-            base.AddLine(line);
+            line.No = base.AddLine((TLine)line.CreateFromClone());
 
-            _logManager.PushItem(new LogItem<TLine>(_lineLogDataSet, LogItemType.Added, line));
+            _logManager.PushItem(new LogItem<TLine>(_lineLogDataSet, LogItemType.Added, GetLine(line.No)));
 
             return line.No;
         }
