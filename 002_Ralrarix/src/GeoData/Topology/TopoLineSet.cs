@@ -621,7 +621,7 @@ namespace Ralrarix.GeoData.Topology
 					{
 						line.Start = nodeDup.No;
 					}
-					else if (line.End == nodeNo)
+					if (line.End == nodeNo)
 					{
 						line.End = nodeDup.No;
 					}
@@ -665,7 +665,7 @@ namespace Ralrarix.GeoData.Topology
 				return false;
 			}
 			//分割点合法性校核
-			if (splitIndex < 0 || splitIndex >= line.Points3.Length ||
+			if (splitIndex < 0 || splitIndex >= line.Points3.Length - 1 ||
 				splitRatio < 0 || splitRatio > 1)
 			{
 				return false;
