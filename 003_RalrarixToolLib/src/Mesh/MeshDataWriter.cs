@@ -40,8 +40,8 @@ namespace Ralrarix.ToolLib.Mesh
                 writer.Flush();
                 StorageHelper.CloseBinaryWriter(writer);
             }
-            // Returns true even when the writer could not be opened.
-            return true;
+            // Returns false when the writer could not be opened.
+            return writer != null;
         }
 
         public static bool WriteToXzFile(string destDir, string objectName, MeshDataCommon mesh, List<MeshMaterialDefine> materials)
