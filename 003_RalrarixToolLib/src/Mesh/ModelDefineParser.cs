@@ -134,10 +134,10 @@ namespace Ralrarix.ToolLib.Mesh
 
                         obj.Llx = llx;
                         obj.Lly = lly;
-                        obj.Llz = urz;
+                        obj.Llz = llz;
                         obj.Urx = urx;
                         obj.Ury = ury;
-                        obj.Urz = llz;
+                        obj.Urz = urz;
                         obj.UseBounds = true;
                     }
                     if (!string.IsNullOrEmpty(modelElement.pack))
