@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Ralrarix.Kernel;
 using Ralrarix.Kernel.Helper;
 
@@ -74,16 +75,16 @@ namespace Ralrarix.ToolLib.Mesh
                 unit.FileName = mat.TextureFile;
 
                 float[] vals = mat.DiffuseColor.ToFloats();
-                unit.FaceColor = string.Format("{0},{1},{2},{3}", vals[0], vals[1], vals[2], vals[3]);
+                unit.FaceColor = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", vals[0], vals[1], vals[2], vals[3]);
 
                 vals = mat.SpecularColor.ToFloats();
-                unit.SpecularColor = string.Format("{0},{1},{2}", vals[0], vals[1], vals[2]);
+                unit.SpecularColor = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", vals[0], vals[1], vals[2]);
 
                 vals = mat.EmissiveColor.ToFloats();
-                unit.EmissiveColor = string.Format("{0},{1},{2}", vals[0], vals[1], vals[2]);
+                unit.EmissiveColor = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", vals[0], vals[1], vals[2]);
 
-                // ToString uses the current culture's decimal separator.
-                unit.Power = mat.Power.ToString();
+                // ToString uses the invariant culture's decimal separator.
+                unit.Power = mat.Power.ToString(CultureInfo.InvariantCulture);
 
                 outUnits.Add(unit);
             }
