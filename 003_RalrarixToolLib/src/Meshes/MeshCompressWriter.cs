@@ -174,6 +174,9 @@ namespace Ralrarix.ToolLib.Meshes
         /// </summary>
         public static void WriteTriangle3Array(BinaryWriter writer, Triangle3[] tris)
         {
+            if (WriteNullArray(writer, tris))
+                return;
+
             int[] arr = Triangle3ToIntArray(tris);
             WriteIntArray(writer, arr);
         }
