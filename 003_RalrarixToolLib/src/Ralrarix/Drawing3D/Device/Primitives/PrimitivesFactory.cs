@@ -254,15 +254,14 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 				for (int j = 0; j <= subdivisions; j++)
 				{
 					Vector3 vector = new Vector3((float)((long)(j * width)) / (float)subdivisions - (float)width / 2f, 0f, (float)((long)((subdivisions - i) * height)) / (float)subdivisions - (float)height / 2f);
-					// Maps the grid X back to a pixel column in 0..pixelWidth-1. width / 2 is
-					// integer division, so an odd width shifts the sample by half a unit.
-					float num = (float)Math.Max((vector.X + (float)(width / 2)) / (float)width * (float)(pixelWidth - 1), 0f);
+					// Maps the grid X back to a pixel column in 0..pixelWidth-1.
+					float num = (float)Math.Max((vector.X + (float)width / 2f) / (float)width * (float)(pixelWidth - 1), 0f);
 					// Row 0 of the grid is the far Z edge, which maps to pixel row 0 of the
 					// bitmap.
-					float num2 = (float)Math.Max((1f - (vector.Z + (float)(height / 2)) / (float)height) * (float)(pixelHeight - 1), 0f);
+					float num2 = (float)Math.Max((1f - (vector.Z + (float)height / 2f) / (float)height) * (float)(pixelHeight - 1), 0f);
 					// Both coordinates are truncated to whole pixels before being combined into a
 					// row-major index into Pixels.
-					int index = (int)(num + num2 * (float)pixelWidth);
+					int index = (int)num + (int)num2 * pixelWidth;
 					System.Windows.Media.Color color = ColorHelper.IntToColor(bitmapHeights.Pixels[index]);
 					float rTemp = (float)color.R / 255f;
 					float gTemp = (float)color.G / 255f;
