@@ -92,11 +92,11 @@ namespace Ralrarix.ToolLib.Terrain.Roam
             _currentVariances = _leftVariances;
             // Left half: hypotenuse from (patchSize,0) to (0,patchSize) with the apex at (0,0).
             // The root is node 1.
-            RecursComputeVariance(_patchSize, 0, GetHeight(0, _patchSize), 0, _patchSize, GetHeight(_patchSize, 0), 0, 0,
+            RecursComputeVariance(_patchSize, 0, GetHeight(_patchSize, 0), 0, _patchSize, GetHeight(0, _patchSize), 0, 0,
                                   GetHeight(0, 0), 1);
 
             _currentVariances = _rightVariances;
-            RecursComputeVariance(0, _patchSize, GetHeight(_patchSize, 0), _patchSize, 0, GetHeight(0, _patchSize),
+            RecursComputeVariance(0, _patchSize, GetHeight(0, _patchSize), _patchSize, 0, GetHeight(_patchSize, 0),
                                   _patchSize, _patchSize, GetHeight(_patchSize, _patchSize), 1);
         }
 
