@@ -87,10 +87,13 @@ namespace Ralrarix.Database
                     }
                 }
             }
-            catch
+            finally
             {
+                if (dataReader != null)
+                {
+                    dataReader.Close();
+                }
             }
-            dataReader.Close();
             return ret;
         }
     }
