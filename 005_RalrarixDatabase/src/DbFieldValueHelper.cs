@@ -98,6 +98,10 @@ namespace Ralrarix.Database
                 }
                 foreach (object value in values)
                 {
+                    if (Convert.IsDBNull(value))
+                    {
+                        continue;
+                    }
                     if (Convert.ToDouble(value) > Convert.ToDouble(max))
                     {
                         max = value;
