@@ -39,6 +39,7 @@ namespace Ralrarix.Database
             }
             catch
             {
+                throw;
             }
         }
 
