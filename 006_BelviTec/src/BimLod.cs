@@ -112,12 +112,12 @@ namespace BelviTec
 				GroupCommon(scene, defineBounds, high, out bigResult2, out smallResult2, maxTriCount);
 
 				maxTriCount -= RefBimMesh.CalcTotalTriCount(bigResult2);
-				// CustomBaseRatio is static and is left at this value afterwards, so later calls
-				// on other paths still use it.
+				// CustomBaseRatio is static; it is set back to 1 once this branch is done.
 				CustomBaseRatio = GetReduceRatioForLowBuilding(splitRaidus);
 
 				List<RefBimMesh> bigResult3, smallResult3;
 				GroupCommon(scene, defineBounds, other, out bigResult3, out smallResult3, maxTriCount);
+				CustomBaseRatio = 1;
 
 				bigResult = bigResult2;
 				bigResult.AddRange(bigResult3);
