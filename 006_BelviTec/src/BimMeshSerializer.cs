@@ -371,7 +371,7 @@ namespace BelviTec
         public override void WriteMeshGroupArray(string destDir, List<BimMeshGroup> groups)
         {
             // All groups are serialized before the directory is created or any file is written.
-            // Any exception is swallowed, so the caller gets no failure signal.
+            // Any exception is passed on to the caller.
             try
             {
                 //要写入的字节及对应的组名
@@ -397,6 +397,7 @@ namespace BelviTec
             }
             catch
             {
+                throw;
             }
         }
         /// <summary>
