@@ -8,8 +8,15 @@ namespace BelviTec
 {
     public partial class BimProcessForm : Form, Ralrarix.Kernel.ILongTaskListener
     {
+        private bool _isProcessing = false;
+
         private void cmdProcess_Click(object sender, EventArgs e)
         {
+            if (_isProcessing)
+            {
+                return;
+            }
+            _isProcessing = true;
             try
             {
                 _timeHelper.Start(false);
@@ -38,6 +45,10 @@ namespace BelviTec
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                _isProcessing = false;
             }
         }
 
