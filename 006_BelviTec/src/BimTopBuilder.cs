@@ -27,7 +27,7 @@ namespace BelviTec
             destDir = StorageHelper.ToValidDir(destDir);
             scene.TextureManager.PrepareInfos();
             List<TileInfo> nodeInfos;
-            // At most 7000 triangles per node; a null result means the build failed and nothing is
+            // At most 7000 triangles per node; a failed build throws to the caller and nothing is
             // written.
             var bimNode = BuildNodeLod(scene, 7000,  out nodeInfos, _listener);
             if (bimNode != null)
@@ -60,7 +60,7 @@ namespace BelviTec
             }
             catch
             {
-                return null;
+                throw;
             }
         }
 
