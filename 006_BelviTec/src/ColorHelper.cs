@@ -21,6 +21,7 @@ namespace BelviTec
         public ColorUnit(Color color)
         {
             this.Color = color;
+            this.AverageColor = color;
             this.Count = 1;
         }
 
@@ -83,7 +84,7 @@ namespace BelviTec
             foreach (ColorUnit u in srcUnits)
             {
                 // Averages AverageColor, not Color, and the result is a new unit whose
-                // AverageColor stays default, so averaging those results again would read black.
+                // AverageColor starts as the averaged colour.
                 Color tmpColor = u.AverageColor;
                 sumR += tmpColor.R;
                 sumG += tmpColor.G;
@@ -113,8 +114,8 @@ namespace BelviTec
                 if (ColorCompare.IsNearEqual(color, u.Color, tolerance))
                 {
                     u.Count++;
-                    // The first match into a fresh unit halves towards a default (black)
-                    // AverageColor, since the constructor never sets it.
+                    // The first match into a fresh unit halves towards its first colour,
+                    // which the constructor sets as AverageColor.
                     Color c0 = u.AverageColor;
                     // Pairwise halving weights recent colours more: averaging 0 then 200 then 100
                     // gives 50, not the true mean.
