@@ -127,13 +127,24 @@ namespace IxneVex.Tile
             {
                 _vertexes.Add(vert);
             }
-            // Normals are appended only when present; if some meshes lack them, _normals no longer
-            // lines up with _vertexes.
+            // Normals are appended when present; once any mesh has them, meshes without normals
+            // are padded with zero vectors so _normals lines up with _vertexes.
             if (mesh.Normals != null && mesh.Normals.Length > 0)
             {
+                while (_normals.Count < vertCount)
+                {
+                    _normals.Add(new Vector3());
+                }
                 foreach (var normal in mesh.Normals)
                 {
                     _normals.Add(normal);
+                }
+            }
+            else if (_normals.Count > 0)
+            {
+                while (_normals.Count < _vertexes.Count)
+                {
+                    _normals.Add(new Vector3());
                 }
             }
             foreach (var tri in mesh.Triangles)
