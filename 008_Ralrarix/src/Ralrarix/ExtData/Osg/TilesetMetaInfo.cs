@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 using Ralrarix.Kernel;
@@ -46,14 +47,14 @@ namespace Ralrarix.ExtData.Osg
                     string[] org = origin.Split(_seperator);
                     if (org.Length >= 2)
                     {
-                        // float.Parse uses the current culture, so a comma decimal separator would
-                        // conflict with the comma delimiter.
-                        dx = float.Parse(org[0]);
-                        dy = float.Parse(org[1]);
+                        // float.Parse uses the invariant culture, so dot decimals are read the same
+                        // whatever the current culture is.
+                        dx = float.Parse(org[0], CultureInfo.InvariantCulture);
+                        dy = float.Parse(org[1], CultureInfo.InvariantCulture);
                     }
                     if (org.Length >= 3)
                     {
-                        dz = float.Parse(org[2]);
+                        dz = float.Parse(org[2], CultureInfo.InvariantCulture);
                     }
                     // The Y and Z components are swapped here: the file's second value goes into Z
                     // and its third into Y.
