@@ -350,6 +350,7 @@ namespace Ralrarix.ExtData.Osg
                 for (int j = 0; j < dim0; j++)
                 {
                     float lastValue = -32767;
+                    startI = -1;
                     for (int i = 0; i < dim1; i++)
                     {
                         float curValue = resultGrid[i, j];
@@ -380,6 +381,7 @@ namespace Ralrarix.ExtData.Osg
                 for (int i = 0; i < dim1; i++)
                 {
                     float lastValue = -32767;
+                    startI = -1;
                     for (int j = 0; j < dim0; j++)
                     {
                         float curValue = resultGrid[i, j];
