@@ -145,10 +145,9 @@ namespace Ralrarix.ExtData.Osg
 			// 原始栅格数据
 			float[,] oldHeightGird = _heightGrid;
 			uint[,] oldPixelGrid = _pixelGrid;
-			// Source indexes are capped at GridSize-1, not GridSize. The last sample row and
-			// column of this grid are never copied; the row before them is repeated instead.
-			uint oldXEnd = GridSize - 1;
-			uint oldZEnd = GridSize - 1;
+			// Source indexes are capped at GridSize, the last sample row and column of this grid.
+			uint oldXEnd = GridSize;
+			uint oldZEnd = GridSize;
 
 			// 子栅格数据
 			Rect subWorldRange = CalcSubWorldRange(xOrg, zOrg, subSize);
@@ -205,7 +204,7 @@ namespace Ralrarix.ExtData.Osg
 				for (uint z = 0; z <= subSize; z++)
 				{
 					// Nearest-lower sampling: the fractional grid position is truncated, then
-					// capped at GridSize-1 like GetSubGrids. Sub-grids cut from adjacent ranges
+					// capped at GridSize-1. Sub-grids cut from adjacent ranges
 					// therefore read the same sources at their shared edge.
 					uint gridX = Math.Min((uint)((subWorldRange.X - originX + x * subStepX) / gridStepX), oldXEnd);
 					uint gridZ = Math.Min((uint)((subWorldRange.Y - originZ + z * subStepZ) / gridStepZ), oldZEnd);
