@@ -52,7 +52,11 @@ namespace Ralrarix.ExtData.Osg
             ILongTaskListener listener, string taskName)
         {
             // Recursion stops at maxLevel; the root is level 0.
-            if (node.Level >= maxLevel) return;
+            if (node.Level >= maxLevel)
+            {
+                fatherRasterGrid.Dispose();
+                return;
+            }
 
             uint splitSize = 2;
             // Each level halves the grid resolution, e.g. 256 becomes 128 for the children.
@@ -105,6 +109,10 @@ namespace Ralrarix.ExtData.Osg
                     subnode.Meshes.Add(TopMesh.FromMesh(mesh));
                     SplitTreeRecursive(subnode, subgrid, maxLevel,
                         srcAllMeshes, listener, taskName);
+                }
+                else
+                {
+                    subgrid.Dispose();
                 }
             }
             // Child nodes that got no mesh are dropped, so an empty subtree never stays in the
