@@ -297,9 +297,15 @@ namespace Ralrarix.ExtData.Osg
                 // A mesh already at maxLevel or deeper is kept, not expanded.
                 if (meshCur._Level < maxLevel)//没到叶节点，从子文件查
                 {
+                    bool hasSub = false;
                     foreach (var subFileName in meshes[i].ReadSubFiles())
                     {
                         result.Add(new TopMesh(subFileName));
+                        hasSub = true;
+                    }
+                    if (!hasSub)
+                    {
+                        result.Add(meshCur);
                     }
                 }
                 else//达到叶节点need to divide，则不能折叠
