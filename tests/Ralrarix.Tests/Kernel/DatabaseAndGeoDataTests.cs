@@ -42,6 +42,16 @@ namespace Ralrarix.Tests.Kernel
         }
 
         [Fact]
+        public void MemoryQueryWhereMatchingNothingGivesNoRows()
+        {
+            var db = new MemoryDatabaseService();
+            db.CreateTable("T", "ID int IDENTITY (1,1) PRIMARY KEY, KIND text", null);
+            db.AddRows("T", new List<DataRowEdit> { Row("a"), Row("b") });
+            Assert.Empty(db.Query("T", "select * from T where KIND = 'z'").Rows);
+            Assert.Equal(2, db.Query("T", SqlStringHelper.Select("T", SqlStringHelper.FieldListAll, SqlStringHelper.WhereTrue)).Rows.Count);
+        }
+
+        [Fact]
         public void TransactionRunsEveryCommandKind()
         {
             var db = new MemoryDatabaseService();
