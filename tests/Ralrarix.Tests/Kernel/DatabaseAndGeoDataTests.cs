@@ -154,5 +154,18 @@ namespace Ralrarix.Tests.Kernel
             Assert.Null(loaded[2]);
             Assert.Equal(new Point(3, 3), loaded[3].Geometry.Points[0]);
         }
+
+        [Fact]
+        public void FeatureDeletedBeforeCommitWritesNoAttributeRow()
+        {
+            var db = new MemoryDatabaseService();
+            db.CreateTable("s", "GEONO int IDENTITY (1,1) PRIMARY KEY, KIND text", null);
+            FeatureSet set = FeatureSet.Create("s", null, db);
+            int no = set.Add(new Feature(Geometry.CreateFromPoint(new Point(1, 2))) { Attrs = Row("a") });
+            set.Add(new Feature(Geometry.CreateFromPoint(new Point(3, 4))) { Attrs = Row("b") });
+            Assert.True(set.Delete(no));
+            set.Commit();
+            Assert.Equal("b", Assert.Single(db.SelectAllRows("s"))["KIND"]);
+        }
     }
 }
