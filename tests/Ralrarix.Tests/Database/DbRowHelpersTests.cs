@@ -84,6 +84,19 @@ namespace Ralrarix.Tests.Database
             }
         }
 
+        [Fact]
+        public void MaxValueSkipsNullValues()
+        {
+            using (OdbcConnection conn = TestDb.Open())
+            {
+                IDbSystem dbSystem = NewTable(conn);
+                DbDatabase db = new DbDatabase(dbSystem);
+                Assert.True(db.AddRow(T, TestDb.Row("id", 4, "name", "Rom")));
+                Assert.Equal(330, System.Convert.ToInt32(DbFieldValueHelper.MaxValueByOneField(dbSystem, T, "pop", SqlStringHelper.WhereTrue)));
+                db.DropTable(T);
+            }
+        }
+
         private static string[] SortedNames(List<City> cities)
         {
             List<string> names = new List<string>();
