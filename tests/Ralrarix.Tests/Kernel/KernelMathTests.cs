@@ -63,6 +63,45 @@ namespace Ralrarix.Tests.Kernel
             Assert.Equal(117.5, lng, 6);
         }
 
+        [Fact]
+        public void UtmWestOfGreenwich()
+        {
+            var proj = new EarthProjection();
+            Assert.True(proj.InitUTM(-75, 6));
+            double x, y;
+            Assert.True(proj.Forward(40, -75, out x, out y));
+            Assert.Equal(500000, x, 1);
+        }
+
+        [Fact]
+        public void AzimuthalReverseFarPoint()
+        {
+            var proj = new EarthProjection();
+            Assert.True(proj.InitOrientProjection(ProjectionType.ISODISTANCE_XY, 0, 0));
+            double lng, lat;
+            Assert.True(proj.ReverseOrient(EarthProjection.EarthRadius * Math.PI * 2 / 3, 0, out lng, out lat));
+            Assert.Equal(0, lat, 6);
+            Assert.Equal(120, lng, 6);
+        }
+
+        [Fact]
+        public void ClipSegmentEnteringAtCorner()
+        {
+            List<Point[]> parts = MathTool.ClipLineByRect(new[] { new Point(-1, -1), new Point(1, 1) }, new Rect(0, 0, 2, 2));
+            Assert.Single(parts);
+            Assert.Equal(new[] { new Point(0, 0), new Point(1, 1) }, parts[0]);
+        }
+
+        [Fact]
+        public void SphereSearchWiderThanGroups()
+        {
+            var spheres = new SphereIndex<string>(1);
+            spheres.AddToIndex("a", new Point3(0, 0, 0), 1);
+            List<string> near;
+            Assert.True(spheres.Search(new Point3(2.5, 0, 0), 2, out near));
+            Assert.Equal(new List<string> { "a" }, near);
+        }
+
         private class Item : IQuadTreeIndexable
         {
             public Rect Bounds { get; set; }
