@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using Ralrarix.Database;
+using Ralrarix.Database.Memory;
 using Ralrarix.Kernel;
 using Ralrarix.Kernel.Helper;
 using Ralrarix.Kernel.Imaging.Tile;
@@ -67,6 +69,13 @@ namespace Ralrarix.Tests.Kernel
             Assert.Contains("TILEMATRIX=15&TILEROW=20&TILECOL=10", url);
         }
 
+        [Fact]
+        public void WmsTileUrlStartsQuery()
+        {
+            var wms = (ImageTileReaderRoot)ImageTileService.GetImageTileReader(ImageTileType.Wms, "http://srv/wms", "roads");
+            Assert.Contains("?LAYERS=roads&", wms.ToImageUrl(3, 5, 2));
+        }
+
         private class Row : ImmutableNoObject, ICloneableNoObject
         {
             public string Value;
@@ -113,6 +122,39 @@ namespace Ralrarix.Tests.Kernel
             Assert.True(log.PushCheckMark("one", "") > 0);
             Assert.True(log.Rollback(1));
             Assert.False(set.Rows.ContainsKey(1));
+        }
+
+        [Fact]
+        public void CheckMarkAfterUndoKeepsEarlierMarks()
+        {
+            var set = new RowSet();
+            var log = new MemoryLogManager();
+            foreach (int no in new[] { 1, 2 })
+            {
+                set.Rows[no] = new Row { No = no, Value = "v" + no };
+                log.PushItem(new LogItem<Row>(set, LogItemType.Add, set.Rows[no]));
+                log.PushCheckMark("m" + no, "");
+            }
+            Assert.True(log.Rollback(1));
+            log.PushCheckMark("again", "");
+            Assert.True(log.Rollback(1));
+            Assert.False(set.Rows.ContainsKey(1));
+        }
+
+        [Fact]
+        public void TableLogSnapshotUndoesFirstItem()
+        {
+            var db = new MemoryDatabaseService();
+            Assert.True(db.CreateTable("P", "ID int IDENTITY (1,1) PRIMARY KEY, log_deltag int", null));
+            TableLogSchema.CreateLogTables(db, "P", "ID");
+            var log = new TableLogManager(db, "P", "ID");
+            int mark = log.PushCheckMark("empty", "");
+            var row = new DataRowEdit(new List<string> { "ID", "log_deltag" });
+            row["ID"] = 1;
+            row["log_deltag"] = 0;
+            Assert.True(db.AddRow("P", row));
+            log.PushAddItem(1);
+            Assert.True(TableLogDeleteFieldConst.IsDeletedRow(log.QuerySnapshot(mark).Rows[0]));
         }
 
         [Fact]
