@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO ;
 using System.Text;
 using System.Xml;
@@ -157,9 +158,9 @@ namespace Ralrarix.Kernel.Storage
         /// <returns>XmlNode：子节点</returns>
         public XmlNode WriteSubNode(string subNodeName, float val, XmlNode fatherNode)
         {
-            // Float and double use ToString with the current culture, so the decimal separator
-            // depends on it.
-            return WriteSubNode(subNodeName, val.ToString(), fatherNode);
+            // Float and double are written with the invariant culture, so the decimal separator
+            // is always a dot.
+            return WriteSubNode(subNodeName, val.ToString(CultureInfo.InvariantCulture), fatherNode);
 
         }
         /// <summary>写子节点Double值</summary>
@@ -169,7 +170,7 @@ namespace Ralrarix.Kernel.Storage
         /// <returns>XmlNode：子节点</returns>
         public XmlNode WriteSubNode(string subNodeName, double val, XmlNode fatherNode)
         {
-            return WriteSubNode(subNodeName, val.ToString(), fatherNode);
+            return WriteSubNode(subNodeName, val.ToString(CultureInfo.InvariantCulture), fatherNode);
 
         }
         /// <summary>写子节点Byte值</summary>
@@ -291,7 +292,7 @@ namespace Ralrarix.Kernel.Storage
 		/// <returns>成功则返回true，否则返回false</returns>
         public bool SetAttribute(string key, float val, XmlNode node)
         {
-            return SetAttribute(key, val.ToString(), node);
+            return SetAttribute(key, val.ToString(CultureInfo.InvariantCulture), node);
         }
 		/// <summary>设置节点属性</summary>
 		/// <param name="key">属性名</param>
@@ -300,7 +301,7 @@ namespace Ralrarix.Kernel.Storage
 		/// <returns>成功则返回true，否则返回false</returns>
         public bool SetAttribute(string key, double val, XmlNode node)
         {
-            return SetAttribute(key, val.ToString(), node);
+            return SetAttribute(key, val.ToString(CultureInfo.InvariantCulture), node);
         }
 		/// <summary>设置节点属性</summary>
 		/// <param name="key">属性名</param>
