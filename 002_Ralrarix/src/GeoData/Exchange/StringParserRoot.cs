@@ -28,10 +28,6 @@ namespace Ralrarix.GeoData.Exchange
             return true;
         }
 
-        /// <summary>
-        /// Unlike ExtractString, success here means text remains after the token, not that the
-        /// token itself was non-empty.
-        /// </summary>
         public static bool ExtractStringAllowSpace(ref string str, out string strDest)
         {
             strDest = "";
@@ -49,7 +45,7 @@ namespace Ralrarix.GeoData.Exchange
                 strDest = strDest.Trim();
             }
 
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(strDest))
             {
                 return false;
             }
