@@ -59,6 +59,23 @@ namespace Ralrarix.Tests.Kernel
             Assert.Equal(2, got.Count);
         }
 
+        private class FailingLoader : IObjectLoader<string, string>
+        {
+            public string LoadObject(string key) { if (key == "bad") throw new IOException(key); return "v_" + key; }
+            public void ReleaseObject(string key, string obj) { }
+        }
+
+        [Fact]
+        public void AsyncCacheLoadsAfterFailedLoad()
+        {
+            using (var cache = new AsyncObjectCache<string, string>(new FailingLoader()))
+            {
+                Assert.True(SpinWait.SpinUntil(() => cache.AddTask("bad", 2), 5000));
+                Assert.True(SpinWait.SpinUntil(() => cache.AddTask("good", 1), 5000));
+                Assert.True(SpinWait.SpinUntil(() => cache.Contains("good"), 10000));
+            }
+        }
+
         [Fact]
         public void ImageryTileUrls()
         {
