@@ -77,6 +77,20 @@ namespace Ralrarix.Tests.Kernel
         }
 
         [Fact]
+        public void WebQueueGoesOnAfterMalformedUrl()
+        {
+            string file = Path.Combine(TestDirs.New("webbad"), "y.bin");
+            File.WriteAllBytes(file, new byte[] { 9 });
+            var done = new ManualResetEvent(false);
+            AsyncWebStream.AddTaskBatch(new List<AsyncWebStreamTask>
+            {
+                new AsyncWebStreamTask("bad", "no url", (name, u, data) => { }, 2, null),
+                new AsyncWebStreamTask("good", new Uri(file).AbsoluteUri, (name, u, data) => done.Set(), 1, null)
+            }, "test");
+            Assert.True(done.WaitOne(20000));
+        }
+
+        [Fact]
         public void ImageryTileUrls()
         {
             var own = (ImageTileReaderRoot)ImageTileService.GetImageTileReader(ImageTileType.Ralrarix, "http://srv/", "img");
