@@ -119,6 +119,16 @@ namespace Ralrarix.Tests.Kernel
         }
 
         [Fact]
+        public void BinaryObjectStoreReloads()
+        {
+            string dir = TestDirs.New("objdb");
+            var db = new StoragePersistObjectDb<BinaryItem>(new WinDirStorage(dir, false));
+            Assert.True(db.CreateObject("p", new BinaryItem { Size = 7 }));
+            var again = new StoragePersistObjectDb<BinaryItem>(new WinDirStorage(dir, false));
+            Assert.Equal(7, again["p"].Size);
+        }
+
+        [Fact]
         public void XmlReadAndWrite()
         {
             var reader = XmlDataReader.FromString("<mexml><a>5</a><b x=\"7\">s</b></mexml>");
@@ -185,6 +195,13 @@ namespace Ralrarix.Tests.Kernel
         public string Assembly;
         public string ObjectType;
         public int PersistType;
+    }
+
+    public class BinaryItem : IBinaryPersist
+    {
+        public int Size;
+        public void Save(GeoBinaryWriter writer) { writer.Write(Size); }
+        public void Load(GeoBinaryReader reader) { Size = reader.ReadInt32(); }
     }
 
     internal static class TestDirs
