@@ -195,7 +195,7 @@ namespace Ralrarix.GeoData.Exchange
                 float angle=0;
                 ExtractString(ref angleAttr, out s);
                 ExtractString(ref angleAttr, out s);
-                float.TryParse(s,out angle);
+                float.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out angle);
                 drawStyle.TextAngle = -angle;
                 // With two or more points, the text height is the vertical distance between the
                 // first two points.
