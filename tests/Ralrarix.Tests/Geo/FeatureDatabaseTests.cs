@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using Ralrarix.Database;
 using Ralrarix.Database.Memory;
@@ -102,6 +104,25 @@ namespace Ralrarix.Tests.Geo
             List<Feature> snapshot = parcels.QuerySnapshotObjects(mark, "");
             Assert.Equal(new[] { a, b }, snapshot.Select(f => f.No).OrderBy(n => n).ToArray());
             Assert.Equal(new Point(1, 1), snapshot.Single(f => f.No == a).Geometry.Position);
+        }
+
+        [Fact]
+        public void FeatureKeepsDecimalsUnderCommaCulture()
+        {
+            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var db = new MemoryFeatureDatabase("db");
+                db.CreateFeatureStorage("wells", "", false);
+                IFeatureStorage wells = db.GetFeatureStorage("wells");
+                int w = wells.Add(PointFeature(1.5, 2.25));
+                Assert.Equal(new Point(1.5, 2.25), wells[w].Geometry.Position);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+            }
         }
 
         [Fact]
