@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Windows;
 using Ralrarix.Database;
 using Ralrarix.GeoData;
@@ -74,6 +76,52 @@ namespace Ralrarix.Tests.Geo
             Assert.True(counted.ReadGeoData(multi, read, out coordType));
             Assert.Equal(5, read.Count);
             Assert.Equal(5, events);
+        }
+
+        [Fact]
+        public void MifExportThenImportKeepsDecimalsUnderCommaCulture()
+        {
+            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                string mif = Path.Combine(GeoTestDirs.New("mif"), "wells.mif");
+                var geos = new List<Geometry> {
+                    Geometry.CreateFromPoint(new Point(1.5, 2.5)),
+                    Geometry.CreateFromPointArray(GeoType.Polygon, Pts(0, 0, 4.5, 0, 4.5, 3.5, 0, 0)) };
+                var schemas = new List<FieldSchema> { FieldSchema.CreateFromDbType("ID", "integer") };
+                var rows = new List<IDbRowRead>();
+                for (int i = 0; i < 2; i++)
+                {
+                    var row = DataRowEdit.CreateFromFieldSchemas(schemas);
+                    row["ID"] = i + 1;
+                    rows.Add(row);
+                }
+                Assert.True(new MifExport().Export(mif, geos, schemas, rows, null));
+
+                var read = new List<Geometry>();
+                int coordType;
+                Assert.True(new MifImport().ReadGeoData(mif, read, out coordType));
+                Assert.Equal(new Point(1.5, 2.5), read[0].Position);
+                Assert.Equal(Pts(0, 0, 4.5, 0, 4.5, 3.5, 0, 0), read[1].Points);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+            }
+        }
+
+        [Fact]
+        public void MifImportKeepsLowerCaseObjectAfterStyledLine()
+        {
+            string mif = Path.Combine(GeoTestDirs.New("mif"), "roads.mif");
+            File.WriteAllText(mif, "Version 300\nCoordSys Earth Projection 1, 104\nColumns 1\n  ID Integer\nData\n" +
+                "Line 0 0 1 1\nline 2 2 3 3\n");
+            var read = new List<Geometry>();
+            int coordType;
+            Assert.True(new MifImport { IsPreserveDisplay = true }.ReadGeoData(mif, read, out coordType));
+            Assert.Equal(2, read.Count);
+            Assert.Equal(Pts(2, 2, 3, 3), read[1].Points);
         }
 
         /// <summary>
@@ -234,6 +282,34 @@ namespace Ralrarix.Tests.Geo
             Assert.Equal(GeoType.Text, notes[2].GeoType);
             Assert.Equal("Main St", notes[2].Text);
             Assert.Equal(new Point(7, 8), notes[2].Position);
+        }
+
+        [Fact]
+        public void DxfEmptyDrawingAndArcOverHalfCircle()
+        {
+            // an empty drawing has its minimum extents above its maximum ones
+            string file = Path.Combine(GeoTestDirs.New("dxf"), "arc.dxf");
+            File.WriteAllText(file, Dxf(
+                0, "SECTION", 2, "HEADER",
+                9, "$EXTMIN", 10, "1e+20", 20, "1e+20", 30, "1e+20",
+                9, "$EXTMAX", 10, "-1e+20", 20, "-1e+20", 30, "-1e+20",
+                0, "ENDSEC",
+                0, "SECTION", 2, "ENTITIES",
+                0, "LWPOLYLINE", 8, "0", 90, "2", 70, "0", 10, "10", 20, "0", 42, "2", 10, "10", 20, "10",
+                0, "ENDSEC",
+                0, "EOF"));
+
+            List<string> layers;
+            Rect extents;
+            int lineCount;
+            Assert.True(new DxfInfo(file).GetBasicInfo(out layers, out extents, out lineCount));
+            Assert.True(extents.IsEmpty);
+
+            // a bulge of 2 bulges to the same side as a bulge of 1, over more than a half circle
+            Point[] arc = new DxfImport().Import(file, new List<string>()).Single().Points;
+            Assert.Equal(new Point(10, 0), arc[0]);
+            Assert.Equal(new Point(10, 10), arc[arc.Length - 1]);
+            Assert.InRange(arc.Max(p => p.X), 19.9, 20.01);
         }
     }
 }
