@@ -92,6 +92,25 @@ namespace Ralrarix.Tests.Geo
         }
 
         [Fact]
+        public void ReloadedInnerNodesKeepTheirCapacity()
+        {
+            var store = new RTreeSpatialStorage();
+            var blob = new MemorySimpleStorage("rt");
+            store.Load(blob);
+            store.SetRTreeIndexParam(4, 8, 4096);
+            var nos = new List<int>();
+            for (int i = 0; i < 20; i++)
+                nos.Add(store.Add(Square(i * 3, 0)));
+            store.Save(blob);
+
+            var reloaded = new RTreeSpatialStorage();
+            reloaded.Load(new MemorySimpleStorage("rt", blob.ToBytes()));
+            for (int i = 20; i < 60; i++)
+                nos.Add(reloaded.Add(Square(i * 3, 0)));
+            Assert.Equal(nos.ToArray(), Nos(reloaded.Search(new Rect(-1, -1, 200, 3))));
+        }
+
+        [Fact]
         public void RTreeStorageSplitsIntoBlocksAndKeepsEveryItem()
         {
             var store = new RTreeSpatialStorage();
