@@ -100,6 +100,21 @@ namespace Ralrarix.Tests.Geo
         }
 
         [Fact]
+        public void LoopMovedOntoAnotherNodeTakesItAtBothEnds()
+        {
+            var set = new TopoLineSet<TopoNode, TopoLine>("", "", true);
+            set.Precision = 0.5;
+            set.IsAllowSelfCircle = true;
+            int loop = set.AddLineFromData(new[] { P(0, 0), P(10, 0), P(10, 10), P(0, 0) });
+            int other = set.AddLineFromData(new[] { P(20, 0), P(30, 0) });
+            int target = set.GetLine(other).Start;
+
+            Assert.True(set.MoveNode(set.GetLine(loop).Start, P(20, 0)));
+            Assert.Equal(target, set.GetLine(loop).Start);
+            Assert.Equal(target, set.GetLine(loop).End);
+        }
+
+        [Fact]
         public void ShortestPathWithConstantAndLengthWeights()
         {
             // 1 -> 2 -> 3 is two short lines, 1 -> 4 -> 3 two longer ones, and 1 -> 3 directly
