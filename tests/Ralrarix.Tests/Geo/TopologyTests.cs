@@ -115,6 +115,15 @@ namespace Ralrarix.Tests.Geo
         }
 
         [Fact]
+        public void SplitAtLastPointIsRefused()
+        {
+            var set = new TopoLineSet<TopoNode, TopoLine>("", "");
+            int l = set.AddLineFromData(new[] { P(0, 0), P(10, 0), P(10, 10) });
+            Assert.False(set.SplitLine(l, 2, 0.5));
+            Assert.Equal(1, set.LineCount);
+        }
+
+        [Fact]
         public void ShortestPathWithConstantAndLengthWeights()
         {
             // 1 -> 2 -> 3 is two short lines, 1 -> 4 -> 3 two longer ones, and 1 -> 3 directly
