@@ -124,6 +124,28 @@ namespace Ralrarix.Tests.Geo
         }
 
         [Fact]
+        public void CommittedLineFromLoadedNodeKeepsThatNode()
+        {
+            var db = new MemoryFeatureDatabase("db");
+            db.CreateFeatureStorage("net", "", false);
+            IFeatureStorage table = db.GetFeatureStorage("net");
+            var editor = new TopoLineSet<FeatureTopoNode, FeatureTopoLine>("", "");
+            editor.AttachStorage(new FeatureTableLineSetStorage<FeatureTopoNode, FeatureTopoLine>(table, "", ""));
+            int a = editor.AddLineFromData(new[] { P(0, 0), P(10, 0) });
+            int start = editor.GetLine(a).End;
+
+            var cached = new CachedFeatureTopoLineSet<FeatureTopoNode, FeatureTopoLine>("net", table, "", "");
+            Assert.True(cached.RefreshData());
+            cached.AddLineFromData(new[] { P(10, 0), P(10, 10) });
+            cached.CommitUpdate();
+
+            FeatureTopoLine added = cached.EnumLines().Single(l => l.No != a);
+            Assert.Equal(start, added.Start);
+            Assert.Equal(new Point(10, 10), cached.GetNode(added.End).Position);
+            Assert.Equal(new[] { a, added.No }, cached.GetNode(start).LineNos.OrderBy(n => n).ToArray());
+        }
+
+        [Fact]
         public void ShortestPathWithConstantAndLengthWeights()
         {
             // 1 -> 2 -> 3 is two short lines, 1 -> 4 -> 3 two longer ones, and 1 -> 3 directly
