@@ -238,7 +238,10 @@ namespace Ralrarix.ExtData.Osg
                     {
                         result.Add(new RefTileMesh(name, reader));
                     }
-                    continue;
+                    if (names.Count > 0)
+                    {
+                        continue;
+                    }
                 }
                 result.Add(mesh);
             }
