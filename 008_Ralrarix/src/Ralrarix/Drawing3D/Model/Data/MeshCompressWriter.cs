@@ -223,8 +223,10 @@ namespace Ralrarix.Drawing3D.Model.Data
         /// <param name="tris"></param>
         public static void WriteTriangle3Array(BinaryWriter writer, Triangle3[] tris)
         {
-            // A null tris throws inside Triangle3ToIntArray; it is never written as an empty
-            // array.
+            if (WriteNullArray(writer, tris))
+            {
+                return;
+            }
             int[] vals = Triangle3ToIntArray(tris);
             WriteIntArray(writer, vals);
         }
