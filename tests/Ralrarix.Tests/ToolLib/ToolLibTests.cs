@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using FreeImageAPI;
 using Ralrarix.ToolLib.Mat;
 using Ralrarix.ToolLib.Mesh;
+using Ralrarix.ToolLib.Terrain.Roam;
 using Ralrarix.ToolLib.Texture;
 using Xunit;
 
@@ -49,6 +50,26 @@ namespace Ralrarix.Tests.ToolLib
             var pack = typeof(MeshDataCommon).Assembly.GetType("Ralrarix.ToolLib.Mesh.LodExportHelper").GetMethod("PackMeshIfExceedThreshold");
             var pieces = (List<MeshDataCommon>)pack.Invoke(null, new object[] { new List<MeshDataCommon> { mesh }, 6 });
             Assert.Equal(new[] { 3, 6 }, pieces.ConvertAll(p => p.Vertexes.Count).ToArray());
+        }
+
+        /// <summary>
+        /// RTIN terrain: a plane rising along X has no error anywhere, so its two base triangles cover it.
+        /// </summary>
+        [Fact]
+        public void RoamTessellationKeepsPlaneAsTwoTriangles()
+        {
+            float[,] heights = new float[17, 17];
+            for (int x = 0; x <= 16; x++)
+            {
+                for (int z = 0; z <= 16; z++)
+                {
+                    heights[x, z] = x;
+                }
+            }
+            Triangle3[] triangles;
+            Vector3[] vertexes;
+            new RoamGridToTriangle(16, 1).CreateTriangles(heights, out triangles, out vertexes);
+            Assert.Equal(2, triangles.Length);
         }
     }
 }
