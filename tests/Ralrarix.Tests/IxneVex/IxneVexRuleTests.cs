@@ -123,6 +123,25 @@ namespace Ralrarix.Tests.IxneVex
             }
         }
 
+        /// <summary>
+        /// Raster grid: cells no root covers stay empty (-32767) or take heights of the roots around them, never values
+        /// between the empty marker and a root's height.
+        /// </summary>
+        [Fact]
+        public void RasterGridFillsGapsOnlyWithRootHeights()
+        {
+            List<RefTileMesh> roots = new List<RefTileMesh>
+            {
+                RefTileMesh.FromMesh(Square(0, 0, 12, 2, System.Drawing.Color.Red)),
+                RefTileMesh.FromMesh(Square(28, 28, 12, 6, System.Drawing.Color.Blue)),
+            };
+            SqaureRasterGrid grid = MeshRaster.GenerateGrid(new Rect(0, 0, 40, 40), roots, 64, null, "test");
+            foreach (float height in grid.HeightGrid)
+            {
+                Assert.True(height <= -32767 || (height >= 2 && height <= 6), height.ToString());
+            }
+        }
+
         static void AssertCell(SqaureRasterGrid grid, int x, int z, float height, int r, int g, int b)
         {
             Assert.Equal(height, grid.HeightGrid[x, z], 2);
