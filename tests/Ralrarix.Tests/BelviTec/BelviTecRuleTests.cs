@@ -156,5 +156,45 @@ namespace Ralrarix.Tests.BelviTec
             Assert.True(BimLod.IsSmallDataNode(small, 7000));
             Assert.False(BimLod.IsSmallDataNode(small, 16 * 39));
         }
+
+        /// <summary>
+        /// A high-building pass over a 500 m box must not change the split of a later, plain 50 m node:
+        /// its 0.8 threshold keeps the 40 triangles of size about 1.06 big.
+        /// </summary>
+        [Fact]
+        public void LodGroupingAfterHighBuildingPass()
+        {
+            List<float> corners = new List<float>();
+            for (int i = 0; i < 8; i++)
+            {
+                corners.AddRange(new float[] { 0, 0, 0, 20, 0, 0, 0, 0, 20 });
+            }
+            for (int i = 0; i < 40; i++)
+            {
+                float x = 0.6f + i * 1.2f;
+                corners.AddRange(new float[] { x, 0, 30, x + 1.5f, 0, 30, x, 0, 31.5f });
+                corners.AddRange(new float[] { i * 0.1f, 0, 45, i * 0.1f + 0.05f, 0, 45, i * 0.1f, 0, 45.05f });
+            }
+            BimScene scene = new BimScene("RootNode");
+            scene.AddNode(scene.RootNode, "m", 4, new List<BimMeshData> { MeshData(corners.ToArray(), null) });
+            scene.FixNoMaterial();
+            List<RefBimMesh> meshes = scene.EnumMeshes().Select(m => new RefBimMesh(m, Enumerable.Range(0, 88).ToList())).ToList();
+            List<RefBimMesh> big, small;
+
+            bool old = BimLod.IsOptimizeHighBuilding;
+            try
+            {
+                BimLod.IsOptimizeHighBuilding = true;
+                BimLod.GroupByLod(scene, new Box(new Point3(0, 0, 0), new Point3(500, 500, 500)), meshes, out big, out small, 7000);
+                BimLod.IsOptimizeHighBuilding = false;
+                BimLod.GroupByLod(scene, new Box(new Point3(0, 0, 0), new Point3(50, 50, 50)), meshes, out big, out small, 50);
+                Assert.Equal(48, RefBimMesh.CalcTotalTriCount(big));
+                Assert.Equal(40, RefBimMesh.CalcTotalTriCount(small));
+            }
+            finally
+            {
+                BimLod.IsOptimizeHighBuilding = old;
+            }
+        }
     }
 }
