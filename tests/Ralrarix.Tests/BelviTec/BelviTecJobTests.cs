@@ -166,6 +166,32 @@ namespace Ralrarix.Tests.BelviTec
         }
 
         /// <summary>
+        /// Job 2: "开始处理" clicked again while a run is in progress (the run pumps messages on each
+        /// progress report) starts no second run.
+        /// </summary>
+        [Fact]
+        public void ProcessClickDuringRunStartsNoSecondRun()
+        {
+            string src = BelviTecTestData.MakeFbxFolder();
+            string dest = BelviTecTestData.NewFolder("out");
+            using (FormDriver driver = new FormDriver())
+            {
+                driver.SetText("textSrcDir", src);
+                driver.SetText("textResultDir", dest);
+                bool clicked = false;
+                driver.Field<System.Windows.Forms.Label>("lblConvertCount").TextChanged += delegate
+                {
+                    if (clicked) return;
+                    clicked = true;
+                    driver.Click("cmdProcess_Click");
+                };
+                driver.Click("cmdProcess_Click");
+                Assert.True(clicked);
+                Assert.Equal(new[] { "转换结束!" }, driver.Messages.ToArray());
+            }
+        }
+
+        /// <summary>
         /// Job 6: empty source, empty result folder, empty merge name: each its message, nothing written.
         /// </summary>
         [Fact]
