@@ -100,6 +100,52 @@ namespace Ralrarix.Tests.Geo
         }
 
         [Fact]
+        public void LoopMovedOntoAnotherNodeTakesItAtBothEnds()
+        {
+            var set = new TopoLineSet<TopoNode, TopoLine>("", "", true);
+            set.Precision = 0.5;
+            set.IsAllowSelfCircle = true;
+            int loop = set.AddLineFromData(new[] { P(0, 0), P(10, 0), P(10, 10), P(0, 0) });
+            int other = set.AddLineFromData(new[] { P(20, 0), P(30, 0) });
+            int target = set.GetLine(other).Start;
+
+            Assert.True(set.MoveNode(set.GetLine(loop).Start, P(20, 0)));
+            Assert.Equal(target, set.GetLine(loop).Start);
+            Assert.Equal(target, set.GetLine(loop).End);
+        }
+
+        [Fact]
+        public void SplitAtLastPointIsRefused()
+        {
+            var set = new TopoLineSet<TopoNode, TopoLine>("", "");
+            int l = set.AddLineFromData(new[] { P(0, 0), P(10, 0), P(10, 10) });
+            Assert.False(set.SplitLine(l, 2, 0.5));
+            Assert.Equal(1, set.LineCount);
+        }
+
+        [Fact]
+        public void CommittedLineFromLoadedNodeKeepsThatNode()
+        {
+            var db = new MemoryFeatureDatabase("db");
+            db.CreateFeatureStorage("net", "", false);
+            IFeatureStorage table = db.GetFeatureStorage("net");
+            var editor = new TopoLineSet<FeatureTopoNode, FeatureTopoLine>("", "");
+            editor.AttachStorage(new FeatureTableLineSetStorage<FeatureTopoNode, FeatureTopoLine>(table, "", ""));
+            int a = editor.AddLineFromData(new[] { P(0, 0), P(10, 0) });
+            int start = editor.GetLine(a).End;
+
+            var cached = new CachedFeatureTopoLineSet<FeatureTopoNode, FeatureTopoLine>("net", table, "", "");
+            Assert.True(cached.RefreshData());
+            cached.AddLineFromData(new[] { P(10, 0), P(10, 10) });
+            cached.CommitUpdate();
+
+            FeatureTopoLine added = cached.EnumLines().Single(l => l.No != a);
+            Assert.Equal(start, added.Start);
+            Assert.Equal(new Point(10, 10), cached.GetNode(added.End).Position);
+            Assert.Equal(new[] { a, added.No }, cached.GetNode(start).LineNos.OrderBy(n => n).ToArray());
+        }
+
+        [Fact]
         public void ShortestPathWithConstantAndLengthWeights()
         {
             // 1 -> 2 -> 3 is two short lines, 1 -> 4 -> 3 two longer ones, and 1 -> 3 directly

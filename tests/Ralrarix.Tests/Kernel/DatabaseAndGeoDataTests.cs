@@ -42,6 +42,16 @@ namespace Ralrarix.Tests.Kernel
         }
 
         [Fact]
+        public void MemoryQueryWhereMatchingNothingGivesNoRows()
+        {
+            var db = new MemoryDatabaseService();
+            db.CreateTable("T", "ID int IDENTITY (1,1) PRIMARY KEY, KIND text", null);
+            db.AddRows("T", new List<DataRowEdit> { Row("a"), Row("b") });
+            Assert.Empty(db.Query("T", "select * from T where KIND = 'z'").Rows);
+            Assert.Equal(2, db.Query("T", SqlStringHelper.Select("T", SqlStringHelper.FieldListAll, SqlStringHelper.WhereTrue)).Rows.Count);
+        }
+
+        [Fact]
         public void TransactionRunsEveryCommandKind()
         {
             var db = new MemoryDatabaseService();
@@ -143,6 +153,19 @@ namespace Ralrarix.Tests.Kernel
             loaded.Load(store);
             Assert.Null(loaded[2]);
             Assert.Equal(new Point(3, 3), loaded[3].Geometry.Points[0]);
+        }
+
+        [Fact]
+        public void FeatureDeletedBeforeCommitWritesNoAttributeRow()
+        {
+            var db = new MemoryDatabaseService();
+            db.CreateTable("s", "GEONO int IDENTITY (1,1) PRIMARY KEY, KIND text", null);
+            FeatureSet set = FeatureSet.Create("s", null, db);
+            int no = set.Add(new Feature(Geometry.CreateFromPoint(new Point(1, 2))) { Attrs = Row("a") });
+            set.Add(new Feature(Geometry.CreateFromPoint(new Point(3, 4))) { Attrs = Row("b") });
+            Assert.True(set.Delete(no));
+            set.Commit();
+            Assert.Equal("b", Assert.Single(db.SelectAllRows("s"))["KIND"]);
         }
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using Ralrarix.Database;
+using Ralrarix.Database.Memory;
 using Ralrarix.Kernel;
 using Ralrarix.Kernel.Helper;
 using Ralrarix.Kernel.Imaging.Tile;
@@ -57,6 +59,37 @@ namespace Ralrarix.Tests.Kernel
             Assert.Equal(2, got.Count);
         }
 
+        private class FailingLoader : IObjectLoader<string, string>
+        {
+            public string LoadObject(string key) { if (key == "bad") throw new IOException(key); return "v_" + key; }
+            public void ReleaseObject(string key, string obj) { }
+        }
+
+        [Fact]
+        public void AsyncCacheLoadsAfterFailedLoad()
+        {
+            using (var cache = new AsyncObjectCache<string, string>(new FailingLoader()))
+            {
+                Assert.True(SpinWait.SpinUntil(() => cache.AddTask("bad", 2), 5000));
+                Assert.True(SpinWait.SpinUntil(() => cache.AddTask("good", 1), 5000));
+                Assert.True(SpinWait.SpinUntil(() => cache.Contains("good"), 10000));
+            }
+        }
+
+        [Fact]
+        public void WebQueueGoesOnAfterMalformedUrl()
+        {
+            string file = Path.Combine(TestDirs.New("webbad"), "y.bin");
+            File.WriteAllBytes(file, new byte[] { 9 });
+            var done = new ManualResetEvent(false);
+            AsyncWebStream.AddTaskBatch(new List<AsyncWebStreamTask>
+            {
+                new AsyncWebStreamTask("bad", "no url", (name, u, data) => { }, 2, null),
+                new AsyncWebStreamTask("good", new Uri(file).AbsoluteUri, (name, u, data) => done.Set(), 1, null)
+            }, "test");
+            Assert.True(done.WaitOne(20000));
+        }
+
         [Fact]
         public void ImageryTileUrls()
         {
@@ -65,6 +98,13 @@ namespace Ralrarix.Tests.Kernel
             var tdt = (ImageTileReaderRoot)ImageTileService.GetImageTileReaderFromProvider(ImageService.TianDiTuImage);
             string url = tdt.ToImageUrl(5, 10, 20);
             Assert.Contains("TILEMATRIX=15&TILEROW=20&TILECOL=10", url);
+        }
+
+        [Fact]
+        public void WmsTileUrlStartsQuery()
+        {
+            var wms = (ImageTileReaderRoot)ImageTileService.GetImageTileReader(ImageTileType.Wms, "http://srv/wms", "roads");
+            Assert.Contains("?LAYERS=roads&", wms.ToImageUrl(3, 5, 2));
         }
 
         private class Row : ImmutableNoObject, ICloneableNoObject
@@ -113,6 +153,39 @@ namespace Ralrarix.Tests.Kernel
             Assert.True(log.PushCheckMark("one", "") > 0);
             Assert.True(log.Rollback(1));
             Assert.False(set.Rows.ContainsKey(1));
+        }
+
+        [Fact]
+        public void CheckMarkAfterUndoKeepsEarlierMarks()
+        {
+            var set = new RowSet();
+            var log = new MemoryLogManager();
+            foreach (int no in new[] { 1, 2 })
+            {
+                set.Rows[no] = new Row { No = no, Value = "v" + no };
+                log.PushItem(new LogItem<Row>(set, LogItemType.Add, set.Rows[no]));
+                log.PushCheckMark("m" + no, "");
+            }
+            Assert.True(log.Rollback(1));
+            log.PushCheckMark("again", "");
+            Assert.True(log.Rollback(1));
+            Assert.False(set.Rows.ContainsKey(1));
+        }
+
+        [Fact]
+        public void TableLogSnapshotUndoesFirstItem()
+        {
+            var db = new MemoryDatabaseService();
+            Assert.True(db.CreateTable("P", "ID int IDENTITY (1,1) PRIMARY KEY, log_deltag int", null));
+            TableLogSchema.CreateLogTables(db, "P", "ID");
+            var log = new TableLogManager(db, "P", "ID");
+            int mark = log.PushCheckMark("empty", "");
+            var row = new DataRowEdit(new List<string> { "ID", "log_deltag" });
+            row["ID"] = 1;
+            row["log_deltag"] = 0;
+            Assert.True(db.AddRow("P", row));
+            log.PushAddItem(1);
+            Assert.True(TableLogDeleteFieldConst.IsDeletedRow(log.QuerySnapshot(mark).Rows[0]));
         }
 
         [Fact]

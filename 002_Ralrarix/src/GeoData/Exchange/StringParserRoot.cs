@@ -1,6 +1,7 @@
 namespace Ralrarix.GeoData.Exchange
 {
     using System;
+    using System.Globalization;
     using System.Linq;
 
     /// <summary>
@@ -27,10 +28,6 @@ namespace Ralrarix.GeoData.Exchange
             return true;
         }
 
-        /// <summary>
-        /// Unlike ExtractString, success here means text remains after the token, not that the
-        /// token itself was non-empty.
-        /// </summary>
         public static bool ExtractStringAllowSpace(ref string str, out string strDest)
         {
             strDest = "";
@@ -48,7 +45,7 @@ namespace Ralrarix.GeoData.Exchange
                 strDest = strDest.Trim();
             }
 
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(strDest))
             {
                 return false;
             }
@@ -103,9 +100,9 @@ namespace Ralrarix.GeoData.Exchange
             }
             else
             {
-                // Throws FormatException on non-numeric text and parses with the current culture,
-                // so the decimal mark depends on the machine.
-                dDest = double.Parse(strDest);
+                // Throws FormatException on non-numeric text and parses with the invariant culture,
+                // so the decimal mark is always a dot.
+                dDest = double.Parse(strDest, CultureInfo.InvariantCulture);
             }
             return true;
         }
