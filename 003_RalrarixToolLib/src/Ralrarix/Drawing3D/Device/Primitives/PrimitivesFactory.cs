@@ -30,7 +30,6 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 			List<Vector2> list5 = new List<Vector2>();
 			for (int i = 0; i < list.Count; i++)
 			{
-				List<int> list6 = list2;
 				Vector3 vector = list[i];
 				// Rotating the components gives a second axis perpendicular to the normal.
 				// Together with the cross product it spans the face, e.g. normal (0,0,1) gives
@@ -38,12 +37,12 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 				Vector3 vector2 = new Vector3(vector.Y, vector.Z, vector.X);
 				Vector3 vector3 = Vector3.Cross(vector, vector2);
 				int count = list3.Count;
-				list6.Add(count);
-				list6.Add(count + 1);
-				list6.Add(count + 2);
-				list6.Add(count);
-				list6.Add(count + 2);
-				list6.Add(count + 3);
+				list2.Add(count);
+				list2.Add(count + 1);
+				list2.Add(count + 2);
+				list2.Add(count);
+				list2.Add(count + 2);
+				list2.Add(count + 3);
 				// Corners are normal plus or minus the two face axes, scaled by half the size, so
 				// size 2 puts the faces at ±1.
 				Vector3 vector4 = (vector - vector2 - vector3) * (size / 2f);
