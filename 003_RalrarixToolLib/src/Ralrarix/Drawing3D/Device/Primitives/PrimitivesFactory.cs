@@ -16,7 +16,7 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 		{
 			// One outward face normal per cube face, so six faces with four unshared vertices
 			// each: 24 vertices and 36 indices.
-			List<Vector3> list = new List<Vector3> {
+			List<Vector3> faceNormals = new List<Vector3> {
 				new Vector3(0f, 0f, 1f),
 				new Vector3(0f, 0f, -1f),
 				new Vector3(1f, 0f, 0f),
@@ -24,152 +24,152 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 				new Vector3(0f, 1f, 0f),
 				new Vector3(0f, -1f, 0f)
 			};
-			List<int> list2 = new List<int>();
-			List<Vector3> list3 = new List<Vector3>();
-			List<Vector3> list4 = new List<Vector3>();
-			List<Vector2> list5 = new List<Vector2>();
-			for (int i = 0; i < list.Count; i++)
+			List<int> indices = new List<int>();
+			List<Vector3> positions = new List<Vector3>();
+			List<Vector3> normals = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
+			for (int i = 0; i < faceNormals.Count; i++)
 			{
-				Vector3 vector = list[i];
+				Vector3 normal = faceNormals[i];
 				// Rotating the components gives a second axis perpendicular to the normal.
 				// Together with the cross product it spans the face, e.g. normal (0,0,1) gives
 				// (0,1,0) and (-1,0,0).
-				Vector3 vector2 = new Vector3(vector.Y, vector.Z, vector.X);
-				Vector3 vector3 = Vector3.Cross(vector, vector2);
-				int count = list3.Count;
-				list2.Add(count);
-				list2.Add(count + 1);
-				list2.Add(count + 2);
-				list2.Add(count);
-				list2.Add(count + 2);
-				list2.Add(count + 3);
+				Vector3 side1 = new Vector3(normal.Y, normal.Z, normal.X);
+				Vector3 side2 = Vector3.Cross(normal, side1);
+				int count = positions.Count;
+				indices.Add(count);
+				indices.Add(count + 1);
+				indices.Add(count + 2);
+				indices.Add(count);
+				indices.Add(count + 2);
+				indices.Add(count + 3);
 				// Corners are normal plus or minus the two face axes, scaled by half the size, so
 				// size 2 puts the faces at ±1.
-				Vector3 vector4 = (vector - vector2 - vector3) * (size / 2f);
-				list3.Add(vector4);
-				list4.Add(vector);
-				list5.Add(new Vector2(1f, 1f));
-				vector4 = (vector - vector2 + vector3) * (size / 2f);
-				list3.Add(vector4);
-				list4.Add(vector);
-				list5.Add(new Vector2(0f, 1f));
-				vector4 = (vector + vector2 + vector3) * (size / 2f);
-				list3.Add(vector4);
-				list4.Add(vector);
-				list5.Add(new Vector2(0f, 0f));
-				vector4 = (vector + vector2 - vector3) * (size / 2f);
-				list3.Add(vector4);
-				list4.Add(vector);
-				list5.Add(new Vector2(1f, 0f));
+				Vector3 corner = (normal - side1 - side2) * (size / 2f);
+				positions.Add(corner);
+				normals.Add(normal);
+				uvs.Add(new Vector2(1f, 1f));
+				corner = (normal - side1 + side2) * (size / 2f);
+				positions.Add(corner);
+				normals.Add(normal);
+				uvs.Add(new Vector2(0f, 1f));
+				corner = (normal + side1 + side2) * (size / 2f);
+				positions.Add(corner);
+				normals.Add(normal);
+				uvs.Add(new Vector2(0f, 0f));
+				corner = (normal + side1 - side2) * (size / 2f);
+				positions.Add(corner);
+				normals.Add(normal);
+				uvs.Add(new Vector2(1f, 0f));
 			}
 			return new VertexData
 			{
-				Indices = list2,
-				Positions = list3,
-				Normals = list4,
-				Uvs = list5
+				Indices = indices,
+				Positions = positions,
+				Normals = normals,
+				Uvs = uvs
 			};
 		}
 
 		public static VertexData CreateSphere(float diameter = 1f, int segments = 32)
 		{
-			float num = diameter / 2f;
+			float radius = diameter / 2f;
 			// Latitude ring count. The default of 32 segments gives 34 bands and 68 slices of
 			// longitude.
-			int num2 = 2 + segments;
-			int num3 = 2 * num2;
-			List<int> list = new List<int>();
-			List<Vector3> list2 = new List<Vector3>();
-			List<Vector3> list3 = new List<Vector3>();
-			List<Vector2> list4 = new List<Vector2>();
-			// Uses <= so both poles and the seam column are emitted. Each ring has num3 + 1
+			int ringCount = 2 + segments;
+			int sliceCount = 2 * ringCount;
+			List<int> indices = new List<int>();
+			List<Vector3> positions = new List<Vector3>();
+			List<Vector3> normals = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
+			// Uses <= so both poles and the seam column are emitted. Each ring has sliceCount + 1
 			// vertices, so the first and last share a position but get different UVs.
-			for (float num4 = 0f; num4 <= num2; num4++)
+			for (float ring = 0f; ring <= ringCount; ring++)
 			{
-				float num5 = num4 / num2;
-				float num6 = num5 * 3.1415927f;
-				for (float num7 = 0f; num7 <= num3; num7++)
+				float ringFraction = ring / ringCount;
+				float latitude = ringFraction * 3.1415927f;
+				for (float slice = 0f; slice <= sliceCount; slice++)
 				{
-					float num8 = num7 / num3;
-					float radians = num8 * 3.1415927f * 2f;
-					Matrix matrix = Matrix.CreateRotationZ(-num6);
-					Matrix matrix2 = Matrix.CreateRotationY(radians);
-					Vector3 vector = Vector3.Transform(Vector3.Transform(Vector3.Up, matrix), matrix2) * num;
-					Vector3 item = Vector3.Normalize(vector);
-					list2.Add(vector);
-					list3.Add(item);
-					list4.Add(new Vector2(num5, num8));
+					float sliceFraction = slice / sliceCount;
+					float radians = sliceFraction * 3.1415927f * 2f;
+					Matrix latitudeRotation = Matrix.CreateRotationZ(-latitude);
+					Matrix longitudeRotation = Matrix.CreateRotationY(radians);
+					Vector3 position = Vector3.Transform(Vector3.Transform(Vector3.Up, latitudeRotation), longitudeRotation) * radius;
+					Vector3 normal = Vector3.Normalize(position);
+					positions.Add(position);
+					normals.Add(normal);
+					uvs.Add(new Vector2(ringFraction, sliceFraction));
 				}
 				// From the second ring on, joins the previous ring to the one just added. The loop
 				// start is two rings back from the current vertex count.
-				if (num4 > 0f)
+				if (ring > 0f)
 				{
-					int count = list2.Count;
-					for (int i = count - 2 * (num3 + 1); i + num3 + 2 < count; i++)
+					int count = positions.Count;
+					for (int i = count - 2 * (sliceCount + 1); i + sliceCount + 2 < count; i++)
 					{
-						list.Add(i);
-						list.Add(i + 1);
-						list.Add(i + num3 + 1);
-						list.Add(i + num3 + 1);
-						list.Add(i + 1);
-						list.Add(i + num3 + 2);
+						indices.Add(i);
+						indices.Add(i + 1);
+						indices.Add(i + sliceCount + 1);
+						indices.Add(i + sliceCount + 1);
+						indices.Add(i + 1);
+						indices.Add(i + sliceCount + 2);
 					}
 				}
 			}
 			return new VertexData
 			{
-				Indices = list,
-				Positions = list2,
-				Normals = list3,
-				Uvs = list4
+				Indices = indices,
+				Positions = positions,
+				Normals = normals,
+				Uvs = uvs
 			};
 		}
 
 		public static VertexData CreateTorus(float diameter = 1f, float thickness = 0.5f, int tessellation = 16)
 		{
-			List<int> list = new List<int>();
-			List<Vector3> list2 = new List<Vector3>();
-			List<Vector3> list3 = new List<Vector3>();
-			List<Vector2> list4 = new List<Vector2>();
+			List<int> indices = new List<int>();
+			List<Vector3> positions = new List<Vector3>();
+			List<Vector3> normals = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
 			for (int i = 0; i <= tessellation; i++)
 			{
-				float num = (float)i / (float)tessellation;
+				float u = (float)i / (float)tessellation;
 				// The quarter-turn offset sets where the first ring starts around the Y axis.
-				float radians = (float)i * 3.1415927f * 2f / (float)tessellation - 1.5707964f;
-				Matrix matrix = Matrix.CreateTranslation(diameter / 2f, 0f, 0f) * Matrix.CreateRotationY(radians);
+				float outerAngle = (float)i * 3.1415927f * 2f / (float)tessellation - 1.5707964f;
+				Matrix transform = Matrix.CreateTranslation(diameter / 2f, 0f, 0f) * Matrix.CreateRotationY(outerAngle);
 				for (int j = 0; j <= tessellation; j++)
 				{
 					float v = 1f - (float)j / (float)tessellation;
-					float radians2 = (float)j * 3.1415927f * 2f / (float)tessellation + 3.1415927f;
-					float x = (float)Math.Cos((double)radians2);
-					float y = (float)Math.Sin((double)radians2);
-					Vector3 vector = new Vector3(x, y, 0f);
-					Vector3 vector2 = vector * (thickness / 2f);
-					Vector2 item = new Vector2(num, v);
-					vector2 = Vector3.Transform(vector2, matrix);
-					vector = Vector3.TransformNormal(vector, matrix);
-					list2.Add(vector2);
-					list3.Add(vector);
-					list4.Add(item);
+					float innerAngle = (float)j * 3.1415927f * 2f / (float)tessellation + 3.1415927f;
+					float x = (float)Math.Cos((double)innerAngle);
+					float y = (float)Math.Sin((double)innerAngle);
+					Vector3 normal = new Vector3(x, y, 0f);
+					Vector3 position = normal * (thickness / 2f);
+					Vector2 uv = new Vector2(u, v);
+					position = Vector3.Transform(position, transform);
+					normal = Vector3.TransformNormal(normal, transform);
+					positions.Add(position);
+					normals.Add(normal);
+					uvs.Add(uv);
 					// The modulo wraps the last ring or column back to index 0. The rings already
 					// include a duplicate seam vertex, so the wrap adds extra triangles over the
 					// seam.
-					int num2 = (i + 1) % (tessellation + 1);
-					int num3 = (j + 1) % (tessellation + 1);
-					list.Add(i * (tessellation + 1) + j);
-					list.Add(i * (tessellation + 1) + num3);
-					list.Add(num2 * (tessellation + 1) + j);
-					list.Add(i * (tessellation + 1) + num3);
-					list.Add(num2 * (tessellation + 1) + num3);
-					list.Add(num2 * (tessellation + 1) + j);
+					int nextRing = (i + 1) % (tessellation + 1);
+					int nextColumn = (j + 1) % (tessellation + 1);
+					indices.Add(i * (tessellation + 1) + j);
+					indices.Add(i * (tessellation + 1) + nextColumn);
+					indices.Add(nextRing * (tessellation + 1) + j);
+					indices.Add(i * (tessellation + 1) + nextColumn);
+					indices.Add(nextRing * (tessellation + 1) + nextColumn);
+					indices.Add(nextRing * (tessellation + 1) + j);
 				}
 			}
 			return new VertexData
 			{
-				Indices = list,
-				Positions = list2,
-				Normals = list3,
-				Uvs = list4
+				Indices = indices,
+				Positions = positions,
+				Normals = normals,
+				Uvs = uvs
 			};
 		}
 
@@ -179,21 +179,21 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 		/// </summary>
 		public static VertexData CreateLines(Vector3[] points)
 		{
-			List<int> list = new List<int>();
-			List<Vector3> list2 = new List<Vector3>();
+			List<int> indices = new List<int>();
+			List<Vector3> positions = new List<Vector3>();
 			for (int i = 0; i < points.Length; i++)
 			{
-				list2.Add(points[i]);
+				positions.Add(points[i]);
 				if (i > 0)
 				{
-					list.Add(i - 1);
-					list.Add(i);
+					indices.Add(i - 1);
+					indices.Add(i);
 				}
 			}
 			return new VertexData
 			{
-				Indices = list,
-				Positions = list2
+				Indices = indices,
+				Positions = positions
 			};
 		}
 
@@ -203,19 +203,19 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 		/// </summary>
 		public static VertexData CreateGround(float width = 1f, float height = 1f, int subdivisions = 1)
 		{
-			List<int> list = new List<int>();
-			List<Vector3> list2 = new List<Vector3>();
-			List<Vector3> list3 = new List<Vector3>();
-			List<Vector2> list4 = new List<Vector2>();
+			List<int> indices = new List<int>();
+			List<Vector3> positions = new List<Vector3>();
+			List<Vector3> normals = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
 			for (int i = 0; i <= subdivisions; i++)
 			{
 				for (int j = 0; j <= subdivisions; j++)
 				{
-					Vector3 item = new Vector3((float)j * width / (float)subdivisions - width / 2f, 0f, (float)(subdivisions - i) * height / (float)subdivisions - height / 2f);
-					Vector3 item2 = new Vector3(0f, 1f, 0f);
-					list2.Add(item);
-					list3.Add(item2);
-					list4.Add(new Vector2((float)j / (float)subdivisions, (float)i / (float)subdivisions));
+					Vector3 position = new Vector3((float)j * width / (float)subdivisions - width / 2f, 0f, (float)(subdivisions - i) * height / (float)subdivisions - height / 2f);
+					Vector3 normal = new Vector3(0f, 1f, 0f);
+					positions.Add(position);
+					normals.Add(normal);
+					uvs.Add(new Vector2((float)j / (float)subdivisions, (float)i / (float)subdivisions));
 				}
 			}
 			// Two triangles per cell. With subdivisions 1 the indices are 3,1,0 and 2,3,0.
@@ -223,20 +223,20 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 			{
 				for (int j = 0; j < subdivisions; j++)
 				{
-					list.Add(j + 1 + (i + 1) * (subdivisions + 1));
-					list.Add(j + 1 + i * (subdivisions + 1));
-					list.Add(j + i * (subdivisions + 1));
-					list.Add(j + (i + 1) * (subdivisions + 1));
-					list.Add(j + 1 + (i + 1) * (subdivisions + 1));
-					list.Add(j + i * (subdivisions + 1));
+					indices.Add(j + 1 + (i + 1) * (subdivisions + 1));
+					indices.Add(j + 1 + i * (subdivisions + 1));
+					indices.Add(j + i * (subdivisions + 1));
+					indices.Add(j + (i + 1) * (subdivisions + 1));
+					indices.Add(j + 1 + (i + 1) * (subdivisions + 1));
+					indices.Add(j + i * (subdivisions + 1));
 				}
 			}
 			return new VertexData
 			{
-				Indices = list,
-				Positions = list2,
-				Normals = list3,
-				Uvs = list4
+				Indices = indices,
+				Positions = positions,
+				Normals = normals,
+				Uvs = uvs
 			};
 		}
 
@@ -244,23 +244,23 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 		{
 			int pixelWidth = bitmapHeights.PixelWidth;
 			int pixelHeight = bitmapHeights.PixelHeight;
-			List<int> list = new List<int>();
-			List<Vector3> list2 = new List<Vector3>();
-			List<Vector3> list3 = new List<Vector3>();
-			List<Vector2> list4 = new List<Vector2>();
+			List<int> indices = new List<int>();
+			List<Vector3> positions = new List<Vector3>();
+			List<Vector3> normals = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
 			for (int i = 0; i <= subdivisions; i++)
 			{
 				for (int j = 0; j <= subdivisions; j++)
 				{
-					Vector3 vector = new Vector3((float)((long)(j * width)) / (float)subdivisions - (float)width / 2f, 0f, (float)((long)((subdivisions - i) * height)) / (float)subdivisions - (float)height / 2f);
+					Vector3 position = new Vector3((float)((long)(j * width)) / (float)subdivisions - (float)width / 2f, 0f, (float)((long)((subdivisions - i) * height)) / (float)subdivisions - (float)height / 2f);
 					// Maps the grid X back to a pixel column in 0..pixelWidth-1.
-					float num = (float)Math.Max((vector.X + (float)width / 2f) / (float)width * (float)(pixelWidth - 1), 0f);
+					float pixelX = (float)Math.Max((position.X + (float)width / 2f) / (float)width * (float)(pixelWidth - 1), 0f);
 					// Row 0 of the grid is the far Z edge, which maps to pixel row 0 of the
 					// bitmap.
-					float num2 = (float)Math.Max((1f - (vector.Z + (float)height / 2f) / (float)height) * (float)(pixelHeight - 1), 0f);
+					float pixelY = (float)Math.Max((1f - (position.Z + (float)height / 2f) / (float)height) * (float)(pixelHeight - 1), 0f);
 					// Both coordinates are truncated to whole pixels before being combined into a
 					// row-major index into Pixels.
-					int index = (int)num + (int)num2 * pixelWidth;
+					int index = (int)pixelX + (int)pixelY * pixelWidth;
 					System.Windows.Media.Color color = ColorHelper.IntToColor(bitmapHeights.Pixels[index]);
 					float rTemp = (float)color.R / 255f;
 					float gTemp = (float)color.G / 255f;
@@ -268,66 +268,66 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 					// Luminance-weighted grey level in 0..1, scaled linearly between minHeight and
 					// maxHeight.
 					float h01 = rTemp * 0.3f + gTemp * 0.59f + bTemp * 0.11f;
-					vector.Y = minHeight + (maxHeight - minHeight) * h01;
-					list2.Add(vector);
-					list4.Add(new Vector2((float)j / (float)subdivisions, 1f - (float)i / (float)subdivisions));
+					position.Y = minHeight + (maxHeight - minHeight) * h01;
+					positions.Add(position);
+					uvs.Add(new Vector2((float)j / (float)subdivisions, 1f - (float)i / (float)subdivisions));
 				}
 			}
 			for (int i = 0; i < subdivisions; i++)
 			{
 				for (int j = 0; j < subdivisions; j++)
 				{
-					list.Add(j + 1 + (i + 1) * (subdivisions + 1));
-					list.Add(j + 1 + i * (subdivisions + 1));
-					list.Add(j + i * (subdivisions + 1));
-					list.Add(j + (i + 1) * (subdivisions + 1));
-					list.Add(j + 1 + (i + 1) * (subdivisions + 1));
-					list.Add(j + i * (subdivisions + 1));
+					indices.Add(j + 1 + (i + 1) * (subdivisions + 1));
+					indices.Add(j + 1 + i * (subdivisions + 1));
+					indices.Add(j + i * (subdivisions + 1));
+					indices.Add(j + (i + 1) * (subdivisions + 1));
+					indices.Add(j + 1 + (i + 1) * (subdivisions + 1));
+					indices.Add(j + i * (subdivisions + 1));
 				}
 			}
 			// Normals come from the final triangles, so they must be computed after both the
 			// positions and the indices are built.
-			list3 = new List<Vector3>(MathFHelper.CalcNormals(list2.ToArray(), list.ToArray()));
+			normals = new List<Vector3>(MathFHelper.CalcNormals(positions.ToArray(), indices.ToArray()));
 			return new VertexData
 			{
-				Indices = list,
-				Positions = list2,
-				Normals = list3,
-				Uvs = list4
+				Indices = indices,
+				Positions = positions,
+				Normals = normals,
+				Uvs = uvs
 			};
 		}
 
 		public static VertexData CreatePlane(float size = 1f)
 		{
-			List<int> list = new List<int>();
-			List<Vector3> list2 = new List<Vector3>();
-			List<Vector3> list3 = new List<Vector3>();
-			List<Vector2> list4 = new List<Vector2>();
-			float num = size / 2f;
-            list2.Add(new Vector3(-num, -num, 0f));
-            list3.Add(new Vector3(0f, 0f, -1f));
-	        list4.Add(new Vector2(0f, 0f));
-            list2.Add(new Vector3(num, -num, 0f));
-			list3.Add(new Vector3(0f, 0f, -1f));
-			list4.Add(new Vector2(1f, 0f));
-            list2.Add(new Vector3(num, num, 0f));
-			list3.Add(new Vector3(0f, 0f, -1f));
-			list4.Add(new Vector2(1f, 1f));
-            list2.Add(new Vector3(-num, num, 0f));
-			list3.Add(new Vector3(0f, 0f, -1f));
-			list4.Add(new Vector2(0f, 1f));
-			list.Add(0);
-			list.Add(1);
-			list.Add(2);
-			list.Add(0);
-			list.Add(2);
-			list.Add(3);
+			List<int> indices = new List<int>();
+			List<Vector3> positions = new List<Vector3>();
+			List<Vector3> normals = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
+			float halfSize = size / 2f;
+            positions.Add(new Vector3(-halfSize, -halfSize, 0f));
+            normals.Add(new Vector3(0f, 0f, -1f));
+	        uvs.Add(new Vector2(0f, 0f));
+            positions.Add(new Vector3(halfSize, -halfSize, 0f));
+			normals.Add(new Vector3(0f, 0f, -1f));
+			uvs.Add(new Vector2(1f, 0f));
+            positions.Add(new Vector3(halfSize, halfSize, 0f));
+			normals.Add(new Vector3(0f, 0f, -1f));
+			uvs.Add(new Vector2(1f, 1f));
+            positions.Add(new Vector3(-halfSize, halfSize, 0f));
+			normals.Add(new Vector3(0f, 0f, -1f));
+			uvs.Add(new Vector2(0f, 1f));
+			indices.Add(0);
+			indices.Add(1);
+			indices.Add(2);
+			indices.Add(0);
+			indices.Add(2);
+			indices.Add(3);
 			return new VertexData
 			{
-				Indices = list,
-				Positions = list2,
-				Normals = list3,
-				Uvs = list4
+				Indices = indices,
+				Positions = positions,
+				Normals = normals,
+				Uvs = uvs
 			};
 		}
 
@@ -339,20 +339,20 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 		{
 			float x = (float)Math.Cos((double)angle);
 			float y = (float)Math.Sin((double)angle);
-			float a2 = q / (float)p * angle;
-			float num = (float)Math.Cos((double)a2);
-			float x2 = radius * (2f + num) * 0.5f * x;
-			float y2 = radius * (2f + num) * y * 0.5f;
-			float z = radius * (float)Math.Sin((double)a2) * 0.5f;
+			float secondAngle = q / (float)p * angle;
+			float cosSecondAngle = (float)Math.Cos((double)secondAngle);
+			float x2 = radius * (2f + cosSecondAngle) * 0.5f * x;
+			float y2 = radius * (2f + cosSecondAngle) * y * 0.5f;
+			float z = radius * (float)Math.Sin((double)secondAngle) * 0.5f;
 			return new Vector3(x2, y2, z);
 		}
 
 		public static VertexData CreateTorusKnot(float radius = 2f, float tube = 0.5f, int radialSegments = 32, int tubularSegments = 32, int p = 2, int q = 3)
 		{
-			List<int> list = new List<int>();
-			List<Vector3> list2 = new List<Vector3>();
-			List<Vector3> list3 = new List<Vector3>();
-			List<Vector2> list4 = new List<Vector2>();
+			List<int> indices = new List<int>();
+			List<Vector3> positions = new List<Vector3>();
+			List<Vector3> normals = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
 			for (int i = 0; i <= radialSegments; i++)
 			{
 				// i % radialSegments makes the last ring repeat the first ring's position, which
@@ -361,20 +361,20 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 				Vector3 pos = getPos(angle, radius, p, q);
                 // A nearby second sample approximates the curve tangent, and cross products build
                 // the local frame used to sweep the tube.
-                Vector3 pos2 = getPos(angle + 0.01f, radius, p, q);
-				Vector3 vector = pos2 - pos;
-				Vector3 vector2 = pos2 + pos;
-				Vector3 vector3 = Vector3.Cross(vector, vector2);
-				vector2 = Vector3.Cross(vector3, vector);
-				vector3.Normalize();
-				vector2.Normalize();
+                Vector3 nearPos = getPos(angle + 0.01f, radius, p, q);
+				Vector3 tangent = nearPos - pos;
+				Vector3 normal = nearPos + pos;
+				Vector3 binormal = Vector3.Cross(tangent, normal);
+				normal = Vector3.Cross(binormal, tangent);
+				binormal.Normalize();
+				normal.Normalize();
 				for (int j = 0; j < tubularSegments; j++)
 				{
 					float radians = (float)(j % tubularSegments) / (float)tubularSegments * 2f * 3.1415927f;
 					float x = -tube * (float)Math.Cos((double)radians);
 					float y = tube * (float)Math.Sin((double)radians);
-                    list2.Add(new Vector3(pos.X + x * vector2.X + y * vector3.X, pos.Y + x * vector2.Y + y * vector3.Y, pos.Z + x * vector2.Z + y * vector3.Z));
-					list4.Add(new Vector2((float)i / (float)radialSegments, (float)j / (float)tubularSegments));
+                    positions.Add(new Vector3(pos.X + x * normal.X + y * binormal.X, pos.Y + x * normal.Y + y * binormal.Y, pos.Z + x * normal.Z + y * binormal.Z));
+					uvs.Add(new Vector2((float)i / (float)radialSegments, (float)j / (float)tubularSegments));
 				}
 			}
 			for (int k = 0; k < radialSegments; k++)
@@ -383,26 +383,26 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 				{
 					// Wraps around the tube circumference, since each ring has exactly
 					// tubularSegments vertices and no seam duplicate.
-					int num = (l + 1) % tubularSegments;
-					int num2 = k * tubularSegments + l;
-					int num3 = (k + 1) * tubularSegments + l;
-					int num4 = (k + 1) * tubularSegments + num;
-					int num5 = k * tubularSegments + num;
-					list.Add(num5);
-					list.Add(num3);
-					list.Add(num2);
-					list.Add(num5);
-					list.Add(num4);
-					list.Add(num3);
+					int nextSegment = (l + 1) % tubularSegments;
+					int vertex = k * tubularSegments + l;
+					int nextRingVertex = (k + 1) * tubularSegments + l;
+					int nextRingNextVertex = (k + 1) * tubularSegments + nextSegment;
+					int nextVertex = k * tubularSegments + nextSegment;
+					indices.Add(nextVertex);
+					indices.Add(nextRingVertex);
+					indices.Add(vertex);
+					indices.Add(nextVertex);
+					indices.Add(nextRingNextVertex);
+					indices.Add(nextRingVertex);
 				}
 			}
-			list3 = new List<Vector3>(MathFHelper.CalcNormals(list2.ToArray(), list.ToArray()));
+			normals = new List<Vector3>(MathFHelper.CalcNormals(positions.ToArray(), indices.ToArray()));
 			return new VertexData
 			{
-				Indices = list,
-				Positions = list2,
-				Normals = list3,
-				Uvs = list4
+				Indices = indices,
+				Positions = positions,
+				Normals = normals,
+				Uvs = uvs
 			};
 		}
 
@@ -437,25 +437,25 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 		/// </summary>
 		public static Point3[] CalcPolyBoxMesh(Point3[] topPoints, Point3[] bottomPoints)
 		{
-			List<Point3> list = new List<Point3>();
+			List<Point3> trianglePoints = new List<Point3>();
 			if (topPoints.Length != bottomPoints.Length)
 			{
 				return null;
 			}
 			for (int i = 0; i < topPoints.Length - 1; i++)
 			{
-				Point3 point = topPoints[i];
-				Point3 point2 = topPoints[i + 1];
-				Point3 point3 = bottomPoints[i];
-				Point3 point4 = bottomPoints[i + 1];
-				list.Add(point);
-				list.Add(point3);
-				list.Add(point2);
-				list.Add(point3);
-				list.Add(point4);
-				list.Add(point2);
+				Point3 top = topPoints[i];
+				Point3 nextTop = topPoints[i + 1];
+				Point3 bottom = bottomPoints[i];
+				Point3 nextBottom = bottomPoints[i + 1];
+				trianglePoints.Add(top);
+				trianglePoints.Add(bottom);
+				trianglePoints.Add(nextTop);
+				trianglePoints.Add(bottom);
+				trianglePoints.Add(nextBottom);
+				trianglePoints.Add(nextTop);
 			}
-			return list.ToArray();
+			return trianglePoints.ToArray();
 		}
 	}
 }
