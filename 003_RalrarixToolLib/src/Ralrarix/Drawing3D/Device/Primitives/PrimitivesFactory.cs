@@ -141,8 +141,8 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 				{
 					float v = 1f - (float)j / (float)tessellation;
 					float innerAngle = (float)j * 3.1415927f * 2f / (float)tessellation + 3.1415927f;
-					float x = (float)Math.Cos((double)innerAngle);
-					float y = (float)Math.Sin((double)innerAngle);
+					float x = (float)Math.Cos(innerAngle);
+					float y = (float)Math.Sin(innerAngle);
 					Vector3 normal = new Vector3(x, y, 0f);
 					Vector3 position = normal * (thickness / 2f);
 					Vector2 uv = new Vector2(u, v);
@@ -252,12 +252,12 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 			{
 				for (int j = 0; j <= subdivisions; j++)
 				{
-					Vector3 position = new Vector3((float)((long)(j * width)) / (float)subdivisions - (float)width / 2f, 0f, (float)((long)((subdivisions - i) * height)) / (float)subdivisions - (float)height / 2f);
+					Vector3 position = new Vector3((float)(j * width) / (float)subdivisions - (float)width / 2f, 0f, (float)((subdivisions - i) * height) / (float)subdivisions - (float)height / 2f);
 					// Maps the grid X back to a pixel column in 0..pixelWidth-1.
-					float pixelX = (float)Math.Max((position.X + (float)width / 2f) / (float)width * (float)(pixelWidth - 1), 0f);
+					float pixelX = Math.Max((position.X + (float)width / 2f) / (float)width * (float)(pixelWidth - 1), 0f);
 					// Row 0 of the grid is the far Z edge, which maps to pixel row 0 of the
 					// bitmap.
-					float pixelY = (float)Math.Max((1f - (position.Z + (float)height / 2f) / (float)height) * (float)(pixelHeight - 1), 0f);
+					float pixelY = Math.Max((1f - (position.Z + (float)height / 2f) / (float)height) * (float)(pixelHeight - 1), 0f);
 					// Both coordinates are truncated to whole pixels before being combined into a
 					// row-major index into Pixels.
 					int index = (int)pixelX + (int)pixelY * pixelWidth;
@@ -337,13 +337,13 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 		/// </summary>
 		private static Vector3 getPos(float angle, float radius, float p, float q)
 		{
-			float x = (float)Math.Cos((double)angle);
-			float y = (float)Math.Sin((double)angle);
-			float secondAngle = q / (float)p * angle;
-			float cosSecondAngle = (float)Math.Cos((double)secondAngle);
+			float x = (float)Math.Cos(angle);
+			float y = (float)Math.Sin(angle);
+			float secondAngle = q / p * angle;
+			float cosSecondAngle = (float)Math.Cos(secondAngle);
 			float x2 = radius * (2f + cosSecondAngle) * 0.5f * x;
 			float y2 = radius * (2f + cosSecondAngle) * y * 0.5f;
-			float z = radius * (float)Math.Sin((double)secondAngle) * 0.5f;
+			float z = radius * (float)Math.Sin(secondAngle) * 0.5f;
 			return new Vector3(x2, y2, z);
 		}
 
@@ -371,8 +371,8 @@ namespace Ralrarix.Drawing3D.Device.Primitives
 				for (int j = 0; j < tubularSegments; j++)
 				{
 					float radians = (float)(j % tubularSegments) / (float)tubularSegments * 2f * 3.1415927f;
-					float x = -tube * (float)Math.Cos((double)radians);
-					float y = tube * (float)Math.Sin((double)radians);
+					float x = -tube * (float)Math.Cos(radians);
+					float y = tube * (float)Math.Sin(radians);
                     positions.Add(new Vector3(pos.X + x * normal.X + y * binormal.X, pos.Y + x * normal.Y + y * binormal.Y, pos.Z + x * normal.Z + y * binormal.Z));
 					uvs.Add(new Vector2((float)i / (float)radialSegments, (float)j / (float)tubularSegments));
 				}
