@@ -568,7 +568,7 @@ namespace Ralrarix.GeoData
 
             writer.Write((byte)_dimension);
 
-            writer.Write((string)this.Text);
+            writer.Write(this.Text);
 
             if (DrawStyle == null)
             {
@@ -622,7 +622,7 @@ namespace Ralrarix.GeoData
 
             style.PenColor = reader.ReadColor();
             style.PenWidth = reader.ReadSingle();
-            style.PenStyle = (Int32)reader.ReadInt32();
+            style.PenStyle = reader.ReadInt32();
 
             style.BrushColor = reader.ReadColor();
             style.BrushStyle = reader.ReadInt32();

@@ -134,7 +134,7 @@ namespace Ralrarix.Kernel
             bmp.BeginInit();
             bmp.StreamSource = streamSource;
             bmp.EndInit();
-            _bitmap = CloneWpfResolutionBitmap(new WriteableBitmap((BitmapSource)bmp));
+            _bitmap = CloneWpfResolutionBitmap(new WriteableBitmap(bmp));
         }
         public bool IsReady()
         {

@@ -67,11 +67,11 @@ namespace Ralrarix.Kernel.Mat
             SubSegs.Clear();
             // Pieces are cut by extent, not by point count. With bounds 800 wide and 4 parts, a
             // piece closes once its x or y extent exceeds 200.
-            var divX = (double)Math.Max(Bounds.Width, Bounds.Height) / (double)divCount;
-            var minX = (double)double.MaxValue;
-            var minY = (double)double.MaxValue;
-            var maxX = (double)double.MinValue;
-            var maxY = (double)double.MinValue;
+            var divX = Math.Max(Bounds.Width, Bounds.Height) / (double)divCount;
+            var minX = double.MaxValue;
+            var minY = double.MaxValue;
+            var maxX = double.MinValue;
+            var maxY = double.MinValue;
 
             var pointiesseg = new List<Point>();
             var ptCount = Points.Length;
@@ -90,8 +90,8 @@ namespace Ralrarix.Kernel.Mat
                     if ((maxX - minX) > divX || (maxY - minY) > divX)
                     {
                         AddSubSeg(pointiesseg, new Rect(minX, minY, maxX - minX, maxY - minY));
-                        minX = minY = (double)double.MaxValue;
-                        maxX = maxY = (double)double.MinValue;
+                        minX = minY = double.MaxValue;
+                        maxX = maxY = double.MinValue;
                         pointiesseg.Clear();
                         // Stepping back adds the point that overflowed again as the start of the
                         // next piece, so neighbouring pieces share an end point and stay

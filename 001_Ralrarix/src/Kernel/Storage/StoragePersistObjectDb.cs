@@ -249,7 +249,7 @@ namespace Ralrarix.Kernel.Storage
                 Assembly = obj.GetType().Assembly.FullName,
                 ObjectType = obj.GetType().ToString()
             };
-            this._storage.WriteData(this.GetConfigName(name), (byte[])ObjectSerializeHelper.ToBytes(config));
+            this._storage.WriteData(this.GetConfigName(name), ObjectSerializeHelper.ToBytes(config));
         }
 
         private void LoadObjectConfig(string name, out PersistType persistType, out string assemblyName, out string type)
@@ -346,7 +346,7 @@ namespace Ralrarix.Kernel.Storage
                             break;
                         }
                     case PersistType.Xml:
-                        this._storage.WriteData(name, (byte[])ObjectSerializeHelper.ToBytes(obj));
+                        this._storage.WriteData(name, ObjectSerializeHelper.ToBytes(obj));
                         break;
                 }
                 // The config is written after the data and both are committed together.

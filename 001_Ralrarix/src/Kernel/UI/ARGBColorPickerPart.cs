@@ -336,17 +336,17 @@ namespace Ralrarix.Kernel.UI
             var intB = G;
             var intC = B;
 
-            ABrush.GradientStops[0].Color = Color.FromArgb((byte)0, (byte)intA, (byte)intB, (byte)intC);
-            ABrush.GradientStops[1].Color = Color.FromArgb((byte)255, (byte)intA, (byte)intB, (byte)intC);
+            ABrush.GradientStops[0].Color = Color.FromArgb((byte)0, intA, intB, intC);
+            ABrush.GradientStops[1].Color = Color.FromArgb((byte)255, intA, intB, intC);
 
-            RBrush.GradientStops[0].Color = Color.FromArgb((byte)255, (byte)0, (byte)intB, (byte)intC);
-            RBrush.GradientStops[1].Color = Color.FromArgb((byte)255, (byte)255, (byte)intB, (byte)intC);
+            RBrush.GradientStops[0].Color = Color.FromArgb((byte)255, (byte)0, intB, intC);
+            RBrush.GradientStops[1].Color = Color.FromArgb((byte)255, (byte)255, intB, intC);
 
-            GBrush.GradientStops[0].Color = Color.FromArgb((byte)255, (byte)intA, (byte)0, (byte)intC);
-            GBrush.GradientStops[1].Color = Color.FromArgb((byte)255, (byte)intA, (byte)255, (byte)intC);
+            GBrush.GradientStops[0].Color = Color.FromArgb((byte)255, intA, (byte)0, intC);
+            GBrush.GradientStops[1].Color = Color.FromArgb((byte)255, intA, (byte)255, intC);
 
-            BBrush.GradientStops[0].Color = Color.FromArgb((byte)255, (byte)intA, (byte)intB, (byte)0);
-            BBrush.GradientStops[1].Color = Color.FromArgb((byte)255, (byte)intA, (byte)intB, (byte)255);
+            BBrush.GradientStops[0].Color = Color.FromArgb((byte)255, intA, intB, (byte)0);
+            BBrush.GradientStops[1].Color = Color.FromArgb((byte)255, intA, intB, (byte)255);
         }
     }
 }

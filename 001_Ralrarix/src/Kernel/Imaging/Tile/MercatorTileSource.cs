@@ -102,8 +102,8 @@ namespace Ralrarix.Kernel.Imaging.Tile {
             Int64Handle handle = QuadTreeHandle.FormHandle(level, 0, zIndex, 0);
             TileYRangeUnit range = _hashTileRanges[handle];
             if (range != null) {
-                tileMinY = (int)range.tileMinY;
-                tileMaxY = (int)range.tileMaxY;
+                tileMinY = range.tileMinY;
+                tileMaxY = range.tileMaxY;
                 return;
             }
 
