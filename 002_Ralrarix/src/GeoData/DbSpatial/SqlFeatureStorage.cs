@@ -374,7 +374,7 @@ namespace Ralrarix.GeoData.DbSpatial
             if (this._logManager == null)
                 return 0;
 
-            return ((ILogManager)_logManager).PushCheckMark(name, description);
+            return _logManager.PushCheckMark(name, description);
         }
         public List<LogCheckMark> EnumSnapshots()
         {
@@ -382,7 +382,7 @@ namespace Ralrarix.GeoData.DbSpatial
             if (this._logManager == null)
                 return new List<LogCheckMark>();
 
-            return ((ILogManager)_logManager).EnumCheckMarks();
+            return _logManager.EnumCheckMarks();
         }
         public List<Feature> QuerySnapshotObjects(int snapshotId, string sqlWhere
             , SpatialCondition[] spatialConditions = null, string[] attrFieldNames = null)
