@@ -213,7 +213,7 @@ namespace Ralrarix.ToolLib.Texture
             int divCount = 1;
             // Halves both sides until the smaller one fits maxSizeForMin, keeping the aspect
             // ratio: 2048x1024 with 256 divides by 4 to give 512x256.
-            for (; maxSize > maxSizeForMin; maxSize = (int)(maxSize / 2))
+            for (; maxSize > maxSizeForMin; maxSize = maxSize / 2)
             {
                 divCount *= 2;
             }

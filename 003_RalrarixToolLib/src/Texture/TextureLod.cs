@@ -96,7 +96,7 @@ namespace Ralrarix.ToolLib.Texture
             // Halving is driven by the larger side: 1024x256 with maxSize 64 is divided by 16 to
             // 64x16; minSize then lifts each side back up, so tiny sides can break the aspect
             // ratio.
-            for (; maxSzie > maxSize; maxSzie = (int)(maxSzie / 2))
+            for (; maxSzie > maxSize; maxSzie = maxSzie / 2)
             {
                 divCount *= 2;
             }
