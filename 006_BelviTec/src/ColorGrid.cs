@@ -21,8 +21,8 @@ namespace BelviTec
 		public ColorGrid(FreeImageBitmap image, string name = "")
 		{
 			Name = name;
-			Width = (int)image.Width;
-			Height = (int)image.Height;
+			Width = image.Width;
+			Height = image.Height;
 
 			// One extra row and column hold copies of the last pixel row and column, so a Size+1
 			// grid can be indexed.
