@@ -127,10 +127,10 @@ namespace Ralrarix.ExtData.Osg
             uint v1 = Vs[idx1];
             uint v2 = Vs[idx2];
             //得到三角最小外接正方形
-            uint xMin = (uint)Math.Min(x0, Math.Min(x1, x2));
-            uint xMax = (uint)Math.Max(x0, Math.Max(x1, x2));
-            uint zMin = (uint)Math.Min(z0, Math.Min(z1, z2));
-            uint zMax = (uint)Math.Max(z0, Math.Max(z1, z2));
+            uint xMin = Math.Min(x0, Math.Min(x1, x2));
+            uint xMax = Math.Max(x0, Math.Max(x1, x2));
+            uint zMin = Math.Min(z0, Math.Min(z1, z2));
+            uint zMax = Math.Max(z0, Math.Max(z1, z2));
 
             // 如果投影到栅格无覆盖像素区，可能是退化三角形
             if ((xMax - xMin) <= 1 || (zMax - zMin) <= 1)
