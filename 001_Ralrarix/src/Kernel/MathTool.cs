@@ -385,8 +385,7 @@ namespace Ralrarix.Kernel
             double iMinute = SystemHelper.ToInt((degree - iDegree) * 60);
             // The seconds come from the fraction left after removing whole degrees and then whole
             // minutes.
-            double dSecond = (((degree - iDegree) * 60) - iMinute) * 60;
-            return dSecond;
+            return (((degree - iDegree) * 60) - iMinute) * 60;
         }
 
 

@@ -81,8 +81,7 @@ namespace Ralrarix.Database.Memory
             {
                 return false;
             }
-            bool modifyResult = memTable.ModifyRowBySql(sqlWhere, dataRow);
-            return modifyResult;
+            return memTable.ModifyRowBySql(sqlWhere, dataRow);
         }
         //按着SQL删除数据
         public bool RemoveRow(string tableName, string sqlWhere)

@@ -167,10 +167,9 @@ namespace Ralrarix.Kernel.Helper
                 return "";
             }
 
-            string newPath = rawPath;
             string tmpPath = rawPath;
             char sep = '\\';
-            if (newPath.ToLower().IndexOf("http://") >= 0)
+            if (rawPath.ToLower().IndexOf("http://") >= 0)
             {
                 tmpPath = tmpPath.Replace('\\', '/');
                 sep = '/';

@@ -272,9 +272,8 @@ namespace Ralrarix.Kernel.Memory
                     List<CacheUnit> unitsToRemove = new List<CacheUnit>();
                     for (int i = 0; i < toRemove; i++)
                     {
-                        int n = i;
                         // choose the front ones
-                        CacheUnit unit = allUnits[n];
+                        CacheUnit unit = allUnits[i];
                         // destroy it
                         if (unit != null)
                         {

@@ -157,8 +157,7 @@ namespace Ralrarix.Kernel.Storage
             }
             byte[] rawData = System.Text.Encoding.Unicode.GetBytes(strRaw);
             byte[] zipData = Compress(rawData);
-            string strRes = Convert.ToBase64String(zipData);
-            return strRes;
+            return Convert.ToBase64String(zipData);
         }
 
         public static string UnCompressFromBase64(string strBase64)

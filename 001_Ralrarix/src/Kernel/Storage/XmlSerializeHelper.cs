@@ -25,8 +25,7 @@ namespace Ralrarix.Kernel.Storage
                 // 第二个参数 为要序列化的节点的根节点 默认情况为序列化后类似<ArrayOfString><String>......</String></ArrayOfString>即是类型名在第二个节点
                 XmlSerializer serializer = new XmlSerializer(dataObject.GetType(), "");
                 serializer.Serialize(writer, dataObject, ns);
-                string strRes = textString.ToString();
-                return strRes;
+                return textString.ToString();
             }
             catch(Exception)
             {

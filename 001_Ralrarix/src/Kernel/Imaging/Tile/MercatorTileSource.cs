@@ -132,8 +132,7 @@ namespace Ralrarix.Kernel.Imaging.Tile {
 
         byte[] GetTileData(int zoom, int tx, int ty) {
             Int64Handle hanlde = QuadTreeHandle.FormHandle(zoom, tx, ty, 0);
-            var data = _hashTileData[hanlde];
-            return data;
+            return _hashTileData[hanlde];
         }
 
         int[] GetTilePixel(int zoom, int tx, int ty) {
