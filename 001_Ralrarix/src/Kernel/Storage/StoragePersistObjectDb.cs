@@ -120,10 +120,10 @@ namespace Ralrarix.Kernel.Storage
             {
                 // The type needs a public parameterless constructor; if the instance is not a
                 // TObject it is null and the create fails.
-                TObject local = objectType.Assembly.CreateInstance(objectType.ToString()) as TObject;
-                if (this.CreateObject(name, local))
+                TObject obj = objectType.Assembly.CreateInstance(objectType.ToString()) as TObject;
+                if (this.CreateObject(name, obj))
                 {
-                    return local;
+                    return obj;
                 }
                 return default(TObject);
             }
@@ -145,16 +145,16 @@ namespace Ralrarix.Kernel.Storage
             }
             // An existing object may only be overwritten by one of the same runtime type and
             // persist kind as its config records.
-            bool flag = this.ContainsObject(name);
+            bool exists = this.ContainsObject(name);
             try
             {
-                if (flag)
+                if (exists)
                 {
-                    string str;
-                    string str2;
+                    string assemblyName;
+                    string typeName;
                     PersistType persistType;
-                    this.LoadObjectConfig(name, out persistType, out str, out str2);
-                    if (str2 != obj.GetType().ToString())
+                    this.LoadObjectConfig(name, out persistType, out assemblyName, out typeName);
+                    if (typeName != obj.GetType().ToString())
                     {
                         return false;
                     }
@@ -309,9 +309,9 @@ namespace Ralrarix.Kernel.Storage
             }
             else
             {
-                ISimpleStoragePersist persist2 = (ISimpleStoragePersist)obj;
+                ISimpleStoragePersist simplePersist = (ISimpleStoragePersist)obj;
                 StorageSimpleStorage simpleStorage = new StorageSimpleStorage(this._storage.OpenStorage(name, true));
-                persist2.Save(simpleStorage);
+                simplePersist.Save(simpleStorage);
             }
         }
 
@@ -330,16 +330,16 @@ namespace Ralrarix.Kernel.Storage
                         }
                     case PersistType.SimpleStorage:
                         {
-                            ISimpleStoragePersist persist2 = (ISimpleStoragePersist)obj;
-                            persist2.Save(null);
+                            ISimpleStoragePersist simplePersist = (ISimpleStoragePersist)obj;
+                            simplePersist.Save(null);
                             break;
                         }
                     case PersistType.Binary:
                         {
-                            IBinaryPersist persist3 = (IBinaryPersist)obj;
+                            IBinaryPersist binaryPersist = (IBinaryPersist)obj;
                             MemoryStream memoryStream = new MemoryStream();
                             GeoBinaryWriter writer = new GeoBinaryWriter(memoryStream);
-                            persist3.Save(writer);
+                            binaryPersist.Save(writer);
                             memoryStream.Flush();
                             this._storage.WriteData(name, memoryStream.ToArray());
                             memoryStream.Close();
@@ -381,14 +381,14 @@ namespace Ralrarix.Kernel.Storage
                     return default(TObject);
                 }
                 string assemblyName;
-                string str2;
+                string typeName;
                 PersistType persistType;
-                this.LoadObjectConfig(name, out persistType, out assemblyName, out str2);
-                TObject local = default(TObject);
+                this.LoadObjectConfig(name, out persistType, out assemblyName, out typeName);
+                TObject obj = default(TObject);
                 // Storage and Binary kinds rebuild the object from the recorded assembly and type.
                 if ((persistType == PersistType.Storage) || (persistType == PersistType.SimpleStorage) || (persistType == PersistType.Binary))
                 {
-                    if ((assemblyName == null) || (str2 == null))
+                    if ((assemblyName == null) || (typeName == null))
                     {
                         return default(TObject);
                     }
@@ -397,8 +397,8 @@ namespace Ralrarix.Kernel.Storage
                     {
                         return default(TObject);
                     }
-                    local = assembly.CreateInstance(str2) as TObject;
-                    if (local == null)
+                    obj = assembly.CreateInstance(typeName) as TObject;
+                    if (obj == null)
                     {
                         return default(TObject);
                     }
@@ -407,27 +407,27 @@ namespace Ralrarix.Kernel.Storage
                 {
                     case PersistType.Storage:
                         {
-                            IStoragePersist persist = (IStoragePersist)local;
+                            IStoragePersist persist = (IStoragePersist)obj;
                             IStorage storage = this._storage.OpenStorage(name, false);
                             persist.Load(storage);
                             break;
                         }
                     case PersistType.SimpleStorage:
                         {
-                            ISimpleStoragePersist persist2 = (ISimpleStoragePersist)local;
+                            ISimpleStoragePersist simplePersist = (ISimpleStoragePersist)obj;
                             StorageSimpleStorage simpleStorage = new StorageSimpleStorage(this._storage.OpenStorage(name, false));
-                            persist2.Load(simpleStorage);
+                            simplePersist.Load(simpleStorage);
                             break;
                         }
                     case PersistType.Binary:
                         {
-                            IBinaryPersist persist3 = (IBinaryPersist)local;
+                            IBinaryPersist binaryPersist = (IBinaryPersist)obj;
                             byte[] buffer = this._storage.ReadData(name);
                             if (buffer != null)
                             {
                                 Stream stream = StorageHelper.ByteToStream(buffer);
                                 GeoBinaryReader reader = new GeoBinaryReader(stream);
-                                persist3.Load(reader);
+                                binaryPersist.Load(reader);
                                 stream.Close();
                             }
                             break;
@@ -435,15 +435,15 @@ namespace Ralrarix.Kernel.Storage
                     // Xml and any unknown kind are deserialized directly from the data entry.
                     default:
                         {
-                            byte[] buffer2 = this._storage.ReadData(name);
-                            if (buffer2 != null)
+                            byte[] buffer = this._storage.ReadData(name);
+                            if (buffer != null)
                             {
-                                local = ObjectSerializeHelper.FromBytes<TObject>(buffer2);
+                                obj = ObjectSerializeHelper.FromBytes<TObject>(buffer);
                             }
                             break;
                         }
                 }
-                return local;
+                return obj;
             }
             catch
             {

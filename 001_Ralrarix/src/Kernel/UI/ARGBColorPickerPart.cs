@@ -332,21 +332,21 @@ namespace Ralrarix.Kernel.UI
         /// </summary>
         private void SetStopColors()
         {
-            var intA = R;
-            var intB = G;
-            var intC = B;
+            var red = R;
+            var green = G;
+            var blue = B;
 
-            ABrush.GradientStops[0].Color = Color.FromArgb((byte)0, intA, intB, intC);
-            ABrush.GradientStops[1].Color = Color.FromArgb((byte)255, intA, intB, intC);
+            ABrush.GradientStops[0].Color = Color.FromArgb((byte)0, red, green, blue);
+            ABrush.GradientStops[1].Color = Color.FromArgb((byte)255, red, green, blue);
 
-            RBrush.GradientStops[0].Color = Color.FromArgb((byte)255, (byte)0, intB, intC);
-            RBrush.GradientStops[1].Color = Color.FromArgb((byte)255, (byte)255, intB, intC);
+            RBrush.GradientStops[0].Color = Color.FromArgb((byte)255, (byte)0, green, blue);
+            RBrush.GradientStops[1].Color = Color.FromArgb((byte)255, (byte)255, green, blue);
 
-            GBrush.GradientStops[0].Color = Color.FromArgb((byte)255, intA, (byte)0, intC);
-            GBrush.GradientStops[1].Color = Color.FromArgb((byte)255, intA, (byte)255, intC);
+            GBrush.GradientStops[0].Color = Color.FromArgb((byte)255, red, (byte)0, blue);
+            GBrush.GradientStops[1].Color = Color.FromArgb((byte)255, red, (byte)255, blue);
 
-            BBrush.GradientStops[0].Color = Color.FromArgb((byte)255, intA, intB, (byte)0);
-            BBrush.GradientStops[1].Color = Color.FromArgb((byte)255, intA, intB, (byte)255);
+            BBrush.GradientStops[0].Color = Color.FromArgb((byte)255, red, green, (byte)0);
+            BBrush.GradientStops[1].Color = Color.FromArgb((byte)255, red, green, (byte)255);
         }
     }
 }

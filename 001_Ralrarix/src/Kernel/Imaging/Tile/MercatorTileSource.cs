@@ -131,22 +131,22 @@ namespace Ralrarix.Kernel.Imaging.Tile {
         }
 
         byte[] GetTileData(int zoom, int tx, int ty) {
-            Int64Handle hanlde = QuadTreeHandle.FormHandle(zoom, tx, ty, 0);
-            return _hashTileData[hanlde];
+            Int64Handle handle = QuadTreeHandle.FormHandle(zoom, tx, ty, 0);
+            return _hashTileData[handle];
         }
 
         int[] GetTilePixel(int zoom, int tx, int ty) {
-            var bitmap = GetTileBitmp(zoom, tx, ty);
+            var bitmap = GetTileBitmap(zoom, tx, ty);
             return bitmap == null ? null : bitmap.Pixels;
         }
 
-        WriteableBitmapEx GetTileBitmp(int zoom, int tx, int ty) {
+        WriteableBitmapEx GetTileBitmap(int zoom, int tx, int ty) {
             // The bitmap cache is cleared wholesale above TilePixelMax, so bitmaps already handed
             // out can be dropped while still in use.
             if (_hashTileBitmap.Count > TilePixelMax) _hashTileBitmap.Clear();
 
-            Int64Handle hanlde = QuadTreeHandle.FormHandle(zoom, tx, ty, 0);
-            var bitmap = _hashTileBitmap[hanlde];
+            Int64Handle handle = QuadTreeHandle.FormHandle(zoom, tx, ty, 0);
+            var bitmap = _hashTileBitmap[handle];
 
             if (bitmap != null)return bitmap;
             var imgData = GetTileData(zoom, tx, ty);
@@ -155,7 +155,7 @@ namespace Ralrarix.Kernel.Imaging.Tile {
             // Bytes that cannot be decoded give null and are not cached, so they are decoded again
             // on the next call.
             if (bitmap == null)return null;//EX数据，至少是非法的图像数据
-            _hashTileBitmap[hanlde] = bitmap;
+            _hashTileBitmap[handle] = bitmap;
 
             return bitmap;
         }
@@ -165,8 +165,8 @@ namespace Ralrarix.Kernel.Imaging.Tile {
         }
 
         bool ContainsTileData(int zoom, int tx, int ty) {
-            Int64Handle hanlde = QuadTreeHandle.FormHandle(zoom, tx, ty, 0);
-            return _hashTileData.ContainsKey(hanlde);
+            Int64Handle handle = QuadTreeHandle.FormHandle(zoom, tx, ty, 0);
+            return _hashTileData.ContainsKey(handle);
         }
 
         public void AddTileData(Int64Handle handle, byte[] data) {

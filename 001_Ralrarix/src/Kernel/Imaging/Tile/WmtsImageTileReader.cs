@@ -44,10 +44,10 @@ namespace Ralrarix.Kernel.Imaging.Tile
                     int.TryParse(arr[1], out level);
                     int.TryParse(arr[2], out xIndex);
                     int.TryParse(arr[3], out zIndex);
-                    var hanlde = Ralrarix.Kernel.Mat.Index.QuadTreeHandle.FormHandle(level, xIndex, zIndex, 0);
+                    var handle = Ralrarix.Kernel.Mat.Index.QuadTreeHandle.FormHandle(level, xIndex, zIndex, 0);
                     //备份
                     _textureDataCache.CollectGabage();
-                    _textureDataCache.AddObject(hanlde, data);
+                    _textureDataCache.AddObject(handle, data);
                 }
 
             }
