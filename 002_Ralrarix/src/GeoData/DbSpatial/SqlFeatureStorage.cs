@@ -285,8 +285,7 @@ namespace Ralrarix.GeoData.DbSpatial
             SqlSpatialTableHelper.PrepareSpatialConditionSql(sqlWhere, spatialConditions, out sqlSpaFunc, out sqlSpaWhere);
 
             var strFields = attrFieldNames == null ? "*" : SqlStringHelper.FieldList(new List<string>(attrFieldNames));
-            string sql = sqlSpaFunc + SqlStringHelper.Select(tableName, strFields, sqlSpaWhere);
-            return sql;
+            return sqlSpaFunc + SqlStringHelper.Select(tableName, strFields, sqlSpaWhere);
 
         }
         #endregion
@@ -433,8 +432,7 @@ namespace Ralrarix.GeoData.DbSpatial
             public List<Feature> QuerySnapshotObjects(int snapShotId, string sqlWhere
                 , SpatialCondition[] spatialConditions = null, string[] attrFieldNames = null)
             {
-                var objs = new List<Feature>();
-                return objs;
+                return new List<Feature>();
             }
 
             #endregion

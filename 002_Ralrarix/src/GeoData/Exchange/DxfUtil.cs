@@ -226,9 +226,7 @@ namespace Ralrarix.GeoData.Exchange
             ptDray[4 * COUNT].Y = _y0;
 
             //将数组转换成点集合
-            List<Point> pts = new List<Point>(ptDray);
-
-            return pts;
+            return new List<Point>(ptDray);
         }
 
         #endregion

@@ -189,10 +189,9 @@ namespace Ralrarix.GeoData.Exchange
                 return false;
             }
 
-            int num = 0;
             // Seeks back to the start after the records are written, overwriting the reserved 100
             // bytes.
-            _dataFileWriter.Seek(num, SeekOrigin.Begin);
+            _dataFileWriter.Seek(0, SeekOrigin.Begin);
             int nUnused = 0;
 
             #region 第一部分包含9个字段，每个字段为一个32位整数，大端排序。
@@ -236,8 +235,7 @@ namespace Ralrarix.GeoData.Exchange
                 return false;
             }
 
-            int num = 0;
-            _indexFileWriter.Seek(num, SeekOrigin.Begin);
+            _indexFileWriter.Seek(0, SeekOrigin.Begin);
             int nUnused = 0;
 
             #region 第一部分包含9个字段，每个字段为一个32位整数，大端排序。

@@ -24,9 +24,7 @@ namespace Ralrarix.GeoData.Storage.QTree
             int x = QuadTreeHandle.GetXIndex(handle);
             int y = QuadTreeHandle.GetYIndex(handle);
 
-            byte[] blob = _quadTreeStorage.ReadNode(level, x, y);
-
-            return blob;
+            return _quadTreeStorage.ReadNode(level, x, y);
         }
 
         /// <summary>
