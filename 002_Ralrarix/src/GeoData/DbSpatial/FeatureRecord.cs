@@ -464,10 +464,10 @@ namespace Ralrarix.GeoData.DbSpatial
                 string[] ss = trimValue.Split(TopoSepChar);
                 foreach (var s in ss)
                 {
-                    int s2;
-                    if (int.TryParse(s, out s2))
+                    int topoNo;
+                    if (int.TryParse(s, out topoNo))
                     {
-                        list.Add(s2);
+                        list.Add(topoNo);
                     }
                 }
             }

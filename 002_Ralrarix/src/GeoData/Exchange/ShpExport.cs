@@ -138,9 +138,9 @@ namespace Ralrarix.GeoData.Exchange
         {
             if (bReverse)
             {
-                byte[] num = BitConverter.GetBytes(nData);
-                SwapBytes(num);
-                writer.Write(BitConverter.ToInt32(num, 0));
+                byte[] bytes = BitConverter.GetBytes(nData);
+                SwapBytes(bytes);
+                writer.Write(BitConverter.ToInt32(bytes, 0));
             }
             else
             {
@@ -152,9 +152,9 @@ namespace Ralrarix.GeoData.Exchange
         {
             if (bReverse)
             {
-                byte[] num = BitConverter.GetBytes(dfData);
-                SwapBytes(num);
-                writer.Write(BitConverter.ToDouble(num, 0));
+                byte[] bytes = BitConverter.GetBytes(dfData);
+                SwapBytes(bytes);
+                writer.Write(BitConverter.ToDouble(bytes, 0));
             }
             else
             {
