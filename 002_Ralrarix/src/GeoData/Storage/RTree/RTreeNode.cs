@@ -872,7 +872,7 @@ namespace Ralrarix.GeoData.Storage.RTree
         /// <summary>
         /// 取得单位维度球体积-(二维球体积)
         /// </summary>
-        public static double UnitSphereVolume = UnitSphereVolumes[2];
+        public static double UnitSphereVolume = UnitSphereVolumes[Dimension];
     }
     #endregion
 
@@ -896,7 +896,7 @@ namespace Ralrarix.GeoData.Storage.RTree
             sum += length * length;
             length = (rect.Bottom - rect.Top) / 2.0f;
             sum += length * length;
-            return (double)(Math.Pow(Math.Sqrt(sum), 2) * RTreeConst.UnitSphereVolume);
+            return (double)(Math.Pow(Math.Sqrt(sum), RTreeConst.Dimension) * RTreeConst.UnitSphereVolume);
         }
     }
 
