@@ -209,11 +209,11 @@ namespace Ralrarix.ToolLib.Texture
             int height = srcFreeImageBitmap.Height;
             destWidth = ToNearestPowerTwoSize(width);
             destHeight = ToNearestPowerTwoSize(height);
-            int maxSize = Math.Min(destWidth, destHeight);
+            int smallerSide = Math.Min(destWidth, destHeight);
             int divCount = 1;
             // Halves both sides until the smaller one fits maxSizeForMin, keeping the aspect
             // ratio: 2048x1024 with 256 divides by 4 to give 512x256.
-            for (; maxSize > maxSizeForMin; maxSize = maxSize / 2)
+            for (; smallerSide > maxSizeForMin; smallerSide = smallerSide / 2)
             {
                 divCount *= 2;
             }

@@ -91,12 +91,12 @@ namespace Ralrarix.ToolLib.Texture
             // Scaling is applied after power-of-two rounding and never goes below 1.
             destWidth = Math.Max(1, destWidth / scaleDown);
             destHeight = Math.Max(1, destHeight / scaleDown);
-            int maxSzie = Math.Max(destWidth, destHeight);
+            int largerSide = Math.Max(destWidth, destHeight);
             int divCount = 1;
             // Halving is driven by the larger side: 1024x256 with maxSize 64 is divided by 16 to
             // 64x16; minSize then lifts each side back up, so tiny sides can break the aspect
             // ratio.
-            for (; maxSzie > maxSize; maxSzie = maxSzie / 2)
+            for (; largerSide > maxSize; largerSide = largerSide / 2)
             {
                 divCount *= 2;
             }
