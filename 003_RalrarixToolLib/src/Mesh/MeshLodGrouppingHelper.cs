@@ -76,10 +76,8 @@ namespace Ralrarix.ToolLib.Mesh
     {
       List<int> ret = new List<int>();
       TriangleInfoArray triInfos = PrepareLodTriInfos(srcMeshData);
-      int totalCount = triInfos.Count;
-      int upperBound = count;
 
-      for (int k = 0; k < Math.Min(upperBound, triInfos.Count); k++)
+      for (int k = 0; k < Math.Min(count, triInfos.Count); k++)
       {
         ret.Add(triInfos[k].Id);
       }
