@@ -10,9 +10,7 @@ namespace Ralrarix.Database
         {
             string sql = SqlStringHelper.Select(tableName, fieldList, where);
 
-            DataSet dataSet = DbDataSetHelper.OpenBySql(dbSystem, sql);
-
-            return dataSet;
+            return DbDataSetHelper.OpenBySql(dbSystem, sql);
         }
 
         public static DataSet Open(IDbSystem dbSystem, string tableName, string where)

@@ -398,8 +398,7 @@ namespace Ralrarix.Database {
         }
         public static DataSet OpenTableWrite(IDbSystem dbSystem, string tableName, out DataAdapter adapter, out DataTable dataTable) {
             string sql = SqlStringHelper.Select(tableName, SqlStringHelper.FieldListAll, SqlStringHelper.WhereFalse);
-            DataSet dataSet = DbExecuteHelper.ExecuteDataSet(dbSystem, sql, out adapter, out dataTable);
-            return dataSet;
+            return DbExecuteHelper.ExecuteDataSet(dbSystem, sql, out adapter, out dataTable);
         }
         public static bool CopyData(IDbSystem destDbSystem, string destTableName, IDbSystem srcDbSystem, string srcTableName, ILongTaskListener listener = null) {
             // When no field list is given, the source table's own columns are used.
@@ -874,7 +873,6 @@ namespace Ralrarix.Database {
         public static OleDbConnection OpenConnection(string fileName) {
             try {
                 string fileExt = Path.GetExtension(fileName).ToLower();
-                string path = fileName;
                 string connectionString;
                 // The dBase providers are tried in order: Visual FoxPro first, then Jet with dBase
                 // IV, then dBase V. The first that opens is used, and null comes back when none
@@ -897,7 +895,7 @@ namespace Ralrarix.Database {
                     }
                     return null;
                 } else {
-                    connectionString = "Provider=Microsoft.Jet.OleDb.4.0;Data Source=" + path;
+                    connectionString = "Provider=Microsoft.Jet.OleDb.4.0;Data Source=" + fileName;
                     return OleDbUtil.TryOpen(connectionString);
                 }
             } catch (System.Exception) {
