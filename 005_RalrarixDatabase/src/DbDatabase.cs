@@ -50,13 +50,13 @@ namespace Ralrarix.Database
 
         protected List<FieldSchema> ConvertSchema(List<FieldSchema> dbFieldSchemas)
         {
-            List<FieldSchema> list2 = new List<FieldSchema>();
+            List<FieldSchema> fieldSchemas = new List<FieldSchema>();
             foreach (FieldSchema schema in dbFieldSchemas)
             {
                 FieldSchema item = FieldSchema.CreateFromSchema(schema);
-                list2.Add(item);
+                fieldSchemas.Add(item);
             }
-            return list2;
+            return fieldSchemas;
         }
 
         public bool AddRow(string tableName, DataRowEdit dataRow)

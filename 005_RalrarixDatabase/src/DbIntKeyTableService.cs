@@ -15,10 +15,10 @@ namespace Ralrarix.Database
 
         public int SelectMaxInt(string tableName, string fieldName)
         {
-            int num;
-            if (int.TryParse(DatabaseHelper.SelectMax(_database, tableName, fieldName), out num))
+            int maxValue;
+            if (int.TryParse(DatabaseHelper.SelectMax(_database, tableName, fieldName), out maxValue))
             {
-                return num;
+                return maxValue;
             }
             return 0;
         }

@@ -48,18 +48,18 @@ namespace Ralrarix.Database.Security
 
         internal void RetriveAllRights()
         {
-            int num;
+            int i;
             if (_groupNames != null)
             {
-                for (num = 0; num < _groupNames.Count; num++)
+                for (i = 0; i < _groupNames.Count; i++)
                 {
-                    string str = _groupNames[num];
-                    DbUserGroup group = m_securityCenter.GetUserGroup(str);
+                    string groupName = _groupNames[i];
+                    DbUserGroup group = m_securityCenter.GetUserGroup(groupName);
                     if (group != null)
                     {
-                        foreach (string str2 in group.EnumRights())
+                        foreach (string right in group.EnumRights())
                         {
-                            _rights[str2] = 0;
+                            _rights[right] = 0;
                         }
                     }
                 }
