@@ -274,11 +274,9 @@ namespace BelviTec
         {
             if (_meshesSelf.Count <= 0)
             {
-                var mg = new BimMeshGroup(Name, new List<BimMesh>());
-                return mg;
+                return new BimMeshGroup(Name, new List<BimMesh>());
             }
-            var groupSelf = new BimMeshGroup(Name, RefBimMesh.ToMeshes(_meshesSelf));
-            return groupSelf;
+            return new BimMeshGroup(Name, RefBimMesh.ToMeshes(_meshesSelf));
         }
 
         TileInfo PrepareTileInfo(BimMeshGroup meshGroup)

@@ -102,8 +102,7 @@ namespace BelviTec
             // An empty triangle list gives null, so callers must check the result. SplitOneMesh
             // relies on this when one side is empty.
             if (triNos.Count <= 0) return null;
-            var refMesh = new RefBimMesh(srcRefMesh._bimMesh, triNos);
-            return refMesh;
+            return new RefBimMesh(srcRefMesh._bimMesh, triNos);
         }
         /// <summary>
         /// 单个三角形的最大大小,近似为最大边长

@@ -139,8 +139,7 @@ namespace BelviTec
             borderColor = units[0].Color;
             // The most common edge colour must hold over half the samples and also fill three of
             // the four edges.
-            bool result = (units[0].Count / total) > 0.5 && CheckFullBorderColor(values, borderColor);
-            return result;
+            return (units[0].Count / total) > 0.5 && CheckFullBorderColor(values, borderColor);
         }
 
         //3/4以上边界是 BorderColor
