@@ -64,11 +64,11 @@ namespace BelviTec
             WriteDupVector3Array(writer, mesh.Positions, posStepScale);
             // Tags 140 and 120 precede the normal and UV sections. Every write in this method is
             // part of the file layout, so the order of writes must not change.
-            writer.Write((int)140);
+            writer.Write(NormalType);
             //法向
             MeshCompressWriter.WriteVector3ToIntArray(writer, mesh.Normals, PositionPrecisionIntScale);
             //uv
-            writer.Write((int)120);
+            writer.Write(UvType);
             Vector2[] uvsClampRead;
             int[] intUs;
             int[] intVs;
@@ -312,7 +312,7 @@ namespace BelviTec
             // mapping.
             if (count < 1024)
             {
-                writer.Write((int)100);
+                writer.Write(PositionType);
                 MeshCompressWriter.WriteVector3ToIntArrayWithPrecision(writer, verts, stepScale);
                 return;
             }
@@ -321,7 +321,7 @@ namespace BelviTec
             VertexMapping vertexMapping = MeshLodHelper.PrepareDupVertexMapping(srcPoints, PositionPrecisionIntScale);
             Vector3[] mergedVert;
             GetMergedPoints(srcPoints, vertexMapping, out mergedVert);
-            writer.Write((int)101);
+            writer.Write(DupCompressPositionType);
             MeshCompressWriter.WriteVector3ToIntArrayWithPrecision(writer, mergedVert, stepScale);
             MeshCompressWriter.WriteIntArray(writer, vertexMapping.NoMapping);
 
