@@ -33,11 +33,11 @@ namespace Ralrarix.ExtData.Osg
 
             // The tags 100, 120 and 110 mark the vertex, texture coordinate and triangle blocks,
             // and are written in that order.
-            writer.Write((int)100);
+            writer.Write(VertexType);
             Ralrarix.ToolLib.Meshes.MeshCompressWriter.WriteVector3ToIntArray(writer, mesh.Positions, csValueRange);
-            writer.Write((int)120);
+            writer.Write(VertexTextureCoordType);
             Ralrarix.ToolLib.Meshes.MeshCompressWriter.WriteVector2ToIntArray(writer, mesh.Uvs, csValueRange);
-            writer.Write((int)110);
+            writer.Write(TriangleType);
             Ralrarix.ToolLib.Meshes.MeshCompressWriter.WriteTriangle3Array(writer, mesh.Triangles);
 
             return ms.ToArray();
