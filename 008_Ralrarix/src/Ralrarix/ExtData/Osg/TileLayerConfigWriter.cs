@@ -70,8 +70,7 @@ namespace Ralrarix.ExtData.Osg
 
         private static string GetOsgFileName(string srcDir, string rootFileNameOnly)
         {
-            string coreFileName = srcDir + "\\" + rootFileNameOnly + ".osgb";
-            return coreFileName;
+            return srcDir + "\\" + rootFileNameOnly + ".osgb";
         }
 
         /// <summary>

@@ -48,8 +48,7 @@ namespace Ralrarix.ExtData.Osg
                 level = 3;
             }
 
-            List<TopNode> meshGroups = TopSplit.Split(meshes, level);
-            return meshGroups;
+            return TopSplit.Split(meshes, level);
         }
 
         /// <summary>
