@@ -46,7 +46,7 @@ namespace Ralrarix.ExtData.Osg
             double maxValue = double.MaxValue;
 
             double minX = maxValue, minY = maxValue, minZ = maxValue;
-            double maxMinX = double.MinValue, maxMinY = double.MinValue, maxMinZ = double.MinValue;
+            double maxX = double.MinValue, maxY = double.MinValue, maxZ = double.MinValue;
 
             for (int i = 0; i < points.Length; i++)
             {
@@ -55,12 +55,12 @@ namespace Ralrarix.ExtData.Osg
                 minY = Math.Min(minY, vt.Y);
                 minZ = Math.Min(minZ, vt.Z);
 
-                maxMinX = Math.Max(maxMinX, vt.X);
-                maxMinY = Math.Max(maxMinY, vt.Y);
-                maxMinZ = Math.Max(maxMinZ, vt.Z);
+                maxX = Math.Max(maxX, vt.X);
+                maxY = Math.Max(maxY, vt.Y);
+                maxZ = Math.Max(maxZ, vt.Z);
             }
 
-            return Box.CreateFromDouble(minX, minY, minZ, maxMinX, maxMinY, maxMinZ);
+            return Box.CreateFromDouble(minX, minY, minZ, maxX, maxY, maxZ);
         }
         /// <summary>
         /// 三角形的面片坐标
@@ -76,7 +76,7 @@ namespace Ralrarix.ExtData.Osg
             double minValue = double.MaxValue;
 
             double minX = minValue, minY = minValue, minZ = minValue;
-            double maxMinX = double.MinValue, maxMinY = double.MinValue, maxMinZ = double.MinValue;
+            double maxX = double.MinValue, maxY = double.MinValue, maxZ = double.MinValue;
 
             for (int i = 0; i < triBounds.Length; i++)
             {
@@ -85,12 +85,12 @@ namespace Ralrarix.ExtData.Osg
                 minY = Math.Min(minY, bound.Min.Y);
                 minZ = Math.Min(minZ, bound.Min.Z);
 
-                maxMinX = Math.Max(maxMinX, bound.Max.X);
-                maxMinY = Math.Max(maxMinY, bound.Max.Y);
-                maxMinZ = Math.Max(maxMinZ, bound.Max.Z);
+                maxX = Math.Max(maxX, bound.Max.X);
+                maxY = Math.Max(maxY, bound.Max.Y);
+                maxZ = Math.Max(maxZ, bound.Max.Z);
             }
 
-            return Box.CreateFromDouble(minX, minY, minZ, maxMinX, maxMinY, maxMinZ);
+            return Box.CreateFromDouble(minX, minY, minZ, maxX, maxY, maxZ);
         }
 
         public static float CalcRadius(BoundingBox bounds)
@@ -194,8 +194,8 @@ namespace Ralrarix.ExtData.Osg
             uint minX = uint.MaxValue / 2;
             uint minZ = uint.MaxValue / 2;
 
-            uint maxMinX = 0;
-            uint maxMinZ = 0;
+            uint maxX = 0;
+            uint maxZ = 0;
 
             // The loop runs over xs, so zs must be at least as long as xs.
             for (int i = 0; i < xs.Length; i++)
@@ -203,13 +203,13 @@ namespace Ralrarix.ExtData.Osg
                 uint x = xs[i];
                 uint z = zs[i];
                 if (x < minX) { minX = x; }
-                if (x > maxMinX) { maxMinX = x; }
+                if (x > maxX) { maxX = x; }
 
                 if (z < minZ) { minZ = z; }
-                if (z > maxMinZ) { maxMinZ = z; }
+                if (z > maxZ) { maxZ = z; }
             }
 
-            return new Rect(minX, minZ, maxMinX - minX, maxMinZ - minZ);
+            return new Rect(minX, minZ, maxX - minX, maxZ - minZ);
         }
 
         /// <summary>
