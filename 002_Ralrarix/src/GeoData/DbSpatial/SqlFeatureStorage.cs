@@ -285,8 +285,7 @@ namespace Ralrarix.GeoData.DbSpatial
             SqlSpatialTableHelper.PrepareSpatialConditionSql(sqlWhere, spatialConditions, out sqlSpaFunc, out sqlSpaWhere);
 
             var strFields = attrFieldNames == null ? "*" : SqlStringHelper.FieldList(new List<string>(attrFieldNames));
-            string sql = sqlSpaFunc + SqlStringHelper.Select(tableName, strFields, sqlSpaWhere);
-            return sql;
+            return sqlSpaFunc + SqlStringHelper.Select(tableName, strFields, sqlSpaWhere);
 
         }
         #endregion
@@ -374,7 +373,7 @@ namespace Ralrarix.GeoData.DbSpatial
             if (this._logManager == null)
                 return 0;
 
-            return ((ILogManager)_logManager).PushCheckMark(name, description);
+            return _logManager.PushCheckMark(name, description);
         }
         public List<LogCheckMark> EnumSnapshots()
         {
@@ -382,7 +381,7 @@ namespace Ralrarix.GeoData.DbSpatial
             if (this._logManager == null)
                 return new List<LogCheckMark>();
 
-            return ((ILogManager)_logManager).EnumCheckMarks();
+            return _logManager.EnumCheckMarks();
         }
         public List<Feature> QuerySnapshotObjects(int snapshotId, string sqlWhere
             , SpatialCondition[] spatialConditions = null, string[] attrFieldNames = null)
@@ -433,8 +432,7 @@ namespace Ralrarix.GeoData.DbSpatial
             public List<Feature> QuerySnapshotObjects(int snapShotId, string sqlWhere
                 , SpatialCondition[] spatialConditions = null, string[] attrFieldNames = null)
             {
-                var objs = new List<Feature>();
-                return objs;
+                return new List<Feature>();
             }
 
             #endregion

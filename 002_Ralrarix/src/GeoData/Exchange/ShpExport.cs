@@ -138,9 +138,9 @@ namespace Ralrarix.GeoData.Exchange
         {
             if (bReverse)
             {
-                byte[] num = BitConverter.GetBytes(nData);
-                SwapBytes(num);
-                writer.Write(BitConverter.ToInt32(num, 0));
+                byte[] bytes = BitConverter.GetBytes(nData);
+                SwapBytes(bytes);
+                writer.Write(BitConverter.ToInt32(bytes, 0));
             }
             else
             {
@@ -152,9 +152,9 @@ namespace Ralrarix.GeoData.Exchange
         {
             if (bReverse)
             {
-                byte[] num = BitConverter.GetBytes(dfData);
-                SwapBytes(num);
-                writer.Write(BitConverter.ToDouble(num, 0));
+                byte[] bytes = BitConverter.GetBytes(dfData);
+                SwapBytes(bytes);
+                writer.Write(BitConverter.ToDouble(bytes, 0));
             }
             else
             {
@@ -189,10 +189,9 @@ namespace Ralrarix.GeoData.Exchange
                 return false;
             }
 
-            int num = 0;
             // Seeks back to the start after the records are written, overwriting the reserved 100
             // bytes.
-            _dataFileWriter.Seek(num, SeekOrigin.Begin);
+            _dataFileWriter.Seek(0, SeekOrigin.Begin);
             int nUnused = 0;
 
             #region 第一部分包含9个字段，每个字段为一个32位整数，大端排序。
@@ -236,8 +235,7 @@ namespace Ralrarix.GeoData.Exchange
                 return false;
             }
 
-            int num = 0;
-            _indexFileWriter.Seek(num, SeekOrigin.Begin);
+            _indexFileWriter.Seek(0, SeekOrigin.Begin);
             int nUnused = 0;
 
             #region 第一部分包含9个字段，每个字段为一个32位整数，大端排序。
