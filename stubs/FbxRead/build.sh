@@ -1,5 +1,5 @@
 #!/bin/sh
-# Builds libFbxRead.so, the stand-in for the native FbxRead.dll reader (004_FbxReadNet,
+# Builds libFbxRead.so, the stand-in for the native FbxRead.dll reader (FbxReadNet,
 # FbxReadApi.cs), over Debian's Assimp (libassimp-dev).
 # Usage: build.sh <output folder>   (default: current folder)
 set -e

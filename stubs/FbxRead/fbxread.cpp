@@ -1,4 +1,4 @@
-// Stand-in for the native FbxRead.dll reader (004_FbxReadNet, FbxReadNet.FbxReadApi).
+// Stand-in for the native FbxRead.dll reader (FbxReadNet, FbxReadNet.FbxReadApi).
 // Built as libFbxRead.so, which Mono finds for DllImport("FbxRead.dll"). Reads one FBX file
 // through Debian's Assimp (libassimp) and hands out its node tree, meshes and materials with
 // the C entry points FbxReadApi declares (all cdecl, plain C names).

@@ -1,5 +1,5 @@
 #!/bin/sh
-# Builds libOsgRead.so, the stand-in for the native OsgRead.dll (008_Ralrarix, OsgReadApi.cs),
+# Builds libOsgRead.so, the stand-in for the native OsgRead.dll (IxneVex, OsgReadApi.cs),
 # over Debian's OpenSceneGraph (libopenscenegraph-dev; openscenegraph for the osgDB plugins).
 # Usage: build.sh <output folder>   (default: current folder)
 # -z nodelete: Mono dlcloses the library at shutdown; unloaded, it would drop the last hold on

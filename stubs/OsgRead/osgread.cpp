@@ -1,4 +1,4 @@
-// Stand-in for the native OsgRead.dll (008_Ralrarix, Ralrarix.ExtData.Osg.OsgReadApi).
+// Stand-in for the native OsgRead.dll (IxneVex, Ralrarix.ExtData.Osg.OsgReadApi).
 // Built as libOsgRead.so, which Mono finds for DllImport("OsgRead.dll"). Reads one .osgb
 // tile through Debian's OpenSceneGraph (osgDB plugins) and hands out its meshes and the
 // file names of its PagedLOD children with the C entry points OsgReadApi declares.
