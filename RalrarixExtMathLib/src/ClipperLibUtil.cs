@@ -54,7 +54,7 @@ namespace Ralrarix.Ext.MathLib.Interface
         }
         static IntPoint FromPoint2D(Point pt, double baseX = 0.0, double baseY = 0.0) {
             // The cast truncates toward zero, so each coordinate loses up to 1e-9. Offsets beyond
-            // about 9.2 units exceed the range of long.
+            // about 9.2e9 units exceed the range of long.
             var x64 = (long)((pt.X - baseX) * long64Ratio);
             var y64 = (long)((pt.Y - baseY) * long64Ratio);
             return new IntPoint(x64, y64);
