@@ -33,6 +33,7 @@ namespace Ralrarix.Tests.Kernel
         public void RegulatePathKeepsHttpSeparators()
         {
             Assert.Equal("http://a/b/", StringHelper.RegulatePath("http://a/b"));
+            Assert.Equal("https://a/b/", StringHelper.RegulatePath("https://a/b"));
             Assert.Equal("d:\\a\\b\\", StringHelper.RegulatePath("d:/a/b"));
         }
 
@@ -46,6 +47,7 @@ namespace Ralrarix.Tests.Kernel
             Assert.Equal(new List<string> { "中文", "b" }, StorageHelper.ReadLinesFromFile(file));
             Assert.True(StorageHelper.WriteFileData(file, new byte[] { 1, 2 }));
             Assert.Equal(new byte[] { 1, 2 }, StorageHelper.ReadFileData(file));
+            Assert.False(StorageHelper.WriteFileData(dir + "\\missing\\b.bin", new byte[] { 1 }));
             Assert.True(StorageHelper.DeleteFilesRecursive(dir));
             Assert.False(Directory.Exists(dir));
         }
@@ -102,6 +104,17 @@ namespace Ralrarix.Tests.Kernel
             Assert.Contains("a", again.EnumDatas());
             Assert.DoesNotContain("b", again.EnumDatas());
             Assert.Null(again.ReadData("b"));
+        }
+
+        [Fact]
+        public void MemoryBlobStoreHeaderOutgrowingItsAreaKeepsData()
+        {
+            var store = new MemorySimpleStorage("m");
+            for (int i = 0; i < 1500; i++)
+                Assert.True(store.WriteData("entry-with-a-long-name-" + i.ToString("D6"), BitConverter.GetBytes(i)));
+            var again = new MemorySimpleStorage("m", store.ToBytes());
+            for (int i = 0; i < 1500; i++)
+                Assert.Equal(i, BitConverter.ToInt32(again.ReadData("entry-with-a-long-name-" + i.ToString("D6")), 0));
         }
 
         [Fact]

@@ -205,9 +205,12 @@ namespace Ralrarix.Tests.Kernel
             var storage = new MemorySimpleStorage("objs");
             var db = new SimpleStoragePersistObjectDb<Named>();
             Assert.True(db.Open(storage));
+            int changes = 0;
+            db.ItemsChanged += delegate { changes++; };
             db.AddObject(new Named { Name = "x", Size = 3 });
             db.AddObject(new Named { Name = "y", Size = 4 });
             db.RemoveObject("y");
+            Assert.Equal(3, changes);
             var again = new SimpleStoragePersistObjectDb<Named>();
             again.Open(storage);
             again.Load(true);

@@ -169,7 +169,7 @@ namespace Ralrarix.Kernel.Helper
 
             string tmpPath = rawPath;
             char sep = '\\';
-            if (rawPath.ToLower().IndexOf("http://") >= 0)
+            if (rawPath.ToLower().IndexOf("http://") >= 0 || rawPath.ToLower().IndexOf("https://") >= 0)
             {
                 tmpPath = tmpPath.Replace('\\', '/');
                 sep = '/';

@@ -233,7 +233,23 @@ namespace Ralrarix.Kernel.Storage
         void CommitData()
         {
             // Data blocks are written first and the header last, so the header records the final
-            // positions.
+            // positions. A header grown past its area gets an area twice its length, and named
+            // entries stored inside the new area are written again after it.
+            MemoryStream head = new MemoryStream();
+            BinaryWriter headWriter = new BinaryWriter(head);
+            foreach (IndexHeadUnit unit in _units)
+                headWriter.Write(unit.Name);
+            int headLength = 16 + (int)head.Length + 8 * _units.Count;
+            if (headLength > _headSize)
+                _headSize = headLength * 2;
+            foreach (IndexHeadUnit unit in _units)
+            {
+                if (unit.Name != "" && unit.Data == null && unit.Pos < _headSize)
+                {
+                    unit.Data = ReadData(unit.Name);
+                    unit.Stat = UnitStat.Modify;
+                }
+            }
             for (int i = 0; i < _units.Count; i++)
             {
                 IndexHeadUnit unit = _units[i];

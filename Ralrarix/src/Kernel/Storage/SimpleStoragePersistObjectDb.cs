@@ -59,7 +59,7 @@ namespace Ralrarix.Kernel.Storage
         }
 
         /// <summary>
-        /// Writes to storage before memory; unlike Load, this raises no ItemsChanged.
+        /// Writes to storage before memory, then raises ItemsChanged as Load does.
         /// </summary>
         public void AddObject(TObject nameObject)
         {
@@ -84,6 +84,7 @@ namespace Ralrarix.Kernel.Storage
             byte[] buffer = ObjectSerializeHelper.ToBytes(nameObject);
             _storage.WriteData(nameObject.Name, buffer);
             this._memoryObjectDb.Add(nameObject);
+            FireItemsChangedMessage();
         }
 
         public void RemoveObject(string objectName)
@@ -95,6 +96,7 @@ namespace Ralrarix.Kernel.Storage
             // Removed from storage and memory even when the name is unknown.
             this._storage.Remove(objectName);
             this._memoryObjectDb.Remove(objectName);
+            FireItemsChangedMessage();
         }
 
         public void ModifyObject(TObject nameObject)
@@ -120,6 +122,7 @@ namespace Ralrarix.Kernel.Storage
             _storage.WriteData(nameObject.Name, buffer);
             this._memoryObjectDb.Remove(nameObject.Name);
             this._memoryObjectDb.Add(nameObject);
+            FireItemsChangedMessage();
         }
     }
 }

@@ -492,7 +492,7 @@ namespace Ralrarix.Kernel.Storage
                     fileStream.Write(data, 0, data.Length);
                     fileStream.Close();
                 }
-                return true;
+                return fileStream != null;
             }
             catch
             {
