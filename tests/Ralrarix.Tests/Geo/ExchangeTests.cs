@@ -208,6 +208,28 @@ namespace Ralrarix.Tests.Geo
             var readZ = new List<Geometry>();
             Assert.True(new ShpImport().ReadGeoData(pz, readZ));
             Assert.Equal(new[] { new Point(1, 2), new Point(2, 4) }, readZ.Select(g => g.Position).ToArray());
+
+            // Polyline (type 3) whose first record is a null shape (content: the type only)
+            string pn = Path.Combine(dir, "withnull.shp");
+            using (var w = new BinaryWriter(File.Create(pn)))
+            {
+                w.Write(IPAddress.HostToNetworkOrder(9994)); w.Write(new byte[20]);
+                w.Write(IPAddress.HostToNetworkOrder(50 + 6 + 44)); w.Write(1000); w.Write(3); w.Write(new byte[64]);
+                w.Write(IPAddress.HostToNetworkOrder(1)); w.Write(IPAddress.HostToNetworkOrder(2)); w.Write(0);
+                w.Write(IPAddress.HostToNetworkOrder(2)); w.Write(IPAddress.HostToNetworkOrder(40)); w.Write(3);
+                w.Write(new byte[32]); w.Write(1); w.Write(2); w.Write(0);
+                w.Write(1.0); w.Write(2.0); w.Write(3.0); w.Write(4.0);
+            }
+            var readNull = new List<Geometry>();
+            Assert.True(new ShpImport().ReadGeoData(pn, readNull));
+            Assert.Equal(Pts(1, 2, 3, 4), readNull.Single().Points);
+
+            // A bare file name writes the index beside the data file
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(dir);
+            try { Assert.True(new ShpExport().Export(lines, "bare.shp")); }
+            finally { Directory.SetCurrentDirectory(cwd); }
+            Assert.True(File.Exists(Path.Combine(dir, "bare.SHX")));
         }
 
         private static string Dxf(params object[] groups)

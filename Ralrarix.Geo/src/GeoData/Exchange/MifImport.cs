@@ -55,7 +55,7 @@ namespace Ralrarix.GeoData.Exchange
         /// <returns>属性表。</returns>
         public MemoryDataTable ReadAttrData(string srcMifFile)
         {
-            string outMidFile = Path.GetDirectoryName(srcMifFile) + "\\" + Path.GetFileNameWithoutExtension(srcMifFile) + ".mid";
+            string outMidFile = Path.Combine(Path.GetDirectoryName(srcMifFile), Path.GetFileNameWithoutExtension(srcMifFile) + ".mid");
 
             if (!File.Exists(outMidFile))
                 return null;

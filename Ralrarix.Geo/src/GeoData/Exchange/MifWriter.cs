@@ -43,7 +43,7 @@ namespace Ralrarix.GeoData.Exchange
             // The .mid file keeps the same folder and base name as the .mif. This overload only
             // creates the two writers and does not attach them to this instance or write the
             // header.
-            String midFile = Path.GetDirectoryName(mifFile) + "\\" + Path.GetFileNameWithoutExtension(mifFile) + ".mid";
+            String midFile = Path.Combine(Path.GetDirectoryName(mifFile), Path.GetFileNameWithoutExtension(mifFile) + ".mid");
 
             mifOut = new StreamWriter(mifFile, false, Encoding.Default);
             midOut = new StreamWriter(midFile, false, Encoding.Default);

@@ -32,7 +32,7 @@ namespace Ralrarix.GeoData.Exchange
             }
 
             // The index file is the same path and base name with a .SHX extension.
-            string idxFile = Path.GetDirectoryName(szOutFile) + "\\" + Path.GetFileNameWithoutExtension(szOutFile) + ".SHX";
+            string idxFile = Path.Combine(Path.GetDirectoryName(szOutFile), Path.GetFileNameWithoutExtension(szOutFile) + ".SHX");
             try
             {
                 FileStream fs = new FileStream(szOutFile, FileMode.Create);

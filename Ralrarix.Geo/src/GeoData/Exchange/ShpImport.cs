@@ -24,7 +24,8 @@ namespace Ralrarix.GeoData.Exchange
         /// </summary>
         int _dwObjectID;
 
-        int _nContentLen;   // 数据库文件中记录长度
+        int _nContentLen;   // 数据库文件中记录长度, 2 for a null shape record (its type only)
+        long _nextRecordPos;    // 下一记录的开始位置
         int _nRecNum;       // 记录序号
         int _nNumParts;     //环的个数
         int _nNumPoints;    //点的个数
@@ -67,7 +68,7 @@ namespace Ralrarix.GeoData.Exchange
             }
 
             // The attribute file is the same path and base name with a .dbf extension.
-            string dbfFile = Path.GetDirectoryName(fileName) + "\\" + Path.GetFileNameWithoutExtension(fileName) + ".dbf";
+            string dbfFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName) + ".dbf");
             //是否有属性数据
             info.HasAttr = File.Exists(dbfFile);
 
@@ -136,7 +137,7 @@ namespace Ralrarix.GeoData.Exchange
         public MemoryDataTable ReadAttrData(string fileName)
         {
             //属性数据文件的路径+捉到的图形文件名+后缀.dbf
-            string dbfFile = Path.GetDirectoryName(fileName) + "\\" + Path.GetFileNameWithoutExtension(fileName) + ".dbf";
+            string dbfFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName) + ".dbf");
             // Without a matching .dbf there are no attributes, and null is returned instead of an
             // empty table.
             if (!File.Exists(dbfFile))
@@ -246,7 +247,9 @@ namespace Ralrarix.GeoData.Exchange
         private bool ReadRecordHead()
         {
             // Both record-header fields are big-endian. The end-of-file test comes after the read,
-            // so a read at or past the end of data stops the loops.
+            // so a read at or past the end of data stops the loops. Each record starts where the
+            // content of the one before ends, whatever its reader took.
+            _inReader.BaseStream.Seek(_nextRecordPos, SeekOrigin.Begin);
             ReadToBuf(1, 8, _inReader);
             if (IsEof())
             {
@@ -261,6 +264,7 @@ namespace Ralrarix.GeoData.Exchange
 
             SwapBytes(_buf, 4, 4);
             _nContentLen = BitConverter.ToInt32(_buf, 4);   // 数据库记录的长度
+            _nextRecordPos = _inReader.BaseStream.Position + _nContentLen * 2;
 
             return true;
         }
@@ -373,6 +377,7 @@ namespace Ralrarix.GeoData.Exchange
             // The header is 100 bytes, which is the largest single read, so it fits in the
             // 128-byte _buf.
             ReadToBuf(1, 100, _inReader);
+            _nextRecordPos = 100;
 
             #region //第一部分包含9个字段，每个字段为一个32位整数，大端排序。
             // The file code and the file length (offset 24) are big-endian and need swapping. The
@@ -527,8 +532,8 @@ namespace Ralrarix.GeoData.Exchange
         {
             // Each record reader starts by reading its own 8-byte record header. A false result
             // here means the stream ended, and the enclosing loop then stops at its next
-            // end-of-file check.
-            if (!ReadRecordHead())
+            // end-of-file check. A null shape record adds no geometry.
+            if (!ReadRecordHead() || _nContentLen == 2)
                 return false;
 
             List<System.Windows.Point[]> lines;
@@ -539,7 +544,7 @@ namespace Ralrarix.GeoData.Exchange
 
         private bool ReadOnePolyZ()
         {
-            if (!ReadRecordHead())
+            if (!ReadRecordHead() || _nContentLen == 2)
                 return false;
 
             List<System.Windows.Point[]> lines;
@@ -553,7 +558,7 @@ namespace Ralrarix.GeoData.Exchange
 
         private bool ReadOnePolyM()
         {
-            if (!ReadRecordHead())
+            if (!ReadRecordHead() || _nContentLen == 2)
                 return false;
 
             List<System.Windows.Point[]> lines;
@@ -565,7 +570,7 @@ namespace Ralrarix.GeoData.Exchange
 
         private bool ReadOneLine()
         {
-            if (!ReadRecordHead())
+            if (!ReadRecordHead() || _nContentLen == 2)
                 return false;
 
             List<System.Windows.Point[]> lines;
@@ -576,7 +581,7 @@ namespace Ralrarix.GeoData.Exchange
 
         private bool ReadOneLineZ()
         {
-            if (!ReadRecordHead())
+            if (!ReadRecordHead() || _nContentLen == 2)
                 return false;
 
             
@@ -590,7 +595,7 @@ namespace Ralrarix.GeoData.Exchange
 
         private bool ReadOneLineM()
         {
-            if (!ReadRecordHead())
+            if (!ReadRecordHead() || _nContentLen == 2)
                 return false;
 
             List<System.Windows.Point[]> lines;
@@ -602,7 +607,7 @@ namespace Ralrarix.GeoData.Exchange
 
         private bool ReadOnePoint()
         {
-            if (!ReadRecordHead())
+            if (!ReadRecordHead() || _nContentLen == 2)
                 return false;
 
             // These 4 bytes are the record's shape type, which the file header already gives.
@@ -615,7 +620,7 @@ namespace Ralrarix.GeoData.Exchange
 
         private bool ReadOnePointZ()
         {
-            if (!ReadRecordHead())
+            if (!ReadRecordHead() || _nContentLen == 2)
                 return false;
 
             ReadToBuf(1, 4, _inReader); //跳过非数据字段
@@ -629,7 +634,7 @@ namespace Ralrarix.GeoData.Exchange
 
         private bool ReadOnePointM()
         {
-            if (!ReadRecordHead())
+            if (!ReadRecordHead() || _nContentLen == 2)
                 return false;
 
             ReadToBuf(1, 4, _inReader); //跳过非数据字段
