@@ -46,6 +46,10 @@ namespace Ralrarix.Tests.Geo
 
             var found = roads.SearchRect(new Rect(0, 0, 10, 10), null);
             Assert.Equal(new[] { r1 }, found.Select(f => f.No).ToArray());
+            var east = new[] { SpatialCondition.CreateFromRect(new Rect(40, 40, 20, 30)) };
+            Assert.Equal(new[] { r2 }, roads.Search("", east, null).Select(f => f.No).ToArray());
+            Assert.Equal(new[] { r1 }, roads.Search("GEONO = " + r1, null, null).Select(f => f.No).ToArray());
+            Assert.Single(roads.SearchDataSet("", east, new[] { "GEONO" }).Rows);
 
             Assert.True(roads.Delete(r2));
             Assert.Equal(new[] { r1 }, roads.Search("", null, null).Select(f => f.No).ToArray());

@@ -114,6 +114,28 @@ namespace Ralrarix.Database.Memory
 
             return nos;
         }
+
+        /// <summary>
+        /// Rows matching the WHERE, as the table's own Query reads it, and at least one spatial
+        /// condition. A condition is matched by its bounding rectangle against the index, as in
+        /// SearchRect: a circle by the square around it, a polygon by the range of its points.
+        /// </summary>
+        private List<DataRowEdit> SearchRows(string sqlWhere, SpatialCondition[] spatialConditions)
+        {
+            List<DataRowEdit> rows = Query(SqlStringHelper.Select(this.Name, "*", sqlWhere)).Rows;
+            if (spatialConditions == null || spatialConditions.Length == 0)
+                return rows;
+
+            HashSet<int> nos = new HashSet<int>();
+            foreach (SpatialCondition condition in spatialConditions)
+            {
+                Rect range = condition.Points.Count > 0 ? Math2.CalcRange(condition.Points.ToArray()) : condition.Rect;
+                if (condition.Radius > 0 && condition.Points.Count > 0)
+                    range = new Rect(condition.Points[0].X - condition.Radius, condition.Points[0].Y - condition.Radius, 2 * condition.Radius, 2 * condition.Radius);
+                nos.UnionWith(SearchNoInRange(range));
+            }
+            return rows.FindAll(row => nos.Contains(GetDataRowKey(row)));
+        }
         #endregion
 
         public Feature this[int no, string[] attrFieldNames = null]
@@ -251,7 +273,7 @@ namespace Ralrarix.Database.Memory
 
         public List<Feature> Search(string sqlWhere, SpatialCondition[] spatialConditions = null, string[] attrFieldNames = null)
         {
-            return FeatureTablePersist.LoadArray(this.EnumRows(), attrFieldNames, "GEOOBJ");
+            return FeatureTablePersist.LoadArray(SearchRows(sqlWhere, spatialConditions), attrFieldNames, "GEOOBJ");
         }
 
         /// <summary>
@@ -269,7 +291,20 @@ namespace Ralrarix.Database.Memory
 
         public Ralrarix.Database.MemoryDataTable SearchDataSet(string sqlWhere, SpatialCondition[] spatialConditions, string[] attrFields)
         {
-            return this.ToMemoryDataTable();
+            List<DataRowEdit> rows = SearchRows(sqlWhere, spatialConditions);
+            if (attrFields == null)
+                return new MemoryDataTable(FieldSchemas, rows);
+
+            // Only the given fields are kept, in the table's field order.
+            List<FieldSchema> schemas = FieldSchemas.FindAll(schema => Array.IndexOf(attrFields, schema.Name) >= 0);
+            List<DataRowEdit> subRows = new List<DataRowEdit>();
+            foreach (DataRowEdit row in rows)
+            {
+                DataRowEdit subRow = DataRowEdit.CreateFromFieldSchemas(schemas);
+                subRow.SetValues(row);
+                subRows.Add(subRow);
+            }
+            return new MemoryDataTable(schemas, subRows);
         }
 
         /// <summary>

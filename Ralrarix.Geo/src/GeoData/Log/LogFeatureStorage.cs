@@ -175,8 +175,8 @@ namespace Ralrarix.GeoData.Log
         {
             List<Feature> results = new List<Feature>();
 
-            // Rows tagged as deleted are dropped here, unlike the single-feature reads which only
-            // reshape attributes.
+            // Rows tagged as deleted are dropped here, as the single-feature reads give null for
+            // them.
             foreach (var item in features)
             {
                 if (!TableLogDeleteFieldConst.IsDeletedRow(item.Attrs))

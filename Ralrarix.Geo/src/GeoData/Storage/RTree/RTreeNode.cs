@@ -339,9 +339,9 @@ namespace Ralrarix.GeoData.Storage.RTree
                 {
                     if (_count < _maxkids)				/* space in leaf */
                     {
-                        // The scan starts at _count, so a slot freed below _count by
-                        // DisconnectBranch is not reused here.
-                        for (i = _count; i < _maxkids; i++)
+                        // The scan starts at 0, so a slot freed below _count by
+                        // DisconnectBranch is reused too.
+                        for (i = 0; i < _maxkids; i++)
                         {
                             if (_branch[i].Child == RTreeConst.NullNo)
                             {
@@ -352,7 +352,6 @@ namespace Ralrarix.GeoData.Storage.RTree
                                 break;
                             }
                         }
-                        // Returns 0 even if no free slot was found in the scanned range.
                         return 0;
                     }
                 }
@@ -362,7 +361,7 @@ namespace Ralrarix.GeoData.Storage.RTree
             /* space in nonleaf */
             if (_count < _maxkids)
             {
-                for (i = _count; i < _maxkids; i++)
+                for (i = 0; i < _maxkids; i++)
                 {
                     if (_branch[i].Child == RTreeConst.NullNo)
                     {

@@ -735,6 +735,9 @@ namespace Ralrarix.GeoData.Storage.RTree
                 else  //发生调整  对已有的Package进行操作
                 {
                     int oldId = _no2Store[no - 1];
+                    // 已删除的对象(存储编号为0)不随分裂调整, 保持删除
+                    if (oldId == 0)
+                        continue;
                     oldPackageNo = RTreeHandle.GetNodeNo(oldId);
                     oldSubNo = RTreeHandle.GetBranchIndex(oldId);//获取到以oldPackageNo为编号的Package内的索引
 
