@@ -17,8 +17,7 @@ namespace Ralrarix.ToolLib.Mat
         public List<Int32> Indices = new List<Int32>();
 
         /// <summary>
-        /// Normals get the same full matrix as positions, including any translation, and are not
-        /// renormalised.
+        /// Normals get the upper 3x3 of the matrix, without translation, and are renormalised.
         /// </summary>
         public void Transform(Matrix matrix)
         {
@@ -30,7 +29,7 @@ namespace Ralrarix.ToolLib.Mat
 
             for (int i = 0; i < cnt; i++)
             {
-                Normals[i] = Vector3.Transform(Normals[i], matrix);
+                Normals[i] = Vector3.Normalize(Vector3.TransformNormal(Normals[i], matrix));
             }
         }
         /// <summary>

@@ -71,5 +71,16 @@ namespace Ralrarix.Tests.ToolLib
             new RoamGridToTriangle(16, 1).CreateTriangles(heights, out triangles, out vertexes);
             Assert.Equal(2, triangles.Length);
         }
+
+        [Fact]
+        public void VertexTransformMovesPositionsButNotNormals()
+        {
+            var data = new VertexData();
+            data.Positions.Add(new Vector3(1, 2, 3));
+            data.Normals.Add(new Vector3(0, 0, 2));
+            data.Transform(Matrix.CreateTranslation(5, 5, 5));
+            Assert.Equal(new[] { 6f, 7f, 8f }, new[] { data.Positions[0].X, data.Positions[0].Y, data.Positions[0].Z });
+            Assert.Equal(new[] { 0f, 0f, 1f }, new[] { data.Normals[0].X, data.Normals[0].Y, data.Normals[0].Z });
+        }
     }
 }
