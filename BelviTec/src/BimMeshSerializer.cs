@@ -381,8 +381,8 @@ namespace BelviTec
                 {
                     BimMeshGroup group = groups[i];
                     byte[] bytes = MeshGroupToXzBytes(group, AddMeshDataPreInfo);
-                    // A null result means that group failed. It is skipped and its name is not
-                    // added, which keeps both lists aligned.
+                    // MeshGroupToXzBytes passes a failure on, before any file is written. A null
+                    // result would be skipped with its name, which keeps both lists aligned.
                     if (null == bytes) continue;
                     meshGroupBytesList.Add(bytes);
                     groupNameList.Add(group.Name);
@@ -444,8 +444,8 @@ namespace BelviTec
             }
             catch
             {
+                throw;
             }
-            return null;
         }
 
 

@@ -92,6 +92,19 @@ namespace Ralrarix.Tests.BelviTec
             Assert.True(File.Exists(dest + "/layer/1_1_0_1.xz"));
         }
 
+        [Fact]
+        public void GroupThatFailsToSerializeIsPassedOn()
+        {
+            BimScene scene = new BimScene("RootNode");
+            scene.AddNode(scene.RootNode, "n", 4, new List<BimMeshData> { Tri(null) });
+            scene.FixNoMaterial();
+            BimMeshGroup group = new BimMeshGroup { Name = "g" };
+            group.AddMesh(scene.EnumMeshes().Single());
+            group.Meshes[0].Normals = null;
+            string dest = BelviTecTestData.NewFolder("badgroup");
+            Assert.ThrowsAny<System.Exception>(() => scene.XzWriter.WriteMeshGroup(dest, group));
+        }
+
         /// <summary>
         /// Textures go into 512² atlas blocks row by row in 32-px cells; tall images are turned to lie wide.
         /// </summary>
