@@ -156,17 +156,23 @@ namespace Ralrarix.Database
                 _dbSystem.BeginTransaction("BatchCommand_Trans");
                 foreach (TableUpdateCommand command in commands)
                 {
+                    bool done = true;
                     if (command.Command == "add")
                     {
-                        this.AddRow(command.TableName, command.DataRow);
+                        done = this.AddRow(command.TableName, command.DataRow);
                     }
                     else if (command.Command == "modify")
                     {
-                        this.ModifyRow(command.TableName, command.SqlWhere, command.DataRow);
+                        done = this.ModifyRow(command.TableName, command.SqlWhere, command.DataRow);
                     }
                     else if (command.Command == "remove")
                     {
-                        this.RemoveRow(command.TableName, command.SqlWhere);
+                        done = this.RemoveRow(command.TableName, command.SqlWhere);
+                    }
+                    // A command that fails rolls the whole batch back, as an exception does.
+                    if (!done)
+                    {
+                        throw new InvalidOperationException(command.Command + " failed on " + command.TableName);
                     }
                 }
             }

@@ -423,7 +423,7 @@ namespace Ralrarix.Database.Security
 		{
 			DbUserGroup dbUserGroup = new DbUserGroup();
 
-			if (m_userGroupTable.LoadRow(groupName, dbUserGroup))
+			if (m_userGroupTable.LoadRow(groupName.ToLower(), dbUserGroup))
 			{
 				return dbUserGroup;
 			}
@@ -440,7 +440,7 @@ namespace Ralrarix.Database.Security
 
 		internal bool ModifyUserGroup(string groupName, UserGroup userGroup)
 		{
-			return m_userGroupTable.ModifyRow(groupName, new DbUserGroup(userGroup));
+			return m_userGroupTable.ModifyRow(groupName.ToLower(), new DbUserGroup(userGroup));
 		}
 
 		/// <summary>
@@ -449,7 +449,7 @@ namespace Ralrarix.Database.Security
 		/// <param name="groupName"></param>
 		internal bool DeleteUserGroup(string groupName)
 		{
-			if (m_userGroupTable.RemoveRow(groupName))
+			if (m_userGroupTable.RemoveRow(groupName.ToLower()))
 			{
 				//update all users...
 				foreach (string userName in UserNames)
@@ -548,7 +548,7 @@ namespace Ralrarix.Database.Security
 		{
 			DbUser dbUser = new DbUser(this);
 
-			if (m_userTable.LoadRow(userName, dbUser))
+			if (m_userTable.LoadRow(userName.ToLower(), dbUser))
 			{
 				return dbUser;
 			}
@@ -565,7 +565,7 @@ namespace Ralrarix.Database.Security
 
 		internal bool ModifyUser(string userName, string oldPwd, User user)
 		{
-			return m_userTable.ModifyRow(userName, new DbUser(this, user));
+			return m_userTable.ModifyRow(userName.ToLower(), new DbUser(this, user));
 		}
 
 		/// <summary>
@@ -579,7 +579,7 @@ namespace Ralrarix.Database.Security
 				return false;
 			}
 
-			return m_userTable.RemoveRow(userName);
+			return m_userTable.RemoveRow(userName.ToLower());
 		}
 	#endregion
 
@@ -630,7 +630,7 @@ namespace Ralrarix.Database.Security
 		{
 			DbUserRight dbRight = new DbUserRight();
 
-			if (m_rightTable.LoadRow(rightName, dbRight))
+			if (m_rightTable.LoadRow(rightName.ToLower(), dbRight))
 			{
 				return dbRight;
 			}
@@ -647,12 +647,12 @@ namespace Ralrarix.Database.Security
 
 		internal bool ModifyRight(string rightName, UserRight right)
 		{
-			return m_rightTable.ModifyRow(rightName, new DbUserRight(right));
+			return m_rightTable.ModifyRow(rightName.ToLower(), new DbUserRight(right));
 		}
 
 		internal bool DeleteRight(string rightName)
 		{
-			if (m_rightTable.RemoveRow(rightName))
+			if (m_rightTable.RemoveRow(rightName.ToLower()))
 			{
 				//update groups...
 				foreach (string groupName in GroupNames)

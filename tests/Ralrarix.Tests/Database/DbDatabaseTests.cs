@@ -82,6 +82,14 @@ namespace Ralrarix.Tests.Database
                 }));
                 Assert.Equal(new List<string> { "1", "4" }, Ids(db, T));
 
+                // a command that fails without an exception (a row with no fields) undoes it too
+                Assert.False(db.ExecuteTransaction(new[]
+                {
+                    TableUpdateCommand.NewAddCommand(T, TestDb.Row("id", 7, "name", "g", "v", 7.0)),
+                    TableUpdateCommand.NewModifyCommand(T, SqlStringHelper.WhereFieldEqualInt("id", 1), TestDb.Row()),
+                }));
+                Assert.Equal(new List<string> { "1", "4" }, Ids(db, T));
+
                 // the caller's own transaction: a rolled-back row is gone
                 db.BeginTransaction("t");
                 db.AddRow(T, TestDb.Row("id", 6, "name", "f", "v", 6.0));

@@ -34,10 +34,11 @@ namespace Ralrarix.Tests.Database
 
                 UserLogin admin;
                 Assert.True(center.VerifyUser("admin", "", out admin));
-                Assert.True(center.CreateRight(admin, "edit"));
+                // names are stored in lowercase and found by the name as given
+                Assert.True(center.CreateRight(admin, "Edit"));
                 Assert.True(center.CreateRight(admin, "view"));
-                Assert.True(center.CreateUserGroup(admin, "editors"));
-                Assert.True(center.AddUserGroupRight(admin, "editors", "edit"));
+                Assert.True(center.CreateUserGroup(admin, "Editors"));
+                Assert.True(center.AddUserGroupRight(admin, "Editors", "Edit"));
                 User bob = new User { Name = "bob", RealName = "Bob B" };
                 bob.AddUserGroup("editors");
                 Assert.True(center.AddUser(admin, bob, "pw"));
@@ -46,10 +47,10 @@ namespace Ralrarix.Tests.Database
                 Assert.Equal(2, center.EnumRights(admin).Count);
 
                 UserLogin login;
-                Assert.True(center.VerifyUser("bob", "pw", out login));
+                Assert.True(center.VerifyUser("Bob", "pw", out login));
                 Assert.Equal("Bob B", login.RealName);
-                Assert.Equal(new[] { "edit" }, login.Rights.ToArray());
-                Assert.True(center.HasRight(login, "edit"));
+                Assert.Equal(new[] { "Edit" }, login.Rights.ToArray());
+                Assert.True(center.HasRight(login, "Edit"));
                 Assert.False(center.HasRight(login, "view"));
                 Assert.False(center.VerifyUser("bob", "wrong", out login));
                 Assert.False(center.VerifyUser("nobody", "pw", out login));

@@ -108,6 +108,10 @@ namespace Ralrarix.Tests.Geo
             List<Feature> snapshot = parcels.QuerySnapshotObjects(mark, "");
             Assert.Equal(new[] { a, b }, snapshot.Select(f => f.No).OrderBy(n => n).ToArray());
             Assert.Equal(new Point(1, 1), snapshot.Single(f => f.No == a).Geometry.Position);
+
+            // a wrapper over a storage that keeps its own log hands the delete on to it
+            Assert.True(new LogFeatureStorage(parcels, db).Delete(c));
+            Assert.Null(parcels[c]);
         }
 
         [Fact]

@@ -125,6 +125,11 @@ namespace Ralrarix.Tests.Geo
             int[] inBlocks = blocks.SelectMany(bl => store.EnumItemsInBlock(bl)).OrderBy(n => n).ToArray();
             Assert.Equal(nos.ToArray(), inBlocks);
             Assert.Equal(nos.ToArray(), Nos(store.Search(new Rect(-1, -1, 40, 40))));
+
+            // a cleared store hands out no geometry it had read before
+            Assert.NotNull(store[nos[0]]);
+            store.Clear();
+            Assert.Null(store[nos[0]]);
         }
     }
 }

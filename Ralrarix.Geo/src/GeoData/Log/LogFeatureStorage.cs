@@ -123,6 +123,12 @@ namespace Ralrarix.GeoData.Log
                 return true;
             }
 
+            // A wrapped table that keeps its own log deletes, and logs, the row itself.
+            if (!_isLogManagerSelf)
+            {
+                return _mainTable.Delete(no);
+            }
+
             // No physical delete; the row stays in the table and hiding it relies on the log's
             // deleted tag.
             PushDeleteItem(no);

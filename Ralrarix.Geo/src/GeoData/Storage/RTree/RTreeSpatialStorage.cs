@@ -202,6 +202,7 @@ namespace Ralrarix.GeoData.Storage.RTree
         {
             // Resets all in-memory state for a new empty index; anything not yet committed is
             // dropped.
+            ClearCache();
             _packageSets = new ObjectCache<int, Package>(this);
             _index = new RTreeIndex(middleCount, leafCount, maxNodeSize);
             _no2Store = new List<int>();
@@ -212,6 +213,7 @@ namespace Ralrarix.GeoData.Storage.RTree
 
         private void ResetMemoryStorage()
         {
+            ClearCache();
             _packageSets = new ObjectCache<int, Package>(this);
             _index = new RTreeIndex();
             _no2Store = new List<int>();
